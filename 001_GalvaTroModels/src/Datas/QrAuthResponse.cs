@@ -1,0 +1,8 @@
+using Newtonsoft.Json;
+
+namespace GalvaTro.Models.Datas
+{
+    public class QrAuthResponse : QrAuthResponse<string>
+    {
+    }
+}
