@@ -65,7 +65,7 @@ namespace GalvaTro.Models.Games
         public string MerchantUser { get; set; }
 
         [JsonProperty("startTaskType")]
-        public TaskType StartTaskType { get; set; } = TaskType.Lobby;
+        public TaskType StartTaskType { get; set; } = Models.TaskType.Lobby;
 
         [JsonProperty("_autoLoginMode")]
         public AutoLoginMode AutoLoginMode { get; set; }

@@ -1,5 +1,6 @@
 using GalvaTro.Models.Base;
 using GalvaTro.Models.Datas;
+using GalvaTro.Models.Eifs.UserSetting;
 using LiteDB;
 using Newtonsoft.Json;
 using System;

@@ -1,0 +1,6 @@
+namespace GalvaTro.Models.Datas
+{
+    public class QrAuthResponse<T>
+    {
+    }
+}

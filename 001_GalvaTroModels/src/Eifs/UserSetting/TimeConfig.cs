@@ -1,0 +1,6 @@
+namespace GalvaTro.Models.Eifs.UserSetting
+{
+    public class TimeConfig
+    {
+    }
+}
