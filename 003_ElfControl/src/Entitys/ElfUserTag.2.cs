@@ -5,11 +5,7 @@ namespace ElfControl.Entitys
     /// <summary>
     /// 账户标签
     /// </summary>
-    public class ElfUserTag
+    public partial class ElfUserTag : BaseDb
     {
-        /// <summary>
-        /// Starts at 20 unless a caller or deserialization sets another value.
-        /// </summary>
-        public int MaxDeviceCount { get; set; } = 20;
     }
 }

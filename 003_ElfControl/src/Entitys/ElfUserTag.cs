@@ -3,7 +3,7 @@
  */
 namespace ElfControl.Entitys
 {
-    public class ElfUserTag
+    public partial class ElfUserTag
     {
         public int MaxDeviceCount { get; set; } = 20;
     }

@@ -1,0 +1,11 @@
+namespace GalvaTro.Wpf.Util.Mvvm
+{
+    /// <summary>
+    /// Base of the page and window view models. Everything they call (GetProperty, SetProperty,
+    /// RaisePropertyChanged, RaisePropertiesChanged) comes from BindableBase; the design-mode
+    /// check is the this.IsInDesignMode() extension of WpfExtensionMethods.
+    /// </summary>
+    public abstract class ViewModelBase : BindableBase
+    {
+    }
+}
