@@ -1673,7 +1673,7 @@ namespace ElfControl.Servers.EasyClick
         /// <summary>
         /// 脚本加密（EasyClick 无此 API）。
         /// </summary>
-        public Task<(string name, byte[] bytes)> EncryptScript(string name)
+        public Task<(string, byte[])> EncryptScript(string name)
         {
             Console.WriteLine("[EasyClick] EncryptScript 不支持（中控 API 无此能力）name=" + name);
             return Task.FromResult<(string name, byte[] bytes)>((null, null));

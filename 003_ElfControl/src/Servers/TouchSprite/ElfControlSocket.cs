@@ -1227,7 +1227,7 @@ namespace ElfControl.Servers.TouchSprite
         /// <summary>
         /// Always returns a null name and body, so callers must handle a null result.
         /// </summary>
-        public Task<(string name, byte[] body)> EncryptScript(string name)
+        public Task<(string, byte[])> EncryptScript(string name)
         {
             Console.WriteLine($"[TouchSprite] EncryptScript 不支持 name={name}");
             return Task.FromResult<(string, byte[])>((null, null));

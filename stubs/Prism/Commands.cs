@@ -1,0 +1,30 @@
+// Stand-in for Prism.Commands: an ICommand that runs a delegate and re-queries CanExecute.
+using System;
+using System.Windows.Input;
+
+namespace Prism.Commands
+{
+    public class DelegateCommand : ICommand
+    {
+        private readonly Action _execute;
+        private readonly Func<bool> _canExecute;
+
+        public DelegateCommand(Action execute, Func<bool> canExecute = null)
+        {
+            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            _canExecute = canExecute;
+        }
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute() => _canExecute?.Invoke() ?? true;
+
+        public void Execute() => _execute();
+
+        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+
+        bool ICommand.CanExecute(object parameter) => CanExecute();
+
+        void ICommand.Execute(object parameter) => Execute();
+    }
+}

@@ -1,0 +1,93 @@
+// Stand-in for Prism.Events: an event aggregator whose events keep subscribers and call them on
+// Publish, on the publisher's thread, the UI thread or a pool thread as the subscription asks.
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace Prism.Events
+{
+    public enum ThreadOption
+    {
+        PublisherThread,
+        UIThread,
+        BackgroundThread
+    }
+
+    public class SubscriptionToken
+    {
+    }
+
+    public abstract class EventBase
+    {
+        private readonly List<(SubscriptionToken Token, Delegate Action, ThreadOption Option)> _subscriptions = new();
+
+        protected SubscriptionToken InternalSubscribe(Delegate action, ThreadOption option)
+        {
+            var token = new SubscriptionToken();
+            lock (_subscriptions) _subscriptions.Add((token, action, option));
+            return token;
+        }
+
+        public void Unsubscribe(SubscriptionToken token)
+        {
+            lock (_subscriptions) _subscriptions.RemoveAll(s => s.Token == token);
+        }
+
+        protected void InternalPublish(params object[] args)
+        {
+            List<(SubscriptionToken Token, Delegate Action, ThreadOption Option)> list;
+            lock (_subscriptions) list = new(_subscriptions);
+            foreach (var s in list)
+            {
+                Action call = () => s.Action.DynamicInvoke(args);
+                var dispatcher = Application.Current?.Dispatcher;
+                if (s.Option == ThreadOption.UIThread && dispatcher != null && !dispatcher.CheckAccess())
+                    dispatcher.Invoke(call);
+                else if (s.Option == ThreadOption.BackgroundThread)
+                    Task.Run(call);
+                else
+                    call();
+            }
+        }
+    }
+
+    public class PubSubEvent : EventBase
+    {
+        public SubscriptionToken Subscribe(Action action, ThreadOption threadOption = ThreadOption.PublisherThread)
+            => InternalSubscribe(action, threadOption);
+
+        public void Publish() => InternalPublish();
+    }
+
+    public class PubSubEvent<TPayload> : EventBase
+    {
+        public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption = ThreadOption.PublisherThread)
+            => InternalSubscribe(action, threadOption);
+
+        public void Publish(TPayload payload) => InternalPublish(payload);
+    }
+
+    public interface IEventAggregator
+    {
+        TEventType GetEvent<TEventType>() where TEventType : EventBase, new();
+    }
+
+    public class EventAggregator : IEventAggregator
+    {
+        private readonly Dictionary<Type, EventBase> _events = new();
+
+        public TEventType GetEvent<TEventType>() where TEventType : EventBase, new()
+        {
+            lock (_events)
+            {
+                if (!_events.TryGetValue(typeof(TEventType), out var e))
+                {
+                    e = new TEventType();
+                    _events[typeof(TEventType)] = e;
+                }
+                return (TEventType)e;
+            }
+        }
+    }
+}
