@@ -17,10 +17,6 @@ using System.Windows.Threading;
 using System.Windows.Controls;
 using System.ComponentModel;
 using GalvaTro.Util;
-using ElfControl.DocCore;
-using ElfControl.Proxy;
-using ElfControl.Service;
-using ElfControl.Tools;
 using ElfControl.ViewModels;
 using Forms = System.Windows.Forms;
 

@@ -13,15 +13,10 @@ namespace ElfControl.Views
     using Newtonsoft.Json.Converters;
     using Serilog;
     using ZdfFlatUI;
-    using ElfControl.Common;
     using ElfControl.Data;
-    using ElfControl.Data.Entity;
-    using ElfControl.DocCore;
     using ElfControl.Entitys;
     using ElfControl.Extensions;
-    using ElfControl.Service;
     using ElfControl.ViewModels;
-    using ElfControl.Status;
     using Forms = System.Windows.Forms;
     using IWshRuntimeLibrary;
 

@@ -22,15 +22,9 @@ namespace ElfControl.Views
     using Newtonsoft.Json.Converters;
     using Serilog;
     using ElfControl.Data;
-    using ElfControl.Data.Entity;
-    using ElfControl.DocCore;
     using ElfControl.Entitys;
     using ElfControl.Extensions;
-    using ElfControl.Proxy;
-    using ElfControl.Service;
-    using ElfControl.Tools;
     using ElfControl.ViewModels;
-    using ElfControl.Status;
     using MessageBox = System.Windows.Forms.MessageBox;
     using Forms = System.Windows.Forms;
 

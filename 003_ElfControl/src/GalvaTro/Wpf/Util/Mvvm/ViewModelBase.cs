@@ -7,5 +7,11 @@ namespace GalvaTro.Wpf.Util.Mvvm
     /// </summary>
     public abstract class ViewModelBase : BindableBase
     {
+        /// <summary>
+        /// Called by the view when it unloads (its Unloaded handler); releases what the view model holds.
+        /// </summary>
+        public virtual void OnViewUnloaded()
+        {
+        }
     }
 }

@@ -1,0 +1,3 @@
+namespace ElfControl.Entitys.Events
+{
+}
