@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using ElfControl.Entitys;
+using GalvaTro.Util.Extensions;
 using Newtonsoft.Json;
-using Serilog;
 
 namespace ElfControl.Extensions
 {
@@ -56,7 +56,7 @@ namespace ElfControl.Extensions
             }
             catch (Exception e)
             {
-                Log.ForContext("SourceContext", typeof(Extensions).FullName).Error(e, "读取配置失败 {File}", file);
+                typeof(Extensions).LogError(e, $"读取配置失败 {file}");
             }
             return new T();
         }

@@ -35,7 +35,6 @@ namespace GalvaTro.Util.Extensions
             return data switch
             {
                 UnhandledExceptionEventArgs args => args.ExceptionObject as Exception,
-                System.Threading.Tasks.UnobservedTaskExceptionEventArgs args => args.Exception,
                 _ => data?.GetType().GetProperty("Exception")?.GetValue(data) as Exception
             };
         }
