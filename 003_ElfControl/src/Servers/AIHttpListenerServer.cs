@@ -11,7 +11,6 @@ using GalvaTro.Wpf.Util.Extensions;
 using ElfControl.Entitys;
 using ElfControl.Extensions;
 using Newtonsoft.Json;
-using YOLO;
 
 namespace ElfControl.Servers;
 
@@ -231,7 +230,7 @@ public class AIHttpListenerServer
 
                 var img = (Bitmap)bytes.ToImage();
 
-                var data = YOLO.YOLO.PyramidMatching(img, temp, thresh, rotate == 1);
+                var data = YOLO.PyramidMatching(img, temp, thresh, rotate == 1);
 
                 img.Dispose();
 

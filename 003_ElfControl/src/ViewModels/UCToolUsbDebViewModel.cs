@@ -1,6 +1,7 @@
 using GalvaTro.Util;
 using GalvaTro.Wpf.Util;
 using GalvaTro.Wpf.Util.Mvvm;
+using ElfControl.UC;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Renci.SshNet;

@@ -17,6 +17,14 @@ namespace ElfControl.Entitys.TouchElf
         public string loopInterval { get; set; } = "600";
     }
 
+    /// <summary>
+    /// One row of the UI list; each kind carries its own label.
+    /// </summary>
+    public interface ITouchElfUIItem
+    {
+        string label { get; set; }
+    }
+
     public class TouchElfUIInput
     {
         public string id { get; set; }
