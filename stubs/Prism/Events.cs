@@ -34,6 +34,11 @@ namespace Prism.Events
             lock (_subscriptions) _subscriptions.RemoveAll(s => s.Token == token);
         }
 
+        protected void InternalUnsubscribe(Delegate action)
+        {
+            lock (_subscriptions) _subscriptions.RemoveAll(s => s.Action.Equals(action));
+        }
+
         protected void InternalPublish(params object[] args)
         {
             List<(SubscriptionToken Token, Delegate Action, ThreadOption Option)> list;
@@ -64,6 +69,8 @@ namespace Prism.Events
     {
         public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption = ThreadOption.PublisherThread)
             => InternalSubscribe(action, threadOption);
+
+        public void Unsubscribe(Action<TPayload> subscriber) => InternalUnsubscribe(subscriber);
 
         public void Publish(TPayload payload) => InternalPublish(payload);
     }

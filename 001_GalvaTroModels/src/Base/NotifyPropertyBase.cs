@@ -67,7 +67,7 @@ namespace GalvaTro.Models.Base
             return true;
         }
 
-        private bool SetProperty<T>(T value, Action<T> changedCallback, string propertyName)
+        protected bool SetProperty<T>(T value, Action<T> changedCallback, [CallerMemberName] string propertyName = null)
         {
             T old;
             lock (_values)

@@ -2,6 +2,7 @@ using GalvaTro.Wpf.Util;
 using GalvaTro.Wpf.Util.Extensions;
 using ElfControl.Entitys;
 using ElfControl.Extensions;
+using InputType = ElfControl.Entitys.InputType;
 using System;
 using System.Diagnostics;
 using System.Drawing;
@@ -210,7 +211,7 @@ public class ElfImage : Image, IDisposable
                         var sd = this.ScreenDirection;
                         switch (sd)
                         {
-                            case ScreenDirection.Horizontal:
+                            case ScreenDirection.HomeDown:
                                 break;
                             case ScreenDirection.HomeRight:
                                 btSource.RotateFlip(System.Drawing.RotateFlipType.Rotate270FlipNone);
@@ -467,6 +468,6 @@ public class ElfImage : Image, IDisposable
     }
     public void Input(string input)
     {
-        this.Arg.ElfInfo.Control.MouseOption(InputType.input, ScreenDirection, input: input);
+        this.Arg.ElfInfo.Control.MouseOption(InputType.input, ScreenDirection, text: input);
     }
 }

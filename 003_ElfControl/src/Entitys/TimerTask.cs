@@ -94,15 +94,15 @@ namespace ElfControl.Entitys
         }
 
         /// <summary>
-        /// Display text for StartTime, not stored. Plan shows date and time, e.g. 2024-01-02
-        /// 08:30:00; Timer and Interval show only 08:30:00. Any other TimerType throws, so a new
+        /// Display text for StartTime, not stored. Once shows date and time, e.g. 2024-01-02
+        /// 08:30:00; Cycle and Interval show only 08:30:00. Any other TimerType throws, so a new
         /// type needs a case here.
         /// </summary>
         [BsonIgnore] public string StartTimeFormat =>
             TimerType switch
             {
-                TimerType.Plan => StartTime.ToString("yyyy-MM-dd HH:mm:ss"),
-                TimerType.Timer => StartTime.ToString("HH:mm:ss"),
+                TimerType.Once => StartTime.ToString("yyyy-MM-dd HH:mm:ss"),
+                TimerType.Cycle => StartTime.ToString("HH:mm:ss"),
                 TimerType.Interval => StartTime.ToString("HH:mm:ss"),
                 _ => throw new ArgumentOutOfRangeException()
             };

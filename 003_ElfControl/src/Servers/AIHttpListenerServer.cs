@@ -107,11 +107,11 @@ public class AIHttpListenerServer
 
                 var img = (Bitmap)bytes.ToImage();
 
-                var data = await ai.DetectAsync(img) ?? Array.Empty<DetectData>();
+                var data = await ai.DetectAsync(img) ?? Array.Empty<YOLO.DetectData>();
 
                 img.Dispose();
 
-                return new MyHttpResponse<DetectData[]>(data);
+                return new MyHttpResponse<YOLO.DetectData[]>(data);
             }
 
             return new MyHttpResponse(code, msg);
@@ -147,11 +147,11 @@ public class AIHttpListenerServer
                 return new MyHttpResponse(-1, "图片参数错误");
             }
 
-            var data = await ai.DetectAsync(bitmap) ?? Array.Empty<DetectData>();
+            var data = await ai.DetectAsync(bitmap) ?? Array.Empty<YOLO.DetectData>();
 
             bitmap.Dispose();
 
-            return new MyHttpResponse<DetectData[]>(data);
+            return new MyHttpResponse<YOLO.DetectData[]>(data);
         };
 
         _httpInfos["POST"]["/api/ocr"] = async (_) =>
@@ -236,7 +236,7 @@ public class AIHttpListenerServer
 
                 temp.Dispose();
 
-                return new MyHttpResponse<DetectData[]>(data);
+                return new MyHttpResponse<YOLO.DetectData[]>(data);
             }
 
             return new MyHttpResponse(code, msg);

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using GalvaTro.Models.Datas;
 using GalvaTro.Util.Extensions;
 using DispatcherHelper = GalvaTro.Wpf.Util.DispatcherHelper;
 using GalvaTro.Wpf.Util.Extensions;
@@ -315,7 +316,7 @@ namespace ElfControl.Servers
             //检测已经绑定的设备IP排除
             var ips = new List<string>();
 
-            if (RuntimeData.SoftType == SoftType.None || RuntimeData.SoftType == SoftType.TouchElf)
+            if (RuntimeData.SoftType == SoftType.TouchElf)
             {
                 foreach (var ip in allIps)
                 {

@@ -30,7 +30,7 @@ namespace ElfControl.ViewModels
             // The user config is not read in the designer.
             if (!this.IsInDesignMode())
             {
-                HttpPort = GetUserConfig(this).AIHttpPort.ToString();
+                HttpPort = GetUserConfig().AIHttpPort.ToString();
             }
 
             //新增AI
@@ -123,7 +123,7 @@ namespace ElfControl.ViewModels
             };
 
             //如果有记录状态
-            if (GetUserConfig(this).IsAIHttpOpen && RuntimeData.AllowUseAI)
+            if (GetUserConfig().IsAIHttpOpen && RuntimeData.AllowUseAI)
             {
                 // Only the flag is restored here. The IsHttpOpen setter has no callback, so
                 // setting it does not call OpenServer.
@@ -181,7 +181,7 @@ namespace ElfControl.ViewModels
                 ZMessageBox.Show("端口错误");
                 return;
             }
-            GetUserConfig(this).AIHttpPort = port;
+            GetUserConfig().AIHttpPort = port;
             if (isOpen)
             {
                 if (!RuntimeData.AllowUseAI)
@@ -198,7 +198,7 @@ namespace ElfControl.ViewModels
             {
                 AIHttpListenerServer.Stop();
             }
-            GetUserConfig(this).IsAIHttpOpen = isOpen;
+            GetUserConfig().IsAIHttpOpen = isOpen;
         }
 
         private string SelectImageFileWpf()

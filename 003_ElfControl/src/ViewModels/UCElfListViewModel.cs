@@ -1700,7 +1700,7 @@ namespace ElfControl.ViewModels
             {
                 // The default group named "未分组设备" shows only devices with no GroupId. A custom
                 // group shows only its own members, and other default groups show everything.
-                if (CurrentGroupInfo.Type == GroupType.Default && CurrentGroupInfo.Name == "未分组设备")
+                if (CurrentGroupInfo.Type == GroupType.System && CurrentGroupInfo.Name == "未分组设备")
                 {
                     if (elfInfo.GroupId != null)
                     {

@@ -74,7 +74,7 @@ namespace ElfControl.ViewModels
                     // Only devices that are stopped and connected are started. They start one
                     // after another, and the busy text shows 1-based progress, for example "执行
                     // 2/5".
-                    var filterElfs = elfs.Where(x => x.LuaStatus == LuaStatus.Stop && x.IsConnect).ToList();
+                    var filterElfs = elfs.Where(x => x.LuaStatus == LuaStatus.Free && x.IsConnect).ToList();
                     for (int i = 0; i < filterElfs.Count; i++)
                     {
                         busy.SetText($"执行 {i + 1}/{filterElfs.Count} 设备名称：{(filterElfs[i].DevAlias ?? filterElfs[i].DevName)}");

@@ -31,7 +31,7 @@ public partial class UCGroup : UserControl
         var item = ((FrameworkElement)sender!).DataContext;
         // The default "全部设备" group never shows a context menu; marking the event handled
         // suppresses it.
-        if (item is GroupInfo { Type: GroupType.Default, Name: "全部设备" })
+        if (item is GroupInfo { Type: GroupType.System, Name: "全部设备" })
         {
             e.Handled = true;
         }

@@ -25,7 +25,7 @@ namespace ElfControl.Views
             if (filepath is not null)
             {
                 // An existing file at the chosen path is replaced.
-                File.WriteAllBytes(filepath, Resources.zk_ts);
+                File.WriteAllBytes(filepath, Properties.Resources.zk_ts);
             }
         }
 
@@ -34,7 +34,7 @@ namespace ElfControl.Views
             var filepath = ChooseSaveFile("保存至", "zk.lua", ".lua");
             if (filepath is not null)
             {
-                File.WriteAllBytes(filepath, Resources.zk_te);
+                File.WriteAllBytes(filepath, Properties.Resources.zk_te);
             }
         }
 

@@ -34,9 +34,9 @@ public partial class WinMobile : ZWindow
         };
         
         // Group may be null, which leaves the control's default direction. Any direction other
-        // than Normal opens at the landscape size 662x453.
+        // than HomeDown opens at the landscape size 662x453.
         if (info.Group != null) elfImage.ScreenDirection = (ScreenDirection)info.Group.ScreenDirection;
-        if (elfImage.ScreenDirection != ScreenDirection.Normal)
+        if (elfImage.ScreenDirection != ScreenDirection.HomeDown)
         {
             Height = 453;
             Width  = 662;

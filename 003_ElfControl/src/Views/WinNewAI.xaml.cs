@@ -17,7 +17,7 @@ public partial class WinNewAI : ZWindow
 {
     private readonly AIYOLO _ai;
     private readonly bool _isEdit;
-    public WinNewAI(AIYOLO ai)
+    public WinNewAI(AIYOLO ai = null)
     {
         InitializeComponent();
 

@@ -32,7 +32,7 @@ namespace ElfControl.Views
         /// A null script opens in add mode with a new script owned by the current user. Otherwise
         /// edit mode locks the source type and platform. CmbType index 0 is local and 1 is remote.
         /// </summary>
-        public WinNewScript(ElfScript? script)
+        public WinNewScript(ElfScript? script = null)
         {
             InitializeComponent();
             // Attached before the editor text is assigned below, so that assignment goes through

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using ElfControl.Frm;
 using ElfControl.Data;
 using ElfControl.Controls.DragDrop.Utilities;
 using ElfControl.Entitys;

@@ -8,6 +8,21 @@ namespace GalvaTro.Wpf.Util.Mvvm
     public abstract class ViewModelBase : BindableBase
     {
         /// <summary>
+        /// The view's busy indicator binds to these two.
+        /// </summary>
+        public bool IsBusy
+        {
+            get => GetProperty(() => IsBusy);
+            set => SetProperty(() => IsBusy, value);
+        }
+
+        public string BusyContent
+        {
+            get => GetProperty(() => BusyContent);
+            set => SetProperty(() => BusyContent, value);
+        }
+
+        /// <summary>
         /// Called by the view when it unloads (its Unloaded handler); releases what the view model holds.
         /// </summary>
         public virtual void OnViewUnloaded()
