@@ -1,11 +1,13 @@
 using System.IO;
 using System.Text;
+using ElfControl.Data;
 using GalvaTro.Util.Extensions;
+using GalvaTro.Wpf.Util.Extensions;
 
 namespace ElfControl.Extensions
 {
     /// <summary>
-    /// Console output goes to the log, one line per log entry.
+    /// Console output goes to the log and to the debug log screen (WriteLineEvent), one line at a time.
     /// </summary>
     public class ConsoleLogTextWriter : TextWriter
     {
@@ -22,6 +24,7 @@ namespace ElfControl.Extensions
                     var text = _line.ToString().TrimEnd('\r');
                     _line.Clear();
                     this.LogDebug(text);
+                    this.GetEvent<WriteLineEvent>().Publish(text);
                 }
                 else _line.Append(value);
             }
