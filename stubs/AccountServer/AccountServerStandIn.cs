@@ -1,6 +1,6 @@
 // Stand-in for the account (login/licence) server that ElfControl's TCPServer talks to; the real one
-// cannot be had. It speaks the same line-per-JSON protocol on 127.0.0.1, never grants a login or
-// licence, and records the feedback it is sent.
+// cannot be had. It speaks the same line-per-JSON protocol on 127.0.0.1, never grants a login,
+// licence, account or recharge, and records the feedback it is sent.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -67,6 +67,9 @@ namespace AccountServer
                 case "Login":
                     return new { Code = 1, Msg = "账号 " + request["Account"] + " 未授权", Data = (string)null };
                 case "UnBinding":
+                case "Register":
+                case "UpdatePassword":
+                case "Recharge":
                     return new { Code = 1, Msg = "未授权", Data = false };
                 case "FeedbackIssue":
                     Feedback.Enqueue(request["Account"] + ": " + request["Issue"]);

@@ -76,6 +76,21 @@ namespace ElfControl.Servers
             return SendAsync<bool>(new { Cmd = "FeedbackIssue", Issue = issue, Account = account });
         }
 
+        public Task<TcpResponse<bool>> RegisterAsync(string account, string password)
+        {
+            return SendAsync<bool>(new { Cmd = "Register", Account = account, Password = password });
+        }
+
+        public Task<TcpResponse<bool>> UpdatePasswordAsync(string account, string password, string newPassword)
+        {
+            return SendAsync<bool>(new { Cmd = "UpdatePassword", Account = account, Password = password, NewPassword = newPassword });
+        }
+
+        public Task<TcpResponse<bool>> RechargeAsync(string account, string card)
+        {
+            return SendAsync<bool>(new { Cmd = "Recharge", Account = account, Card = card });
+        }
+
         /// <summary>
         /// 发送请求并等待应答；未连接或连接断开时返回 null
         /// </summary>
