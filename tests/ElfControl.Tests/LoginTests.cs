@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Threading.Tasks;
 using AccountServer;
@@ -9,12 +8,6 @@ namespace ElfControl.Tests
 {
     public class LoginTests
     {
-        static LoginTests()
-        {
-            // RuntimeData reads the server address once; point it at the stand-in on this machine.
-            Environment.SetEnvironmentVariable("ELF_SERVER_IP", "127.0.0.1");
-        }
-
         [Fact]
         public async Task LoginReachesTheAccountServerAndIsRefused()
         {

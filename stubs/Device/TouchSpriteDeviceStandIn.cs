@@ -1,0 +1,114 @@
+// Stand-in for a phone running the TouchSprite engine, which cannot be had here. It speaks the HTTP
+// routes that ElfControlSocket uses (deviceid, status, upload, getFileList, getFile, rmFile,
+// setLuaPath, runLua, stopLua) on 127.0.0.1, keeps uploaded files in memory, and "runs" a script by
+// marking it running until stopLua; it executes no Lua.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Device
+{
+    public class TouchSpriteDeviceStandIn : IDisposable
+    {
+        private readonly HttpListener _listener = new HttpListener();
+
+        public TouchSpriteDeviceStandIn(int port, string deviceId)
+        {
+            DeviceId = deviceId;
+            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            _listener.Start();
+            _ = ServeAsync();
+        }
+
+        public string DeviceId { get; }
+
+        /// <summary>Files by "root/path/name".</summary>
+        public ConcurrentDictionary<string, byte[]> Files { get; } = new ConcurrentDictionary<string, byte[]>();
+
+        public string LuaPath { get; private set; }
+
+        public string RunningScript { get; private set; }
+
+        private async Task ServeAsync()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await _listener.GetContextAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                var body = Encoding.UTF8.GetBytes(Answer(context.Request) ?? "");
+                await context.Response.OutputStream.WriteAsync(body, 0, body.Length);
+                context.Response.Close();
+            }
+        }
+
+        private string Answer(HttpListenerRequest request)
+        {
+            var headers = request.Headers;
+            var dir = headers["root"] + "/" + WebUtility.UrlDecode(headers["path"] ?? "/").Trim('/');
+            switch (request.Url.AbsolutePath)
+            {
+                case "/deviceid":
+                    return DeviceId;
+                case "/status":
+                    return RunningScript == null ? "f00" : "f01";
+                case "/upload":
+                    var data = new MemoryStream();
+                    request.InputStream.CopyTo(data);
+                    Files[dir.TrimEnd('/') + "/" + WebUtility.UrlDecode(headers["filename"])] = data.ToArray();
+                    return "ok";
+                case "/getFileList":
+                    var prefix = dir.TrimEnd('/') + "/";
+                    return JsonConvert.SerializeObject(new
+                    {
+                        ret = true, Root = headers["root"], Path = headers["path"], Dirs = new string[0],
+                        Files = Files.Keys.Where(x => x.StartsWith(prefix) && !x.Substring(prefix.Length).Contains('/'))
+                            .Select(x => x.Substring(prefix.Length)).ToList()
+                    });
+                case "/getFile":
+                    return Files.TryGetValue(dir.TrimEnd('/') + "/" + WebUtility.UrlDecode(headers["file"]), out var bytes)
+                        ? Encoding.UTF8.GetString(bytes) : null;
+                case "/rmFile":
+                    return Files.TryRemove(dir.TrimEnd('/') + "/" + WebUtility.UrlDecode(headers["file"]), out _) ? "ok" : "fail";
+                case "/setLuaPath":
+                    LuaPath = (string)JObject.Parse(new StreamReader(request.InputStream).ReadToEnd())["path"];
+                    return "ok";
+                case "/runLua":
+                    RunningScript = LuaPath;
+                    return "ok";
+                case "/stopLua":
+                    RunningScript = null;
+                    return "ok";
+                default:
+                    return null;
+            }
+        }
+
+        public void Dispose()
+        {
+            _listener.Close();
+        }
+
+        public static void Main(string[] args)
+        {
+            var port = args.Length > 0 ? int.Parse(args[0]) : 50005;
+            using (new TouchSpriteDeviceStandIn(port, "standin-device"))
+            {
+                Console.WriteLine("TouchSprite device stand-in on 127.0.0.1:" + port + ", Enter to stop");
+                Console.ReadLine();
+            }
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Device;
+using ElfControl.Entitys;
+using Xunit;
+
+namespace ElfControl.Tests
+{
+    public class DeviceTests
+    {
+        internal static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public async Task TempScriptRunsOnATouchSpriteDeviceAndStops()
+        {
+            var port = FreePort();
+            using var device = new TouchSpriteDeviceStandIn(port, "dev-1");
+            var elfInfo = new ElfInfo { SoftType = SoftType.TouchSprite, Ip = "127.0.0.1", Port = port };
+
+            Assert.Equal("dev-1", await elfInfo.Control.GetDeviceId());
+            Assert.True(await elfInfo.Control.RunLuaContentAsync("toast(\"hi\")"));
+            Assert.Equal("toast(\"hi\")", Encoding.UTF8.GetString(device.Files["lua/temp.lua"]));
+            Assert.Equal("/var/mobile/Media/TouchSprite/lua/temp.lua", device.RunningScript);
+
+            await elfInfo.Control.StopLuaAsync();
+            Assert.Null(device.RunningScript);
+        }
+
+        [Fact]
+        public async Task ClearFileRemovesScriptFilesButKeepsTheDeviceKeys()
+        {
+            var port = FreePort();
+            using var device = new TouchSpriteDeviceStandIn(port, "dev-2");
+            var elfInfo = new ElfInfo { SoftType = SoftType.TouchSprite, Ip = "127.0.0.1", Port = port };
+            Assert.True(await elfInfo.Control.UploadFile(new byte[] { 1 }, "a.lua", "lua"));
+            Assert.True(await elfInfo.Control.UploadFile(new byte[] { 2 }, "public.key", "config"));
+
+            await elfInfo.Control.ClearFile();
+
+            Assert.Equal(new[] { "config/public.key" }, device.Files.Keys.ToArray());
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace ElfControl.Tests
+{
+    internal static class TestSetup
+    {
+        // RuntimeData reads the server address once, whichever test touches it first; every test
+        // points it at the stand-ins on this machine.
+        [ModuleInitializer]
+        internal static void PointServerAtThisMachine()
+        {
+            Environment.SetEnvironmentVariable("ELF_SERVER_IP", "127.0.0.1");
+        }
+    }
+}
