@@ -46,14 +46,24 @@ namespace Prism.Events
             foreach (var s in list)
             {
                 Action call = () => s.Action.DynamicInvoke(args);
-                var dispatcher = Application.Current?.Dispatcher;
-                if (s.Option == ThreadOption.UIThread && dispatcher != null && !dispatcher.CheckAccess())
-                    dispatcher.Invoke(call);
+                if (s.Option == ThreadOption.UIThread)
+                    OnUIThread(call);
                 else if (s.Option == ThreadOption.BackgroundThread)
                     Task.Run(call);
                 else
                     call();
             }
+        }
+
+        // Kept apart so that publishing on other threads never loads WPF.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void OnUIThread(Action call)
+        {
+            var dispatcher = Application.Current?.Dispatcher;
+            if (dispatcher != null && !dispatcher.CheckAccess())
+                dispatcher.Invoke(call);
+            else
+                call();
         }
     }
 
