@@ -68,5 +68,15 @@ namespace ElfControl
             window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             return window.ShowDialog();
         }
+
+        /// <summary>
+        /// 账号服务器的应答：无应答或失败时提示，并返回 true
+        /// </summary>
+        public static bool ShowIfFailed<T>(this Servers.TcpResponse<T> res)
+        {
+            if (res == null) ZdfFlatUI.ZMessageBox.Show("网络出现未知错误，请联系管理员");
+            else if (res.Code != 0) ZdfFlatUI.ZMessageBox.Show(res.Msg);
+            return res == null || res.Code != 0;
+        }
     }
 }

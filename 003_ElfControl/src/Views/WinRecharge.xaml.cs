@@ -22,16 +22,7 @@ public partial class WinRecharge : ZWindow
         }
 
         var res = await TCPServer.Instance.RechargeAsync(RuntimeData.CurrentUser.Account, TxtCard.Text.Trim());
-        if (res == null)
-        {
-            ZMessageBox.Show("网络出现未知错误，请联系管理员");
-            return;
-        }
-        if (res.Code != 0)
-        {
-            ZMessageBox.Show(res.Msg);
-            return;
-        }
+        if (res.ShowIfFailed()) return;
 
         ZMessageBox.Show("充值成功");
         DialogResult = true;

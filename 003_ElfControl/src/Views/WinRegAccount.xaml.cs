@@ -30,16 +30,7 @@ public partial class WinRegAccount : ZWindow
         }
 
         var res = await TCPServer.Instance.RegisterAsync(account, TxtPassword.Password);
-        if (res == null)
-        {
-            ZMessageBox.Show("网络出现未知错误，请联系管理员");
-            return;
-        }
-        if (res.Code != 0)
-        {
-            ZMessageBox.Show(res.Msg);
-            return;
-        }
+        if (res.ShowIfFailed()) return;
 
         ZMessageBox.Show("注册成功");
         this.GetEvent<RegOkEvent>().Publish(account);

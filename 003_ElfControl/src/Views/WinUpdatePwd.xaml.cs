@@ -23,16 +23,7 @@ public partial class WinUpdatePwd : ZWindow
 
         var res = await TCPServer.Instance.UpdatePasswordAsync(RuntimeData.CurrentUser.Account, TxtPassword.Password,
             TxtNewPassword.Password);
-        if (res == null)
-        {
-            ZMessageBox.Show("网络出现未知错误，请联系管理员");
-            return;
-        }
-        if (res.Code != 0)
-        {
-            ZMessageBox.Show(res.Msg);
-            return;
-        }
+        if (res.ShowIfFailed()) return;
 
         RuntimeData.CurrentUser.Password = TxtNewPassword.Password;
         ZMessageBox.Show("修改成功");
