@@ -8,6 +8,7 @@ using Xunit;
 
 namespace ElfControl.Tests
 {
+    [Collection("db")]
     public class HttpControlTests
     {
         [Fact]

@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using Device;
+using ElfControl.Entitys;
+using ElfControl.Providers;
+using ElfControl.Servers;
+using Xunit;
+
+namespace ElfControl.Tests
+{
+    [Collection("db")]
+    public class TimerTaskTests
+    {
+        public TimerTaskTests() => TestDb.Init();
+
+        [Fact]
+        public async Task OnceTaskStopsTheGroupsRunningDevicesAtItsTimeAndCloses()
+        {
+            var port = DeviceTests.FreePort();
+            using var device = new TouchSpriteDeviceStandIn(port, "dev-timer");
+            var elfInfo = new ElfInfo { SoftType = SoftType.TouchSprite, Ip = "127.0.0.1", Port = port, GroupId = "g-timer" };
+            await elfInfo.Control.RunLuaContentAsync("toast(1)");
+            elfInfo.LuaStatus = LuaStatus.Run;
+            elfInfo.IsConnect = true;
+            RuntimeData.ElfInfos = new ObservableCollection<ElfInfo> { elfInfo };
+            var task = new TimerTask
+            {
+                IsOpen = true, TimerType = TimerType.Once, TaskType = TaskType.Stop, StartTime = DateTime.Now.AddSeconds(2),
+                GroupIds = new List<string> { "g-timer" }
+            };
+            TimerTaskProvider.Instance.Add(task);
+
+            ElfTimerTaskServer.Init();
+            Assert.NotNull(device.RunningScript);
+            for (var i = 0; i < 40 && device.RunningScript != null; i++) await Task.Delay(200);
+
+            Assert.Null(device.RunningScript);
+            Assert.False(TimerTaskProvider.Instance.FindAll(x => x.Id == task.Id).Single().IsOpen);
+        }
+    }
+}
