@@ -3,58 +3,24 @@
 // setLuaPath, runLua, stopLua) on 127.0.0.1, keeps uploaded files in memory, and "runs" a script by
 // marking it running until stopLua; it executes no Lua.
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Device
 {
-    public class TouchSpriteDeviceStandIn : IDisposable
+    public class TouchSpriteDeviceStandIn : DeviceStandIn
     {
-        private readonly HttpListener _listener = new HttpListener();
-
-        public TouchSpriteDeviceStandIn(int port, string deviceId)
+        public TouchSpriteDeviceStandIn(int port, string deviceId) : base(port, deviceId)
         {
-            DeviceId = deviceId;
-            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            _listener.Start();
-            _ = ServeAsync();
         }
-
-        public string DeviceId { get; }
-
-        /// <summary>Files by "root/path/name".</summary>
-        public ConcurrentDictionary<string, byte[]> Files { get; } = new ConcurrentDictionary<string, byte[]>();
 
         public string LuaPath { get; private set; }
 
-        public string RunningScript { get; private set; }
-
-        private async Task ServeAsync()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await _listener.GetContextAsync();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                var body = Encoding.UTF8.GetBytes(Answer(context.Request) ?? "");
-                await context.Response.OutputStream.WriteAsync(body, 0, body.Length);
-                context.Response.Close();
-            }
-        }
-
-        private string Answer(HttpListenerRequest request)
+        protected override string Answer(HttpListenerRequest request)
         {
             var headers = request.Headers;
             var dir = headers["root"] + "/" + WebUtility.UrlDecode(headers["path"] ?? "/").Trim('/');
@@ -94,11 +60,6 @@ namespace Device
                 default:
                     return null;
             }
-        }
-
-        public void Dispose()
-        {
-            _listener.Close();
         }
 
         public static void Main(string[] args)

@@ -37,6 +37,21 @@ namespace ElfControl.Tests
         }
 
         [Fact]
+        public async Task TempScriptRunsOnATouchElfDeviceAndStops()
+        {
+            var port = FreePort();
+            using var device = new TouchElfDeviceStandIn(port, "elf-1");
+            var elfInfo = new ElfInfo { SoftType = SoftType.TouchElf, Ip = "127.0.0.1", Port = port };
+
+            Assert.True(await elfInfo.Control.RunLuaContentAsync("print(1)"));
+            Assert.Contains("print(1)", Encoding.UTF8.GetString(device.Files["/scripts/temp.lua"]));
+            Assert.Equal("temp.lua", device.RunningScript);
+
+            await elfInfo.Control.StopLuaAsync();
+            Assert.Null(device.RunningScript);
+        }
+
+        [Fact]
         public async Task ClearFileRemovesScriptFilesButKeepsTheDeviceKeys()
         {
             var port = FreePort();
