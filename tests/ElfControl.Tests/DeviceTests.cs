@@ -52,6 +52,14 @@ namespace ElfControl.Tests
         }
 
         [Fact]
+        public async Task RunOnADeviceThatIsGoneReportsFailure()
+        {
+            var elfInfo = new ElfInfo { SoftType = SoftType.TouchSprite, Ip = "127.0.0.1", Port = FreePort() };
+
+            Assert.False(await elfInfo.Control.RunLuaContentAsync("toast(1)"));
+        }
+
+        [Fact]
         public async Task ClearFileRemovesScriptFilesButKeepsTheDeviceKeys()
         {
             var port = FreePort();
