@@ -67,6 +67,10 @@ namespace FtpTest.FtpServer
                     {
                         await ExecuteAsync(command, argument);
                     }
+                    catch (SocketException e)
+                    {
+                        await ReplyAsync(425, e.Message);
+                    }
                     catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                     {
                         await ReplyAsync(550, e.Message);
