@@ -23,7 +23,7 @@ namespace Device
         protected override string Answer(HttpListenerRequest request)
         {
             var headers = request.Headers;
-            var dir = headers["root"] + "/" + WebUtility.UrlDecode(headers["path"] ?? "/").Trim('/');
+            var folder = (headers["root"] + "/" + WebUtility.UrlDecode(headers["path"] ?? "/").Trim('/')).TrimEnd('/') + "/";
             switch (request.Url.AbsolutePath)
             {
                 case "/deviceid":
@@ -33,21 +33,20 @@ namespace Device
                 case "/upload":
                     var data = new MemoryStream();
                     request.InputStream.CopyTo(data);
-                    Files[dir.TrimEnd('/') + "/" + WebUtility.UrlDecode(headers["filename"])] = data.ToArray();
+                    Files[folder + WebUtility.UrlDecode(headers["filename"])] = data.ToArray();
                     return "ok";
                 case "/getFileList":
-                    var prefix = dir.TrimEnd('/') + "/";
                     return JsonConvert.SerializeObject(new
                     {
                         ret = true, Root = headers["root"], Path = headers["path"], Dirs = new string[0],
-                        Files = Files.Keys.Where(x => x.StartsWith(prefix) && !x.Substring(prefix.Length).Contains('/'))
-                            .Select(x => x.Substring(prefix.Length)).ToList()
+                        Files = Files.Keys.Where(x => x.StartsWith(folder) && !x.Substring(folder.Length).Contains('/'))
+                            .Select(x => x.Substring(folder.Length)).ToList()
                     });
                 case "/getFile":
-                    return Files.TryGetValue(dir.TrimEnd('/') + "/" + WebUtility.UrlDecode(headers["file"]), out var bytes)
+                    return Files.TryGetValue(folder + WebUtility.UrlDecode(headers["file"]), out var bytes)
                         ? Encoding.UTF8.GetString(bytes) : null;
                 case "/rmFile":
-                    return Files.TryRemove(dir.TrimEnd('/') + "/" + WebUtility.UrlDecode(headers["file"]), out _) ? "ok" : "fail";
+                    return Files.TryRemove(folder + WebUtility.UrlDecode(headers["file"]), out _) ? "ok" : "fail";
                 case "/setLuaPath":
                     LuaPath = (string)JObject.Parse(new StreamReader(request.InputStream).ReadToEnd())["path"];
                     return "ok";

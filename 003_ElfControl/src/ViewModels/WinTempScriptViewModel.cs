@@ -20,11 +20,11 @@ namespace ElfControl.ViewModels
         public WinTempScriptViewModel()
         {
             if (this.IsInDesignMode()) return;
-            TempScripts = new ObservableCollection<TempScript>(SingleInstance<TempScriptProvider>.Instance.FindAll().OrderBy(x => x.DateTime));
+            LoadTempScripts();
             NewCommand = new RelayCommand(() =>
             {
                 if (new WinScriptName().ShowOwnerDialog(Window) != true) return;
-                TempScripts = new ObservableCollection<TempScript>(SingleInstance<TempScriptProvider>.Instance.FindAll().OrderBy(x => x.DateTime));
+                LoadTempScripts();
                 SelectedTempScript = TempScripts.LastOrDefault();
             });
             SaveCommand = new RelayCommand(() =>
@@ -40,6 +40,11 @@ namespace ElfControl.ViewModels
             }, () => SelectedTempScript != null);
             RunCommand = new RelayCommand(() => this.GetEvent<RunTempScriptEvent>().Publish(Content),
                 () => !string.IsNullOrWhiteSpace(Content));
+        }
+
+        private void LoadTempScripts()
+        {
+            TempScripts = new ObservableCollection<TempScript>(SingleInstance<TempScriptProvider>.Instance.FindAll().OrderBy(x => x.DateTime));
         }
 
         public Window Window { get; set; }
