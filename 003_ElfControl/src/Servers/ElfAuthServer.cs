@@ -25,7 +25,9 @@ public static class ElfAuthServer
             time = DateTimeUtil.DateTimeToTimeStamp(DateTime.Now)
         };
 
-        var data = await PostJsonTaskAsync<AuthDto>(new Uri("http://openapi.touchsprite.com/api/openapi"), obj, null);
+        // ELF_AUTH_URL points the request at another host, e.g. 127.0.0.1 for a stand-in.
+        var url = Environment.GetEnvironmentVariable("ELF_AUTH_URL") ?? "http://openapi.touchsprite.com/api/openapi";
+        var data = await PostJsonTaskAsync<AuthDto>(new Uri(url), obj, null);
 
         if (data != null && data.status == 200 && !string.IsNullOrWhiteSpace(data.auth))
         {
