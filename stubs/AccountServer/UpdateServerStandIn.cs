@@ -1,7 +1,9 @@
-// Stand-in for the update service on the program's server (port 9005), which SoftUpdateServer asks
-// for the newest program version; the real one cannot be had. It answers GET /config/getVersion/{type}
-// with the version published to it for that type, or with no data. It serves no update files, so
-// nothing is ever installed from it.
+// Stand-in for the update services on the program's server, which cannot be had: the program
+// version check (port 9005, SoftUpdateServer) and the script source (port 6868,
+// ElfSourceUpdateServer). GET /config/getVersion/{type} answers the version published for that type,
+// or no data. GET /api/SearchScript?key={moduleId} answers a published script's info, or nothing,
+// and /res/{moduleId}.zip serves that script's files. It serves no program update files, so nothing
+// is ever installed from it.
 using System;
 using System.Collections.Concurrent;
 using System.Net;
@@ -17,11 +19,18 @@ namespace AccountServer
 
         private readonly HttpListener _listener = new HttpListener();
 
+        private readonly string _scriptUrl;
+
         private readonly ConcurrentDictionary<string, object> _versions = new ConcurrentDictionary<string, object>();
 
-        public UpdateServerStandIn(int port)
+        private readonly ConcurrentDictionary<string, (object Info, byte[] Zip)> _scripts =
+            new ConcurrentDictionary<string, (object Info, byte[] Zip)>();
+
+        public UpdateServerStandIn(int port = 9005, int scriptPort = 6868)
         {
+            _scriptUrl = $"http://127.0.0.1:{scriptPort}/";
             _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            _listener.Prefixes.Add(_scriptUrl);
             _listener.Start();
             _ = ServeAsync();
         }
@@ -29,6 +38,34 @@ namespace AccountServer
         public void Publish(int type, string version, string url)
         {
             _versions[type.ToString()] = new { Version = version, Url = url };
+        }
+
+        public void PublishScript(string moduleId, string version, byte[] zip)
+        {
+            var info = new { moduleId, name = moduleId, version, resUrl = _scriptUrl + "res/" + moduleId + ".zip" };
+            _scripts[moduleId] = (info, zip);
+        }
+
+        private byte[] Answer(HttpListenerRequest request)
+        {
+            var path = request.Url.AbsolutePath;
+            if (path.StartsWith(VersionPath))
+            {
+                _versions.TryGetValue(path.Substring(VersionPath.Length), out var version);
+                return Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { Data = version }));
+            }
+            if (path == "/api/SearchScript")
+            {
+                return _scripts.TryGetValue(request.QueryString["key"] ?? "", out var script)
+                    ? Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(script.Info))
+                    : Array.Empty<byte>();
+            }
+            if (path.StartsWith("/res/") && path.EndsWith(".zip") &&
+                _scripts.TryGetValue(path.Substring(5, path.Length - 9), out var res))
+            {
+                return res.Zip;
+            }
+            return null;
         }
 
         private async Task ServeAsync()
@@ -45,16 +82,14 @@ namespace AccountServer
                     return;
                 }
 
-                var path = context.Request.Url.AbsolutePath;
-                if (path.StartsWith(VersionPath))
+                var body = Answer(context.Request);
+                if (body == null)
                 {
-                    _versions.TryGetValue(path.Substring(VersionPath.Length), out var version);
-                    var body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { Data = version }));
-                    await context.Response.OutputStream.WriteAsync(body, 0, body.Length);
+                    context.Response.StatusCode = 404;
                 }
                 else
                 {
-                    context.Response.StatusCode = 404;
+                    await context.Response.OutputStream.WriteAsync(body, 0, body.Length);
                 }
                 context.Response.Close();
             }

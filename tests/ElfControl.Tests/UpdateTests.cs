@@ -1,6 +1,10 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using AccountServer;
+using ElfControl.Entitys;
 using ElfControl.Servers;
 using GalvaTro.Models.Datas;
 using Xunit;
@@ -17,7 +21,7 @@ namespace ElfControl.Tests
         [Fact]
         public async Task TheUpdateCheckReadsTheServersVersionAndNoneWhenTheServerIsGone()
         {
-            using (var server = new UpdateServerStandIn(9005))
+            using (var server = new UpdateServerStandIn())
             {
                 server.Publish(1, "V1.2.0.0", "http://127.0.0.1:9005/soft/");
                 var version = await GetVersion();
@@ -26,6 +30,32 @@ namespace ElfControl.Tests
             }
 
             Assert.Null(await GetVersion());
+        }
+
+        [Fact]
+        public async Task AScriptFromTheSourceIsFoundDownloadedAndUnpacked()
+        {
+            var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            using (var writer = new StreamWriter(archive.CreateEntry("main.lua").Open()))
+            {
+                writer.Write("toast('hi')");
+            }
+
+            using var server = new UpdateServerStandIn();
+            server.PublishScript("m1", "1.1", zip.ToArray());
+
+            Assert.Null(await ElfSourceUpdateServer.GetUpdateInfo("unknown"));
+            var info = await ElfSourceUpdateServer.GetUpdateInfo("m1");
+            Assert.Equal("1.1", info.Version);
+
+            var files = await ElfSourceUpdateServer.DownloadRes(info);
+            Assert.True(ElfSourceUpdateServer.HasRunFile(files));
+            Assert.Equal("toast('hi')", File.ReadAllText(files.Single()));
+
+            // a module id that leaves the res folder is not downloaded
+            Assert.Null(await ElfSourceUpdateServer.DownloadRes(new ElfUpdateInfo { ModuleId = "../m1", ResUrl = info.ResUrl }));
+            Directory.Delete("res", true);
         }
     }
 }
