@@ -11,6 +11,7 @@ using Xunit;
 
 namespace ElfControl.Tests
 {
+    [Collection("web server")]
     public class UpdateTests
     {
         // UpdateIf and Update end in ZMessageBox (WPF) and Init's timer first checks after 600 passes,
@@ -21,7 +22,7 @@ namespace ElfControl.Tests
         [Fact]
         public async Task TheUpdateCheckReadsTheServersVersionAndNoneWhenTheServerIsGone()
         {
-            using (var server = new UpdateServerStandIn())
+            using (var server = new WebServerStandIn())
             {
                 server.Publish(1, "V1.2.0.0", "http://127.0.0.1:9005/soft/");
                 var version = await GetVersion();
@@ -42,7 +43,7 @@ namespace ElfControl.Tests
                 writer.Write("toast('hi')");
             }
 
-            using var server = new UpdateServerStandIn();
+            using var server = new WebServerStandIn();
             server.PublishScript("m1", "1.1", zip.ToArray());
 
             Assert.Null(await ElfSourceUpdateServer.GetUpdateInfo("unknown"));

@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using AccountServer;
+using ElfControl.Servers;
+using Xunit;
+
+namespace ElfControl.Tests
+{
+    [Collection("web server")]
+    public class FeedbackTests
+    {
+        [Fact]
+        public async Task AnImageIsUploadedAndTheFeedbackNamesIt()
+        {
+            var image = Path.Combine(Path.GetTempPath(), "feedback.png");
+            File.WriteAllBytes(image, new byte[] { 0x89, 0x50, 0x4E, 0x47, 13, 10 });
+            using var server = new WebServerStandIn();
+
+            var upload = await ApiServer.UploadFile(image);
+            Assert.Equal(File.ReadAllBytes(image), server.Uploads[upload.path]);
+
+            var res = await ApiServer.Feedback("crash on start", "qq[elf]", new List<string> { upload.path });
+            Assert.True(res.Data);
+            Assert.Equal("qq[elf]: crash on start (/upload/feedback.png)", server.Feedback.Single());
+        }
+    }
+}
