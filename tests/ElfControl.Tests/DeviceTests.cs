@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -46,6 +48,26 @@ namespace ElfControl.Tests
             Assert.True(await elfInfo.Control.RunLuaContentAsync("print(1)"));
             Assert.Contains("print(1)", Encoding.UTF8.GetString(device.Files["/scripts/temp.lua"]));
             Assert.Equal("temp.lua", device.RunningScript);
+
+            await elfInfo.Control.StopLuaAsync();
+            Assert.Null(device.RunningScript);
+        }
+
+        [Fact]
+        public async Task AnEasyClickScriptFolderStartsItsIecFileOnTheHubAndStops()
+        {
+            var port = FreePort();
+            using var device = new EasyClickDeviceStandIn(port, "ec-1");
+            var elfInfo = new ElfInfo { SoftType = SoftType.EasyClick, DeviceId = "ec-1", Ip = "127.0.0.1", Port = port };
+            var dir = Directory.CreateTempSubdirectory().FullName;
+
+            Assert.Equal("ec-1", await elfInfo.Control.GetDeviceId());
+            await elfInfo.Control.RunAsync(dir, new Dictionary<string, object>(), null);
+            Assert.Null(device.RunningScript);
+
+            File.WriteAllText(Path.Combine(dir, "job.iec"), "");
+            await elfInfo.Control.RunAsync(dir, new Dictionary<string, object>(), null);
+            Assert.Equal(Path.Combine(dir, "job.iec"), device.RunningScript);
 
             await elfInfo.Control.StopLuaAsync();
             Assert.Null(device.RunningScript);
