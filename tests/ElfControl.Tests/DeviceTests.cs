@@ -54,6 +54,42 @@ namespace ElfControl.Tests
         }
 
         [Fact]
+        public async Task AScriptFolderIsUploadedWithItsConfigAndRunsItsMainFile()
+        {
+            var port = FreePort();
+            using var device = new TouchSpriteDeviceStandIn(port, "dev-3");
+            var elfInfo = new ElfInfo { SoftType = SoftType.TouchSprite, Ip = "127.0.0.1", Port = port };
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "main.lua"), "toast(1)");
+            File.WriteAllText(Path.Combine(dir, "notes.md"), "not uploaded");
+
+            await elfInfo.Control.RunAsync(dir, new Dictionary<string, object> { ["times"] = 3 }, null);
+
+            Assert.Equal("toast(1)", Encoding.UTF8.GetString(device.Files["lua/main.lua"]));
+            Assert.Contains("\"times\":3", Encoding.UTF8.GetString(device.Files.Single(x => x.Key.EndsWith(".config")).Value));
+            Assert.DoesNotContain(device.Files.Keys, x => x.EndsWith("notes.md"));
+            Assert.Equal("/var/mobile/Media/TouchSprite/lua/main.lua", device.RunningScript);
+        }
+
+        [Fact]
+        public async Task TheFileManagerUploadsListsReadsAndRemovesAFile()
+        {
+            var port = FreePort();
+            using var device = new TouchSpriteDeviceStandIn(port, "dev-4");
+            var elfInfo = new ElfInfo { SoftType = SoftType.TouchSprite, Ip = "127.0.0.1", Port = port };
+            var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "app.deb");
+            File.WriteAllText(file, "package");
+
+            Assert.True(await elfInfo.Control.UploadFile(file, "res", "/pkg", 10000));
+            Assert.Equal(new[] { "app.deb" }, (await elfInfo.Control.GetFileList("res", "/pkg")).Files.ToArray());
+            Assert.Equal("package", Encoding.UTF8.GetString(await elfInfo.Control.GetFileBytes("res", "/pkg", "app.deb")));
+
+            Assert.True(await elfInfo.Control.RemoveFile("res", "/pkg", "app.deb"));
+            Assert.False(await elfInfo.Control.RemoveFile("res", "/pkg", "app.deb"));
+            Assert.Empty((await elfInfo.Control.GetFileList("res", "/pkg")).Files);
+        }
+
+        [Fact]
         public async Task AnEasyClickScriptFolderStartsItsIecFileOnTheHubAndStops()
         {
             var port = FreePort();
