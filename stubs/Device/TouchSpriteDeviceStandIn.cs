@@ -38,7 +38,9 @@ namespace Device
                 case "/getFileList":
                     return JsonConvert.SerializeObject(new
                     {
-                        ret = true, Root = headers["root"], Path = headers["path"], Dirs = new string[0],
+                        ret = true, Root = headers["root"], Path = headers["path"],
+                        Dirs = Files.Keys.Where(x => x.StartsWith(folder) && x.Substring(folder.Length).Contains('/'))
+                            .Select(x => x.Substring(folder.Length).Split('/')[0]).Distinct().ToList(),
                         Files = Files.Keys.Where(x => x.StartsWith(folder) && !x.Substring(folder.Length).Contains('/'))
                             .Select(x => x.Substring(folder.Length)).ToList()
                     });

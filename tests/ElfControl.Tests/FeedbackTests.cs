@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using AccountServer;
 using ElfControl.Servers;
+using ElfControl.ViewModels;
 using Xunit;
 
 namespace ElfControl.Tests
@@ -24,6 +25,18 @@ namespace ElfControl.Tests
             var res = await ApiServer.Feedback("crash on start", "qq[elf]", new List<string> { upload.path });
             Assert.True(res.Data);
             Assert.Equal("qq[elf]: crash on start (/upload/feedback.png)", server.Feedback.Single());
+        }
+
+        [Fact]
+        public void OnlyImagesAmongTheFirstThreeDroppedFilesAreAttached()
+        {
+            var vm = new UCFeedbackIssueViewModel();
+
+            vm.FileUploadCommand.Execute(new[] { "/tmp/a.png", "/tmp/b.txt", "/tmp/c.jpg", "/tmp/d.png" });
+            Assert.Equal(new[] { "a.png", "c.jpg" }, vm.UploadFileList.Select(x => x.Name));
+
+            vm.DelCommand.Execute(vm.UploadFileList[0]);
+            Assert.Equal("c.jpg", vm.UploadFileList.Single().Name);
         }
     }
 }

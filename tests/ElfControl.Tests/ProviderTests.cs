@@ -1,6 +1,8 @@
 using System.Linq;
 using ElfControl.Entitys;
 using ElfControl.Providers;
+using ElfControl.ViewModels;
+using GalvaTro.Models.Datas;
 using Xunit;
 
 namespace ElfControl.Tests
@@ -22,6 +24,19 @@ namespace ElfControl.Tests
 
             GroupProvider.Instance.Del(stored);
             Assert.Empty(GroupProvider.Instance.FindAll(x => x.Account == "elf"));
+        }
+
+        [Fact]
+        public void ARecordedActionIsListedAndDeletedFromTheStore()
+        {
+            SingleInstance<ScriptActionProvider>.Instance.Add(new ScriptActions { Name = "swipe up" });
+            var vm = new WinActionManageViewModel();
+            var action = vm.ScriptActions.Single(x => x.Name == "swipe up");
+
+            vm.DelCommand.Execute(action);
+
+            Assert.DoesNotContain(vm.ScriptActions, x => x.Name == "swipe up");
+            Assert.DoesNotContain(SingleInstance<ScriptActionProvider>.Instance.FindAll(), x => x.Name == "swipe up");
         }
     }
 }

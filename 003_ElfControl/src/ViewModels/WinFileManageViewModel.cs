@@ -66,7 +66,7 @@ namespace ElfControl.ViewModels
                     if (index >= 0)
                     {
                         if (RuntimeData.SoftType == SoftType.TouchSprite)
-                            NavigatePath = index == 0 ? "/" : NavigatePath.Substring(0, index - 1);
+                            NavigatePath = index == 0 ? "/" : NavigatePath.Substring(0, index);
                         else
                         {
                             NavigatePath = index == 0 ? "/" : NavigatePath.Substring(0, index);
