@@ -1,5 +1,7 @@
 using System.Linq;
+using ElfControl.Data;
 using ElfControl.Entitys;
+using GalvaTro.Wpf.Util.Extensions;
 using ElfControl.Providers;
 using ElfControl.ViewModels;
 using GalvaTro.Models.Datas;
@@ -37,6 +39,23 @@ namespace ElfControl.Tests
 
             Assert.DoesNotContain(vm.ScriptActions, x => x.Name == "swipe up");
             Assert.DoesNotContain(SingleInstance<ScriptActionProvider>.Instance.FindAll(), x => x.Name == "swipe up");
+        }
+
+        [Fact]
+        public void ATempScriptIsEditedSavedAndSentToTheDevices()
+        {
+            SingleInstance<TempScriptProvider>.Instance.Add(new TempScript { Name = "daily", Content = "toast(1)" });
+            string sent = null;
+            this.GetEvent<RunTempScriptEvent>().Subscribe(x => sent = x);
+            var vm = new WinTempScriptViewModel();
+
+            vm.SelectedTempScript = vm.TempScripts.Single(x => x.Name == "daily");
+            vm.Content = "toast(2)";
+            vm.SaveCommand.Execute();
+            vm.RunCommand.Execute();
+
+            Assert.Equal("toast(2)", SingleInstance<TempScriptProvider>.Instance.FindAll().Single(x => x.Name == "daily").Content);
+            Assert.Equal("toast(2)", sent);
         }
     }
 }
