@@ -10,16 +10,14 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Text;
-using System.Threading.Tasks;
+using Device;
 using Newtonsoft.Json;
 
 namespace AccountServer
 {
-    public class WebServerStandIn : IDisposable
+    public class WebServerStandIn : HttpStandIn
     {
         private const string VersionPath = "/config/getVersion/";
-
-        private readonly HttpListener _listener = new HttpListener();
 
         private readonly string _scriptUrl;
 
@@ -34,13 +32,9 @@ namespace AccountServer
         /// <summary>"contact: issue (image paths)" for each feedback.</summary>
         public ConcurrentQueue<string> Feedback { get; } = new ConcurrentQueue<string>();
 
-        public WebServerStandIn(int port = 9005, int scriptPort = 6868)
+        public WebServerStandIn(int port = 9005, int scriptPort = 6868) : base(port, scriptPort)
         {
             _scriptUrl = $"http://127.0.0.1:{scriptPort}/";
-            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            _listener.Prefixes.Add(_scriptUrl);
-            _listener.Start();
-            _ = ServeAsync();
         }
 
         public void Publish(int type, string version, string url)
@@ -54,7 +48,7 @@ namespace AccountServer
             _scripts[moduleId] = (info, zip);
         }
 
-        private byte[] Answer(HttpListenerRequest request)
+        protected override byte[] Respond(HttpListenerRequest request)
         {
             var path = request.Url.AbsolutePath;
             if (path.StartsWith(VersionPath))
@@ -102,38 +96,6 @@ namespace AccountServer
             var end = text.IndexOf(boundary, start, StringComparison.Ordinal);
             var name = text.Split("filename=\"")[1].Split('"')[0];
             return (Path.GetFileName(name), bytes[start..end]);
-        }
-
-        private async Task ServeAsync()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await _listener.GetContextAsync();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                var body = Answer(context.Request);
-                if (body == null)
-                {
-                    context.Response.StatusCode = 404;
-                }
-                else
-                {
-                    await context.Response.OutputStream.WriteAsync(body, 0, body.Length);
-                }
-                context.Response.Close();
-            }
-        }
-
-        public void Dispose()
-        {
-            _listener.Close();
         }
     }
 }
