@@ -88,9 +88,9 @@ namespace AccountServer
         {
             var port = args.Length > 0 ? int.Parse(args[0]) : 9006;
             using (new AccountServerStandIn(port))
-            using (new WebServerStandIn(9005))
+            using (new WebServerStandIn())
             {
-                Console.WriteLine("Account server stand-in on 127.0.0.1:" + port + ", update stand-in on 9005, Enter to stop");
+                Console.WriteLine("Account server stand-in on 127.0.0.1:" + port + ", update and API stand-in on 9005 and 6868, Enter to stop");
                 Console.ReadLine();
             }
         }
