@@ -65,12 +65,7 @@ namespace ElfControl.ViewModels
                     var index = NavigatePath.LastIndexOf("/", StringComparison.Ordinal);
                     if (index >= 0)
                     {
-                        if (RuntimeData.SoftType == SoftType.TouchSprite)
-                            NavigatePath = index == 0 ? "/" : NavigatePath.Substring(0, index);
-                        else
-                        {
-                            NavigatePath = index == 0 ? "/" : NavigatePath.Substring(0, index);
-                        }
+                        NavigatePath = index == 0 ? "/" : NavigatePath.Substring(0, index);
                     }
 
                     await LoadDir(SelectedRootMenu.Name, NavigatePath);
