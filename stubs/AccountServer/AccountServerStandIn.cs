@@ -90,7 +90,7 @@ namespace AccountServer
             using (new AccountServerStandIn(port))
             using (new WebServerStandIn())
             {
-                Console.WriteLine("Account server stand-in on 127.0.0.1:" + port + ", update and API stand-in on 9005 and 6868, Enter to stop");
+                Console.WriteLine("Account server stand-in on 127.0.0.1:" + port + ", update and API stand-in on 9005 and 6868, tutorial page on 8888, Enter to stop");
                 Console.ReadLine();
             }
         }

@@ -3,7 +3,8 @@
 // GET /config/getVersion/{type} answers the version published for that type, or no data.
 // GET /api/SearchScript?key={moduleId} answers a published script's info, or nothing, and
 // /res/{moduleId}.zip serves that script's files. POST /Base_Manage/Upload/UploadFileByForm keeps the
-// uploaded file under /upload/{name}; POST /Api/Feedback records the feedback and accepts it. It
+// uploaded file under /upload/{name}; POST /Api/Feedback records the feedback and accepts it. On port
+// 8888, /elf is the tutorial page (UCDocs), a plain page saying the tutorials cannot be had here. It
 // serves no program update files, so nothing is ever installed from it.
 using System;
 using System.Collections.Concurrent;
@@ -32,7 +33,7 @@ namespace AccountServer
         /// <summary>"contact: issue (image paths)" for each feedback.</summary>
         public ConcurrentQueue<string> Feedback { get; } = new ConcurrentQueue<string>();
 
-        public WebServerStandIn(int port = 9005, int scriptPort = 6868) : base(port, scriptPort)
+        public WebServerStandIn(int port = 9005, int scriptPort = 6868, int docsPort = 8888) : base(port, scriptPort, docsPort)
         {
             _scriptUrl = $"http://127.0.0.1:{scriptPort}/";
         }
@@ -73,6 +74,10 @@ namespace AccountServer
                 var form = System.Web.HttpUtility.ParseQueryString(new StreamReader(request.InputStream).ReadToEnd());
                 Feedback.Enqueue(form["Contact"] + ": " + form["Issue"] + " (" + form["ImagePaths"] + ")");
                 return Json(new { ErrorCode = 0, Success = true, Data = true });
+            }
+            if (path == "/elf")
+            {
+                return Encoding.UTF8.GetBytes("<html><body><p>The tutorials are not served on this machine.</p></body></html>");
             }
             if (path.StartsWith("/res/") && path.EndsWith(".zip") &&
                 _scripts.TryGetValue(path.Substring(5, path.Length - 9), out var res))

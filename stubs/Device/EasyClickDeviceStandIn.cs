@@ -1,7 +1,9 @@
 // Stand-in for the EasyClick hub on the PC with one phone attached; the hub and the phone cannot be
 // had here. It answers the hub routes that EasyClickControlSocket posts to on 127.0.0.1
-// (/openapi/getDeviceInfo, refreshMsg, startScript, stopScript) for its one device, marking the
-// started script as running; it runs no script.
+// (/openapi/getDeviceInfo, refreshMsg, startScript, stopScript, home, reboot, inputText,
+// longClickPoint, swipeToPoint, startAutoEnv and the two screen captures) for its one device, marking
+// the started script as running until it is stopped or the phone reboots, recording keys and touches,
+// and answering captures with a blank image; it runs no script.
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -12,11 +14,11 @@ namespace Device
 {
     public class EasyClickDeviceStandIn : DeviceStandIn
     {
-        public EasyClickDeviceStandIn(int port, string deviceId) : base(port, deviceId)
+        public EasyClickDeviceStandIn(int port, string deviceId) : base(deviceId, port)
         {
         }
 
-        protected override string Answer(HttpListenerRequest request)
+        protected override object Answer(HttpListenerRequest request)
         {
             var body = JObject.Parse(new StreamReader(request.InputStream).ReadToEnd());
             var ids = body["deviceIds"]?.Values<string>().ToArray() ?? new[] { (string)body["deviceId"] };
@@ -39,8 +41,18 @@ namespace Device
                     RunningScript = (string)body["iecPath"];
                     break;
                 case "/openapi/stopScript":
+                case "/openapi/reboot":
                     RunningScript = null;
                     break;
+                case "/openapi/home":
+                case "/openapi/inputText":
+                case "/openapi/longClickPoint":
+                case "/openapi/swipeToPoint":
+                case "/openapi/startAutoEnv":
+                    break;
+                case "/openapi/captureFullScreenByteEx":
+                case "/openapi/captureFullScreenPng":
+                    return Snapshot();
                 default:
                     return null;
             }

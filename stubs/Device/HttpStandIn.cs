@@ -1,7 +1,11 @@
 // Part of the stand-ins for hosts that cannot be had here (devices, the auth and update services):
-// one HTTP loop on 127.0.0.1; each host's routes are in its own class.
+// one HTTP loop on 127.0.0.1, which also takes websockets; each host's routes are in its own class.
 using System;
+using System.IO;
 using System.Net;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Device
@@ -23,6 +27,11 @@ namespace Device
         /// <summary>The body answered to the request, or null for 404.</summary>
         protected abstract byte[] Respond(HttpListenerRequest request);
 
+        /// <summary>Takes each text message sent on a websocket opened to the stand-in.</summary>
+        protected virtual void Receive(string message)
+        {
+        }
+
         private async Task ServeAsync()
         {
             while (_listener.IsListening)
@@ -37,6 +46,12 @@ namespace Device
                     return;
                 }
 
+                if (context.Request.IsWebSocketRequest)
+                {
+                    _ = ReceiveAsync((await context.AcceptWebSocketAsync(null)).WebSocket);
+                    continue;
+                }
+
                 var body = Respond(context.Request);
                 if (body == null)
                 {
@@ -47,6 +62,27 @@ namespace Device
                     await context.Response.OutputStream.WriteAsync(body, 0, body.Length);
                 }
                 context.Response.Close();
+            }
+        }
+
+        private async Task ReceiveAsync(WebSocket socket)
+        {
+            var buffer = new byte[4096];
+            var message = new MemoryStream();
+            try
+            {
+                while (true)
+                {
+                    var result = await socket.ReceiveAsync(buffer, CancellationToken.None);
+                    if (result.MessageType == WebSocketMessageType.Close) return;
+                    message.Write(buffer, 0, result.Count);
+                    if (!result.EndOfMessage) continue;
+                    Receive(Encoding.UTF8.GetString(message.ToArray()));
+                    message.SetLength(0);
+                }
+            }
+            catch (Exception)
+            {
             }
         }
 

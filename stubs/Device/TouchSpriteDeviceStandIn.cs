@@ -1,7 +1,9 @@
 // Stand-in for a phone running the TouchSprite engine, which cannot be had here. It speaks the HTTP
-// routes that ElfControlSocket uses (deviceid, status, upload, getFileList, getFile, rmFile,
-// setLuaPath, runLua, stopLua) on 127.0.0.1, keeps uploaded files in memory, and "runs" a script by
-// marking it running until stopLua; it executes no Lua.
+// routes that ElfControlSocket uses (deviceid, devicename, status, upload, getFileList, getFile,
+// rmFile, setLuaPath, runLua, stopLua, event, reboot, snapshot, snapshot1) on 127.0.0.1, and takes the
+// touches sent on the input websocket when asked to hold its port. It keeps uploaded files in memory,
+// "runs" a script by marking it running until stopLua or a reboot, records keys and touches, and
+// answers snapshots with a blank image; it executes no Lua.
 using System;
 using System.IO;
 using System.Linq;
@@ -14,19 +16,24 @@ namespace Device
 {
     public class TouchSpriteDeviceStandIn : DeviceStandIn
     {
-        public TouchSpriteDeviceStandIn(int port, string deviceId) : base(port, deviceId)
+        /// <summary>ElfControlSocket's fixed port for the touch websocket; one stand-in at a time can hold it.</summary>
+        public const int InputPort = 51008;
+
+        public TouchSpriteDeviceStandIn(int port, string deviceId, bool input = false)
+            : base(deviceId, input ? new[] { port, InputPort } : new[] { port })
         {
         }
 
         public string LuaPath { get; private set; }
 
-        protected override string Answer(HttpListenerRequest request)
+        protected override object Answer(HttpListenerRequest request)
         {
             var headers = request.Headers;
             var folder = (headers["root"] + "/" + WebUtility.UrlDecode(headers["path"] ?? "/").Trim('/')).TrimEnd('/') + "/";
             switch (request.Url.AbsolutePath)
             {
                 case "/deviceid":
+                case "/devicename":
                     return DeviceId;
                 case "/status":
                     return RunningScript == null ? "f00" : "f01";
@@ -56,8 +63,14 @@ namespace Device
                     RunningScript = LuaPath;
                     return "ok";
                 case "/stopLua":
+                case "/reboot":
                     RunningScript = null;
                     return "ok";
+                case "/event":
+                    return "ok";
+                case "/snapshot":
+                case "/snapshot1":
+                    return Snapshot();
                 default:
                     return null;
             }
@@ -66,9 +79,9 @@ namespace Device
         public static void Main(string[] args)
         {
             var port = args.Length > 0 ? int.Parse(args[0]) : 50005;
-            using (new TouchSpriteDeviceStandIn(port, "standin-device"))
+            using (new TouchSpriteDeviceStandIn(port, "standin-device", true))
             {
-                Console.WriteLine("TouchSprite device stand-in on 127.0.0.1:" + port + ", Enter to stop");
+                Console.WriteLine("TouchSprite device stand-in on 127.0.0.1:" + port + " and " + InputPort + ", Enter to stop");
                 Console.ReadLine();
             }
         }

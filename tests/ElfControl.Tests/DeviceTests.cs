@@ -72,6 +72,33 @@ namespace ElfControl.Tests
         }
 
         [Fact]
+        public async Task HomeAndRebootReachEachEngine()
+        {
+            var spritePort = FreePort();
+            using var sprite = new TouchSpriteDeviceStandIn(spritePort, "dev-6");
+            var elfPort = FreePort();
+            using var elf = new TouchElfDeviceStandIn(elfPort, "elf-3");
+            var hubPort = FreePort();
+            using var hub = new EasyClickDeviceStandIn(hubPort, "ec-2");
+            var controls = new[]
+            {
+                new ElfInfo { SoftType = SoftType.TouchSprite, Ip = "127.0.0.1", Port = spritePort }.Control,
+                new ElfInfo { SoftType = SoftType.TouchElf, Ip = "127.0.0.1", Port = elfPort }.Control,
+                new ElfInfo { SoftType = SoftType.EasyClick, DeviceId = "ec-2", Ip = "127.0.0.1", Port = hubPort }.Control
+            };
+
+            foreach (var control in controls)
+            {
+                await control.Home();
+                await control.Reboot();
+            }
+
+            Assert.Equal(new[] { "GET /event?type=20&state=0&text=", "GET /reboot?type=1" }, sprite.Asked);
+            Assert.Equal(new[] { "POST /api/key/down", "POST /api/key/up", "POST /api/system/reboot" }, elf.Asked);
+            Assert.Equal(new[] { "POST /openapi/home", "POST /openapi/reboot" }, hub.Asked);
+        }
+
+        [Fact]
         public async Task TheFileManagerUploadsListsReadsAndRemovesAFile()
         {
             var port = FreePort();
