@@ -72,6 +72,29 @@ namespace ElfControl.Tests
         }
 
         [Fact]
+        public async Task ATouchElfScriptFolderRunTwiceUploadsItsFilesOnceAndKeepsItsMarkersInRes()
+        {
+            var port = FreePort();
+            using var device = new TouchElfDeviceStandIn(port, "elf-2");
+            var elfInfo = new ElfInfo { SoftType = SoftType.TouchElf, Ip = "127.0.0.1", Port = port };
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "main.lua"), "function main() end");
+
+            await elfInfo.Control.RunAsync(dir, new Dictionary<string, object> { ["times"] = 3 }, null);
+            await elfInfo.Control.RunAsync(dir, new Dictionary<string, object> { ["times"] = 3 }, null);
+
+            Assert.Equal("main.lua", device.RunningScript);
+            Assert.Single(device.Asked, x => x.StartsWith("PUT /api/file?path=/scripts/main.lua"));
+            Assert.Single(device.Asked, x => x.StartsWith("PUT /api/file?path=/res/zk.config"));
+            var root = await elfInfo.Control.GetFileList("/", "/");
+            Assert.Equal(new[] { "res", "scripts" }, root.Dirs.OrderBy(x => x));
+            Assert.Empty(root.Files);
+            var res = (await elfInfo.Control.GetFileList("/", "/res")).Files;
+            Assert.Contains(res, x => x.StartsWith("mainlua"));
+            Assert.Contains(res, x => x.StartsWith("zkconfig"));
+        }
+
+        [Fact]
         public async Task HomeAndRebootReachEachEngine()
         {
             var spritePort = FreePort();

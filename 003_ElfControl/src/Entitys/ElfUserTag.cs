@@ -3,7 +3,7 @@
  */
 namespace ElfControl.Entitys
 {
-    public partial class ElfUserTag
+    public class ElfUserTag
     {
         public int MaxDeviceCount { get; set; } = 20;
     }

@@ -183,7 +183,7 @@ end");
                                     break;
                                 case "CheckBoxGroup":
                                     if(label != null) {
-                                        uI.ui.Add(new TouchElfUILabel(page.text));
+                                        uI.ui.Add(new TouchElfUILabel(label));
                                         label = null;
                                     }
                                     var us = page.list.Split(',');

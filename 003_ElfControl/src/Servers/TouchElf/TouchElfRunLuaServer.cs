@@ -199,7 +199,7 @@ namespace ElfControl.Servers.TouchElf
                     }
                     // The marker is written only after the file itself has uploaded, so a failed
                     // upload leaves no matching marker and the file is sent again on the next run.
-                    if (!await _control.UploadVirtualFile(luaFile.Sign, cancellationToken: cancellationToken))
+                    if (!await _control.UploadVirtualFile(luaFile.Sign, "", "/res", cancellationToken: cancellationToken))
                     {
                         Console.WriteLine("上传配置失败");
                         return false;
@@ -227,7 +227,7 @@ namespace ElfControl.Servers.TouchElf
                         Console.WriteLine("上传文件失败");
                         return false;
                     }
-                    if (!await _control.UploadVirtualFile(sign, cancellationToken:cancellationToken))
+                    if (!await _control.UploadVirtualFile(sign, "", "/res", cancellationToken:cancellationToken))
                     {
                         Console.WriteLine("上传配置失败");
                         return false;
