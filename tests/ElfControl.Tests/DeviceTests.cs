@@ -72,6 +72,56 @@ namespace ElfControl.Tests
         }
 
         [Fact]
+        public async Task ATouchElfScriptFolderRunTwiceUploadsItsFilesOnceAndKeepsItsMarkersInRes()
+        {
+            var port = FreePort();
+            using var device = new TouchElfDeviceStandIn(port, "elf-2");
+            var elfInfo = new ElfInfo { SoftType = SoftType.TouchElf, Ip = "127.0.0.1", Port = port };
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "main.lua"), "function main() end");
+
+            await elfInfo.Control.RunAsync(dir, new Dictionary<string, object> { ["times"] = 3 }, null);
+            await elfInfo.Control.RunAsync(dir, new Dictionary<string, object> { ["times"] = 3 }, null);
+
+            Assert.Equal("main.lua", device.RunningScript);
+            Assert.Single(device.Asked, x => x.StartsWith("PUT /api/file?path=/scripts/main.lua"));
+            Assert.Single(device.Asked, x => x.StartsWith("PUT /api/file?path=/res/zk.config"));
+            var root = await elfInfo.Control.GetFileList("/", "/");
+            Assert.Equal(new[] { "res", "scripts" }, root.Dirs.OrderBy(x => x));
+            Assert.Empty(root.Files);
+            var res = (await elfInfo.Control.GetFileList("/", "/res")).Files;
+            Assert.Contains(res, x => x.StartsWith("mainlua"));
+            Assert.Contains(res, x => x.StartsWith("zkconfig"));
+        }
+
+        [Fact]
+        public async Task HomeAndRebootReachEachEngine()
+        {
+            var spritePort = FreePort();
+            using var sprite = new TouchSpriteDeviceStandIn(spritePort, "dev-6");
+            var elfPort = FreePort();
+            using var elf = new TouchElfDeviceStandIn(elfPort, "elf-3");
+            var hubPort = FreePort();
+            using var hub = new EasyClickDeviceStandIn(hubPort, "ec-2");
+            var controls = new[]
+            {
+                new ElfInfo { SoftType = SoftType.TouchSprite, Ip = "127.0.0.1", Port = spritePort }.Control,
+                new ElfInfo { SoftType = SoftType.TouchElf, Ip = "127.0.0.1", Port = elfPort }.Control,
+                new ElfInfo { SoftType = SoftType.EasyClick, DeviceId = "ec-2", Ip = "127.0.0.1", Port = hubPort }.Control
+            };
+
+            foreach (var control in controls)
+            {
+                await control.Home();
+                await control.Reboot();
+            }
+
+            Assert.Equal(new[] { "GET /event?type=20&state=0&text=", "GET /reboot?type=1" }, sprite.Asked);
+            Assert.Equal(new[] { "POST /api/key/down", "POST /api/key/up", "POST /api/system/reboot" }, elf.Asked);
+            Assert.Equal(new[] { "POST /openapi/home", "POST /openapi/reboot" }, hub.Asked);
+        }
+
+        [Fact]
         public async Task TheFileManagerUploadsListsReadsAndRemovesAFile()
         {
             var port = FreePort();
