@@ -1,3 +1,4 @@
+// Stand-in for ZdfFlatUI's BusyIndicator (ZdfFlatUI is not served): an overlay with a progress bar.
 using System;
 using System.Globalization;
 using System.Windows;

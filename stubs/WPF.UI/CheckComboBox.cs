@@ -1,3 +1,4 @@
+// Stand-in for ZdfFlatUI's CheckComboBox (ZdfFlatUI is not served): a drop-down list with check boxes.
 using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Windows;

@@ -1,3 +1,4 @@
+// Stand-in for ZdfFlatUI's EnumPromptType (ZdfFlatUI is not served): the kind of a prompt.
 namespace ZdfFlatUI
 {
     /// <summary>

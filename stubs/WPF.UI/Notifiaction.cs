@@ -1,3 +1,4 @@
+// Stand-in for ZdfFlatUI's Notifiaction (ZdfFlatUI is not served): notification cards on the screen.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -34,8 +35,6 @@ namespace ZdfFlatUI
             set => Set(ref _notifiactionType, value);
         }
 
-        public DateTime CreateTime { get; } = DateTime.Now;
-
         public event PropertyChangedEventHandler PropertyChanged;
 
         private void Set<T>(ref T field, T value, [CallerMemberName] string name = null)
@@ -54,24 +53,14 @@ namespace ZdfFlatUI
     /// </summary>
     public class Notifiaction
     {
-        public TimeSpan DisplayTime { get; set; } = TimeSpan.FromSeconds(8);
+        public TimeSpan DisplayTime { get; } = TimeSpan.FromSeconds(8);
 
-        public int MaxCount { get; set; } = 5;
+        public int MaxCount { get; } = 5;
 
         private Window _window;
         private StackPanel _panel;
         private readonly List<(NotifiactionModel Model, FrameworkElement Card, DispatcherTimer Timer)> _cards =
             new List<(NotifiactionModel, FrameworkElement, DispatcherTimer)>();
-
-        public IReadOnlyList<NotifiactionModel> Notifiactions
-        {
-            get
-            {
-                var list = new List<NotifiactionModel>();
-                foreach (var c in _cards) list.Add(c.Model);
-                return list;
-            }
-        }
 
         public void AddNotifiaction(NotifiactionModel model)
         {

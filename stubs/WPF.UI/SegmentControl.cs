@@ -1,3 +1,4 @@
+// Stand-in for ZdfFlatUI's SegmentControl (ZdfFlatUI is not served): a row of exclusive segments.
 using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;

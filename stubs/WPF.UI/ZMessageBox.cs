@@ -1,3 +1,4 @@
+// Stand-in for ZdfFlatUI's ZMessageBox (ZdfFlatUI is not served): the system message box.
 using System;
 using System.Windows;
 

@@ -1,3 +1,4 @@
+// Stand-in for ZdfFlatUI's ZTextBox and IconTextBox (ZdfFlatUI is not served): text boxes.
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
@@ -6,25 +7,9 @@ using System.Windows.Media;
 
 namespace ZdfFlatUI
 {
-    /// <summary>Text box with a watermark (grey hint shown while the text is empty).</summary>
+    /// <summary>Text box (default text box look).</summary>
     public class ZTextBox : TextBox
     {
-        public static readonly DependencyProperty WatermarkProperty = DependencyProperty.Register(
-            nameof(Watermark), typeof(string), typeof(ZTextBox), new PropertyMetadata(string.Empty, OnWatermarkChanged));
-
-        public string Watermark
-        {
-            get => (string)GetValue(WatermarkProperty);
-            set => SetValue(WatermarkProperty, value);
-        }
-
-        public ZTextBox()
-        {
-            WatermarkAdorner.Attach(this, () => Watermark);
-        }
-
-        private static void OnWatermarkChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-            => WatermarkAdorner.Refresh((TextBox)d);
     }
 
     /// <summary>
@@ -39,9 +24,6 @@ namespace ZdfFlatUI
         public static readonly DependencyProperty IsShowIconProperty = DependencyProperty.Register(
             nameof(IsShowIcon), typeof(bool), typeof(IconTextBox), new PropertyMetadata(true));
 
-        public static readonly DependencyProperty IconProperty = DependencyProperty.Register(
-            nameof(Icon), typeof(object), typeof(IconTextBox), new PropertyMetadata(null));
-
         public string Watermark
         {
             get => (string)GetValue(WatermarkProperty);
@@ -52,12 +34,6 @@ namespace ZdfFlatUI
         {
             get => (bool)GetValue(IsShowIconProperty);
             set => SetValue(IsShowIconProperty, value);
-        }
-
-        public object Icon
-        {
-            get => GetValue(IconProperty);
-            set => SetValue(IconProperty, value);
         }
 
         public IconTextBox()

@@ -1,3 +1,4 @@
+// Stand-in for ZdfFlatUI's ZWindow (ZdfFlatUI is not served): a window with switchable caption buttons.
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;
