@@ -1,6 +1,7 @@
 // Stand-in for ICSharpCode.AvalonEdit's TextDocument (AvalonEdit is not served on this machine).
 // Holds the whole text as one string; no lines, anchors or undo stack. Only the members the
-// program calls (ctor, Text) plus TextChanged/TextLength, which the stand-in TextEditor uses.
+// program calls (ctor, Text) plus TextChanged, which the stand-in TextEditor uses, and
+// PropertyChanged for Text.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -33,15 +34,10 @@ namespace ICSharpCode.AvalonEdit.Document
             {
                 if (value == null) throw new ArgumentNullException(nameof(value));
                 if (value == _text) return;
-                var lengthChanged = value.Length != _text.Length;
                 _text = value;
                 TextChanged?.Invoke(this, EventArgs.Empty);
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Text)));
-                if (lengthChanged)
-                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(TextLength)));
             }
         }
-
-        public int TextLength => _text.Length;
     }
 }

@@ -27,10 +27,6 @@ namespace ICSharpCode.AvalonEdit
             nameof(IsReadOnly), typeof(bool), typeof(TextEditor),
             new FrameworkPropertyMetadata(false, (d, e) => ((TextEditor)d).UpdateBoxOptions()));
 
-        public static readonly DependencyProperty WordWrapProperty = DependencyProperty.Register(
-            nameof(WordWrap), typeof(bool), typeof(TextEditor),
-            new FrameworkPropertyMetadata(false, (d, e) => ((TextEditor)d).UpdateBoxOptions()));
-
         public static readonly DependencyProperty ShowLineNumbersProperty = DependencyProperty.Register(
             nameof(ShowLineNumbers), typeof(bool), typeof(TextEditor), new FrameworkPropertyMetadata(false));
 
@@ -46,6 +42,7 @@ namespace ICSharpCode.AvalonEdit
             box.SetValue(TextBox.AcceptsReturnProperty, true);
             box.SetValue(TextBox.AcceptsTabProperty, true);
             box.SetValue(ScrollViewer.VerticalScrollBarVisibilityProperty, ScrollBarVisibility.Auto);
+            box.SetValue(ScrollViewer.HorizontalScrollBarVisibilityProperty, ScrollBarVisibility.Auto);
             foreach (var dp in new[] { BackgroundProperty, ForegroundProperty, BorderBrushProperty, BorderThicknessProperty, PaddingProperty })
                 box.SetValue(dp, new TemplateBindingExtension(dp));
             TemplateProperty.OverrideMetadata(typeof(TextEditor),
@@ -79,12 +76,6 @@ namespace ICSharpCode.AvalonEdit
         {
             get => (bool)GetValue(IsReadOnlyProperty);
             set => SetValue(IsReadOnlyProperty, value);
-        }
-
-        public bool WordWrap
-        {
-            get => (bool)GetValue(WordWrapProperty);
-            set => SetValue(WordWrapProperty, value);
         }
 
         public bool ShowLineNumbers
@@ -156,8 +147,6 @@ namespace ICSharpCode.AvalonEdit
         {
             if (_box == null) return;
             _box.IsReadOnly = IsReadOnly || Document == null;
-            _box.TextWrapping = WordWrap ? TextWrapping.Wrap : TextWrapping.NoWrap;
-            _box.HorizontalScrollBarVisibility = WordWrap ? ScrollBarVisibility.Disabled : ScrollBarVisibility.Auto;
         }
     }
 }
