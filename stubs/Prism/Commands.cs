@@ -1,4 +1,4 @@
-// Stand-in for Prism.Commands: an ICommand that runs a delegate and re-queries CanExecute.
+// Stand-in for Prism.Commands: an ICommand that runs a delegate.
 using System;
 using System.Windows.Input;
 
@@ -15,13 +15,11 @@ namespace Prism.Commands
             _canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged { add { } remove { } }
 
         public bool CanExecute() => _canExecute?.Invoke() ?? true;
 
         public void Execute() => _execute();
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 
         bool ICommand.CanExecute(object parameter) => CanExecute();
 

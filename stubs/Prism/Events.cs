@@ -20,18 +20,12 @@ namespace Prism.Events
 
     public abstract class EventBase
     {
-        private readonly List<(SubscriptionToken Token, Delegate Action, ThreadOption Option)> _subscriptions = new();
+        private readonly List<(Delegate Action, ThreadOption Option)> _subscriptions = new();
 
         protected SubscriptionToken InternalSubscribe(Delegate action, ThreadOption option)
         {
-            var token = new SubscriptionToken();
-            lock (_subscriptions) _subscriptions.Add((token, action, option));
-            return token;
-        }
-
-        public void Unsubscribe(SubscriptionToken token)
-        {
-            lock (_subscriptions) _subscriptions.RemoveAll(s => s.Token == token);
+            lock (_subscriptions) _subscriptions.Add((action, option));
+            return new SubscriptionToken();
         }
 
         protected void InternalUnsubscribe(Delegate action)
@@ -41,7 +35,7 @@ namespace Prism.Events
 
         protected void InternalPublish(params object[] args)
         {
-            List<(SubscriptionToken Token, Delegate Action, ThreadOption Option)> list;
+            List<(Delegate Action, ThreadOption Option)> list;
             lock (_subscriptions) list = new(_subscriptions);
             foreach (var s in list)
             {

@@ -1,6 +1,5 @@
 // Stand-in for Prism.Ioc: container registration and resolution over Unity (from NuGet).
 using System;
-using System.Collections.Generic;
 using Unity;
 
 namespace Prism.Ioc
@@ -29,9 +28,6 @@ namespace Prism.Ioc
 
         public IUnityContainer Instance { get; } = new UnityContainer();
 
-        /// <summary>Views registered for navigation, by name.</summary>
-        public Dictionary<string, Type> NavigationViews { get; } = new Dictionary<string, Type>();
-
         public UnityContainerExtension()
         {
             Current = this;
@@ -53,9 +49,9 @@ namespace Prism.Ioc
             return this;
         }
 
+        /// <summary>Nothing to record: views reach their regions through RegisterViewWithRegion.</summary>
         public IContainerRegistry RegisterForNavigation<TView>(string name = null)
         {
-            NavigationViews[name ?? typeof(TView).Name] = typeof(TView);
             return this;
         }
     }

@@ -11,7 +11,6 @@ namespace Prism.Regions
     public interface IRegionManager
     {
         IRegionManager RegisterViewWithRegion(string regionName, Type viewType);
-        void RequestNavigate(string regionName, string source);
     }
 
     public class RegionManager : IRegionManager
@@ -49,13 +48,6 @@ namespace Prism.Regions
             if (Regions.TryGetValue(regionName, out var host)) Show(host, viewType);
             else Pending[regionName] = viewType;
             return this;
-        }
-
-        public void RequestNavigate(string regionName, string source)
-        {
-            var container = UnityContainerExtension.Current;
-            if (container != null && container.NavigationViews.TryGetValue(source, out var viewType))
-                RegisterViewWithRegion(regionName, viewType);
         }
     }
 }

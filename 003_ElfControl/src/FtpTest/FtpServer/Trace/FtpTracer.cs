@@ -6,8 +6,8 @@ using System.Net;
 namespace FtpTest.FtpServer.Trace
 {
     /// <summary>
-    /// Follows the control connections of a server: who is connected now, and events when a user
-    /// connects or disconnects.
+    /// Follows the control connections of a server: who is connected now, and an event when a user
+    /// connects.
     /// </summary>
     public class FtpTracer
     {
@@ -19,8 +19,6 @@ namespace FtpTest.FtpServer.Trace
         }
 
         public event Action<IPEndPoint> UserConnected;
-
-        public event Action<IPEndPoint> UserDisconnected;
 
         // 当前连接的用户（控制连接的远端地址）
         public ReadOnlyCollection<IPEndPoint> ConnectedUsersView { get; }
@@ -40,7 +38,6 @@ namespace FtpTest.FtpServer.Trace
             {
                 connectedUsers.Remove(remoteAddress);
             }
-            UserDisconnected?.Invoke(remoteAddress);
         }
     }
 }

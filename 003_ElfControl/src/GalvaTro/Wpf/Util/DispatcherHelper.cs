@@ -55,9 +55,8 @@ namespace GalvaTro.Wpf.Util
         }
 
         /// <summary>
-        /// The dispatcher of the running application, or null when there is none, it has shut
-        /// down, or the WPF assemblies cannot be loaded at all (test hosts without the Windows
-        /// Desktop runtime).
+        /// The dispatcher of the running application, or null when there is none or it has shut
+        /// down. Without the Windows Desktop runtime the callers fail loading WindowsBase first.
         /// </summary>
         private static Dispatcher GetDispatcher()
         {

@@ -53,11 +53,6 @@ namespace GalvaTro.Wpf.Util.Mvvm
         {
             Execute();
         }
-
-        public void RaiseCanExecuteChanged()
-        {
-            CommandManager.InvalidateRequerySuggested();
-        }
     }
 
     /// <summary>
@@ -109,11 +104,6 @@ namespace GalvaTro.Wpf.Util.Mvvm
         void ICommand.Execute(object parameter)
         {
             Execute(Cast(parameter));
-        }
-
-        public void RaiseCanExecuteChanged()
-        {
-            CommandManager.InvalidateRequerySuggested();
         }
 
         private static T Cast(object parameter)
