@@ -263,11 +263,11 @@ namespace ElfControl.Entitys
             set
             {
                 SetProperty(() => LuaStatus, value);
-                // Error and Timeout only block new runs and leave IsConnect untouched. Any other
+                // Error, Timeout and Disconnect only block new runs and leave IsConnect untouched. Any other
                 // status shows the device answered, so IsConnect is set true. Run uses up a
                 // LockOnce lock by resetting it to None and blocks further runs, Free allows runs
                 // again, and other statuses keep IsCanRun as it was.
-                if (value == LuaStatus.Error || value == LuaStatus.Timeout)
+                if (value == LuaStatus.Error || value == LuaStatus.Timeout || value == LuaStatus.Disconnect)
                 {
                     IsCanRun = false;
                 }

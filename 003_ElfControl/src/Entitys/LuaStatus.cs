@@ -19,6 +19,8 @@ namespace ElfControl.Entitys
         [Description("超时")]
         Timeout,
         [Description("权限不足")]
-        Denied
+        Denied,
+        [Description("断开连接")]
+        Disconnect
     }
 }

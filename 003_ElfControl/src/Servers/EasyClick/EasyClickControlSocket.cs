@@ -1368,7 +1368,7 @@ namespace ElfControl.Servers.EasyClick
                 {
                     DispatcherHelper.Invoke(() =>
                     {
-                        elfInfo.LuaStatus = Status = LuaStatus.Timeout;
+                        elfInfo.LuaStatus = Status = LuaStatus.Disconnect;
                     });
                     return Status;
                 }
@@ -1412,7 +1412,7 @@ namespace ElfControl.Servers.EasyClick
                 {
                     DispatcherHelper.Invoke(() =>
                     {
-                        elfInfo.LuaStatus = Status = LuaStatus.Timeout;
+                        elfInfo.LuaStatus = Status = LuaStatus.Disconnect;
                     });
                 }
                 return Status;
@@ -1422,7 +1422,7 @@ namespace ElfControl.Servers.EasyClick
                 // Any other error disconnects at once.
                 DispatcherHelper.Invoke(() =>
                 {
-                    elfInfo.LuaStatus = Status = LuaStatus.Timeout;
+                    elfInfo.LuaStatus = Status = LuaStatus.Disconnect;
                 });
                 return Status;
             }
