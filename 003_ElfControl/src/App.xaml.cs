@@ -183,7 +183,7 @@ namespace ElfControl
             {
                 // Relaunching with the "runas" verb asks for elevation; if the user declines, the
                 // exception is swallowed and this copy still exits in finally.
-                ProcessStartInfo processInfo = new ProcessStartInfo(Assembly.GetExecutingAssembly().Location);
+                ProcessStartInfo processInfo = new ProcessStartInfo(Environment.ProcessPath);
                 processInfo.UseShellExecute = true;
                 processInfo.Verb = "runas";
                 try

@@ -89,7 +89,7 @@ namespace ElfControl.ViewModels
                             // overwritten.
                             var tempFile = Path.Combine(dir, Path.GetRandomFileName() + ".jpg");
                             source.Save(tempFile, ImageFormat.Jpeg);
-                            Process.Start(tempFile);
+                            Process.Start(new ProcessStartInfo(tempFile) { UseShellExecute = true });
                         }
                         else
                         {

@@ -34,7 +34,7 @@ namespace ElfControl.ViewModels
                 // Enabled only for local scripts. A missing folder is ignored without a message.
                 if (Directory.Exists(script.Folder))
                 {
-                    Process.Start(script.Folder);
+                    Process.Start(new ProcessStartInfo(script.Folder) { UseShellExecute = true });
                 }
             },(script) => script?.Type == ElfScriptType.Local);
 

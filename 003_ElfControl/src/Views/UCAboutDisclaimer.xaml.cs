@@ -16,37 +16,36 @@ namespace ElfControl.Views
         }
 
         /// <summary>
-        /// On .NET Framework, Process.Start with a bare address uses the shell, so every handler
-        /// here opens its page in the default browser.
+        /// Every handler here opens its page in the default browser through the shell.
         /// </summary>
         private void TouchElfMZ_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start("http://ask.touchelf.net/docs/index");
+            Process.Start(new ProcessStartInfo("http://ask.touchelf.net/docs/index") { UseShellExecute = true });
         }
 
         private void TouchSpriteGF_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start("https://www.touchsprite.com");
+            Process.Start(new ProcessStartInfo("https://www.touchsprite.com") { UseShellExecute = true });
         }
 
         private void TouchElfGF_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start("http://www.touchelf.com");
+            Process.Start(new ProcessStartInfo("http://www.touchelf.com") { UseShellExecute = true });
         }
 
         private void TouchSpriteMZ_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start("https://www.touchsprite.com/proclaim");
+            Process.Start(new ProcessStartInfo("https://www.touchsprite.com/proclaim") { UseShellExecute = true });
         }
 
         private void EasyClickGF_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start("https://ieasyclick.com");
+            Process.Start(new ProcessStartInfo("https://ieasyclick.com") { UseShellExecute = true });
         }
 
         private void EasyClickMZ_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start("https://ieasyclick.com/iosdocs/zh-cn/declare");
+            Process.Start(new ProcessStartInfo("https://ieasyclick.com/iosdocs/zh-cn/declare") { UseShellExecute = true });
         }
     }
 }

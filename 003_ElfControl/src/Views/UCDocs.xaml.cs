@@ -66,7 +66,7 @@ namespace ElfControl.Views
             if (Uri.TryCreate(webBrowserUrl.Url, UriKind.Absolute, out var uri)
                 && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
             {
-                Process.Start(uri.AbsoluteUri);
+                Process.Start(new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
             }
 
             // Cancel is always set, so the embedded browser never opens a window of its own.

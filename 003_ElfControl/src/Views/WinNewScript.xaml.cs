@@ -85,7 +85,7 @@ namespace ElfControl.Views
 
         private void Hyperlink_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start("https://account.touchsprite.com/show-ui");
+            Process.Start(new ProcessStartInfo("https://account.touchsprite.com/show-ui") { UseShellExecute = true });
         }
 
         private void BtnDebug_OnClick(object sender, RoutedEventArgs e)

@@ -36,8 +36,8 @@ public partial class WinTempScript
     {
         // The help page that opens depends on the running product type.
         if (RuntimeData.SoftType == SoftType.TouchSprite)
-            Process.Start("https://helpdoc.touchsprite.com/");
+            Process.Start(new ProcessStartInfo("https://helpdoc.touchsprite.com/") { UseShellExecute = true });
         else
-            Process.Start("http://ask.touchelf.net/docs/touchelfUse");
+            Process.Start(new ProcessStartInfo("http://ask.touchelf.net/docs/touchelfUse") { UseShellExecute = true });
     }
 }

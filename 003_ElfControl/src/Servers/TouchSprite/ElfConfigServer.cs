@@ -760,7 +760,7 @@ namespace ElfControl.Servers.TouchSprite
                                 {
                                     // The link is opened with the system's default handler for
                                     // that URI, and the event is marked handled.
-                                    System.Diagnostics.Process.Start(match.Value);
+                                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(match.Value) { UseShellExecute = true });
                                     e.Handled = true;
                                 };
 
