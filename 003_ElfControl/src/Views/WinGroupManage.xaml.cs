@@ -15,8 +15,8 @@ public partial class WinGroupManage : ZWindow
     {
         InitializeComponent();
         // Only custom groups are listed, and only those with no script or a script of the current
-        // SoftType. Where is lazy, so it is re-evaluated on each enumeration.
-        ListGrid.ItemsSource = RuntimeData.GroupInfos.Where(x => x.Type == GroupType.Custom && (!(x.Script is { SoftType: var softType } && softType != RuntimeData.SoftType) || x.Script == null));
+        // SoftType. The list holds the same group objects, so a tick edits the group itself.
+        ListGrid.ItemsSource = RuntimeData.GroupInfos.Where(x => x.Type == GroupType.Custom && (!(x.Script is { SoftType: var softType } && softType != RuntimeData.SoftType) || x.Script == null)).ToList();
     }
 
     private void DgElf_LoadingRow(object sender, DataGridRowEventArgs e)

@@ -149,6 +149,14 @@ public partial class WinMobile : ZWindow
 
     
     /// <summary>
+    /// Topmost follows the toggle through its binding; the click only saves the choice.
+    /// </summary>
+    private void ToggleTopmost_OnClick(object sender, RoutedEventArgs e)
+    {
+        this.GetUserConfig().WinMobileTopmostChecked = ToggleTopmost.IsChecked == true;
+    }
+
+    /// <summary>
     /// The clipboard text is sent from the CanExecute query itself. CanExecute is never set true,
     /// and blank text sends nothing.
     /// </summary>
