@@ -1,5 +1,5 @@
 // Stand-in for the account (login/licence) server that ElfControl's TCPServer talks to; the real one
-// cannot be had. It speaks the same line-per-JSON protocol on 127.0.0.1, never grants a login,
+// cannot be had. It speaks the same line-per-JSON protocol on 127.0.0.1, never grants a login, session,
 // licence, account or recharge, and records the feedback it is sent.
 using System;
 using System.Collections.Concurrent;
@@ -71,6 +71,8 @@ namespace AccountServer
                 case "UpdatePassword":
                 case "Recharge":
                     return new { Code = 1, Msg = "未授权", Data = false };
+                case "GetSession":
+                    return new { Code = 1, Msg = "未授权", Data = (object)null };
                 case "FeedbackIssue":
                     Feedback.Enqueue(request["Account"] + ": " + request["Issue"]);
                     return new { Code = 0, Msg = "", Data = true };

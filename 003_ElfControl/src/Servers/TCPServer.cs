@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ElfControl.Data;
 using GalvaTro.Models.Users;
+using GalvaTro.Util.Extensions;
 using GalvaTro.Wpf.Util.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -47,18 +48,22 @@ namespace ElfControl.Servers
         }
 
         /// <summary>
-        /// 登录成功后初始化：发布会话，主界面据此载入基础数据
+        /// 登录成功后初始化：向服务器取当前用户的会话（设备数量与到期、软件信息），发布会话，主界面据此载入基础数据
         /// </summary>
-        public void Init()
+        public async Task Init()
         {
             var user = RuntimeData.CurrentUser;
-            this.GetEvent<GetSessionEvent>().Publish(new UserSession
+            var res = await SendAsync<UserSession>(new { Cmd = "GetSession", Id = user.Id, Account = user.Account, Password = user.Password });
+            if (res == null || res.Code != 0 || res.Data == null)
             {
-                Id = user.Id,
-                Account = user.Account,
-                Password = user.Password,
-                DateTime = DateTime.Now
-            });
+                this.LogError("获取会话失败：" + res?.Msg);
+                return;
+            }
+
+            RuntimeData.SoftInfo = res.Data.SoftInfo;
+            user.DeviceNumberInfos = res.Data.DeviceNumberInfos;
+            RuntimeData.CheckDeviceExpiration();
+            this.GetEvent<GetSessionEvent>().Publish(res.Data);
         }
 
         public Task<TcpResponse<string>> LoginAsync(string account, string password, string uuid)
