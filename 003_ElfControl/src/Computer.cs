@@ -6,7 +6,7 @@ namespace ElfControl
     public static class Computer
     {
         /// <summary>
-        /// 本机硬件UUID（WMI），取不到时用计算机名
+        /// 本机硬件UUID（WMI），取不到时为 null
         /// </summary>
         public static string GetUUID()
         {
@@ -24,7 +24,7 @@ namespace ElfControl
             {
             }
 
-            return Environment.MachineName;
+            return null;
         }
     }
 }
