@@ -91,8 +91,9 @@ namespace AccountServer
             var port = args.Length > 0 ? int.Parse(args[0]) : 9006;
             using (new AccountServerStandIn(port))
             using (new WebServerStandIn())
+            using (new Device.AuthServerStandIn(9012))
             {
-                Console.WriteLine("Account server stand-in on 127.0.0.1:" + port + ", update and API stand-in on 9005 and 6868, tutorial page on 8888, Enter to stop");
+                Console.WriteLine("Account server stand-in on 127.0.0.1:" + port + ", update and API stand-in on 9005 and 6868, tutorial page on 8888, device authorisation on 9012, Enter to stop");
                 Console.ReadLine();
             }
         }
