@@ -4,8 +4,7 @@ using System.Text;
 namespace ElfControl.Properties
 {
     /// <summary>
-    /// Files embedded from 003_ElfControl/Resources. zk_ts.lua, zk_te.lua and lua_ftp.lua are not part
-    /// of the sources (see README), so reading one that is absent throws FileNotFoundException.
+    /// Files embedded from 003_ElfControl/Resources: zk_ts.lua, zk_te.lua and lua_ftp.lua.
     /// </summary>
     public static class Resources
     {
