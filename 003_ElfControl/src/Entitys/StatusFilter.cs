@@ -27,5 +27,7 @@ namespace ElfControl.Entitys
         }
 
         public DevStatus Status { get; set; }
+
+        public string Name => Status.GetDescription();
     }
 }

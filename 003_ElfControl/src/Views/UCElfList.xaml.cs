@@ -131,6 +131,9 @@ public partial class UCElfList
     private void RowLeftDown_OnHandler(object sender, MouseButtonEventArgs e)
     {
         var fe = (FrameworkElement)sender;
+        // Selecting a new row already toggles it in the view-model (SelectedElfInfo), so the click
+        // below toggles it only when it was selected before.
+        var wasSelected = ListGrid.SelectedItem == fe.DataContext;
         // A click on an element tagged "OwnConfig" opens that row's own config and is not treated
         // as a row click.
         if (e.OriginalSource != null && (e.OriginalSource as FrameworkElement)?.Tag?.ToString() == "OwnConfig")
@@ -147,7 +150,7 @@ public partial class UCElfList
                 if ((GetAsyncKeyState(0x01) >= 0) && fe.DataContext is ElfInfo info)
                 {
                     //批量选中
-                    if (ListGrid.SelectedItems.Cast<ElfInfo>().Skip(ListGrid.SelectedItems.Count > 1 ? 1 : 0).ToArray() is { Length: > 0 } infos)
+                    if (ListGrid.SelectedItems.Cast<ElfInfo>().Skip(ListGrid.SelectedItems.Count > 1 || !wasSelected ? 1 : 0).ToArray() is { Length: > 0 } infos)
                     {
                         foreach (ElfInfo i in infos)
                         {
