@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using ElfControl.Controls;
+using ElfControl.Controls.DragDrop;
 using ElfControl.Entitys;
 using ElfControl.Extensions;
 using ElfControl.Providers;
@@ -31,6 +32,9 @@ public partial class UCElfList
         }
 
         DivisionBody.SizeChanged += DivisionBody_SizeChanged;
+        // 勾选的设备可拖入分组
+        ElfControl.Controls.DragDrop.DragDrop.SetDragHandler(ListGrid, new DefaultDragHandler());
+        ElfControl.Controls.DragDrop.DragDrop.SetDragHandler(ViewMobileList, new DefaultDragHandler());
     }
 
     /// <summary>

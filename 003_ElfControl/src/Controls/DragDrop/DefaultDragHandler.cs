@@ -6,7 +6,7 @@ using System.Windows;
 namespace ElfControl.Controls.DragDrop;
 
 /// <summary>
-/// The default drag handler used by <see cref="DragDropExtensions"/>.
+/// The default drag handler used by <see cref="DragDrop"/>.
 /// </summary>
 public class DefaultDragHandler : IDragSource
 {
