@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using ElfControl.Controls;
+using ElfControl.Controls.DragDrop;
 using ElfControl.Entitys;
 using ElfControl.Extensions;
 using ElfControl.Providers;
@@ -31,6 +32,9 @@ public partial class UCElfList
         }
 
         DivisionBody.SizeChanged += DivisionBody_SizeChanged;
+        // 勾选的设备可拖入分组
+        ElfControl.Controls.DragDrop.DragDrop.SetDragHandler(ListGrid, new DefaultDragHandler());
+        ElfControl.Controls.DragDrop.DragDrop.SetDragHandler(ViewMobileList, new DefaultDragHandler());
     }
 
     /// <summary>
@@ -131,6 +135,9 @@ public partial class UCElfList
     private void RowLeftDown_OnHandler(object sender, MouseButtonEventArgs e)
     {
         var fe = (FrameworkElement)sender;
+        // Selecting a new row already toggles it in the view-model (SelectedElfInfo), so the click
+        // below toggles it only when it was selected before.
+        var wasSelected = ListGrid.SelectedItem == fe.DataContext;
         // A click on an element tagged "OwnConfig" opens that row's own config and is not treated
         // as a row click.
         if (e.OriginalSource != null && (e.OriginalSource as FrameworkElement)?.Tag?.ToString() == "OwnConfig")
@@ -147,7 +154,7 @@ public partial class UCElfList
                 if ((GetAsyncKeyState(0x01) >= 0) && fe.DataContext is ElfInfo info)
                 {
                     //批量选中
-                    if (ListGrid.SelectedItems.Cast<ElfInfo>().Skip(ListGrid.SelectedItems.Count > 1 ? 1 : 0).ToArray() is { Length: > 0 } infos)
+                    if (ListGrid.SelectedItems.Cast<ElfInfo>().Skip(ListGrid.SelectedItems.Count > 1 || !wasSelected ? 1 : 0).ToArray() is { Length: > 0 } infos)
                     {
                         foreach (ElfInfo i in infos)
                         {
