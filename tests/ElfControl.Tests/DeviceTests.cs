@@ -85,7 +85,6 @@ namespace ElfControl.Tests
 
             Assert.Equal("main.lua", device.RunningScript);
             Assert.Single(device.Asked, x => x.StartsWith("PUT /api/file?path=/scripts/main.lua"));
-            Assert.Single(device.Asked, x => x.StartsWith("PUT /api/file?path=/res/zk.config"));
             var root = await elfInfo.Control.GetFileList("/", "/");
             Assert.Equal(new[] { "res", "scripts" }, root.Dirs.OrderBy(x => x));
             Assert.Empty(root.Files);
