@@ -64,11 +64,12 @@ namespace GalvaTro.DbBase
 
         public override bool Add(TModel data)
         {
-            // Cache is written before the database, so a failed insert still leaves the record in
-            // memory.
+            // The database is written first, so an insert it refuses leaves the cache untouched.
+            var result = base.Add(data);
+
             _cache[data.Id] = data; //同步缓存
 
-            return base.Add(data);
+            return result;
         }
 
         public override bool AddOrUpdate(TModel data)
@@ -80,12 +81,12 @@ namespace GalvaTro.DbBase
 
         public override void Adds(List<TModel> data)
         {
+            base.Adds(data);
+
             foreach (var model in data)
             {
                 _cache[model.Id] = model; //同步缓存
             }
-
-            base.Adds(data);
         }
 
         #endregion
@@ -134,9 +135,11 @@ namespace GalvaTro.DbBase
 
         public override bool Update(TModel data)
         {
-            _cache[data.Id] = data; //同步缓存
+            var result = base.Update(data);
 
-            return base.Update(data);
+            if (result) _cache[data.Id] = data; //同步缓存
+
+            return result;
         }
 
         #endregion

@@ -76,18 +76,20 @@ namespace GalvaTro.DbBase
         /// <returns></returns>
         public virtual bool AddOrUpdate(TModel data)
         {
-            // Exists then Update or Insert is two separate calls with no transaction, so a
-            // concurrent writer can slip between them.
-            var collection = GetCollection();
-
-            if (collection.Exists(x => x.Id == data.Id))
+            // Exists then Update or Insert is two separate calls, so they run under one lock.
+            lock (LiteDbConfig.Lock)
             {
-                return collection.Update(data);
+                var collection = GetCollection();
+
+                if (collection.Exists(x => x.Id == data.Id))
+                {
+                    return collection.Update(data);
+                }
+
+                collection.Insert(data);
+
+                return true;
             }
-
-            collection.Insert(data);
-
-            return true;
         }
 
         /// <summary>
@@ -153,9 +155,11 @@ namespace GalvaTro.DbBase
 
         public virtual void DelAll()
         {
-            // Drops the whole collection instead of deleting documents; it is recreated lazily on
-            // the next GetCollection.
+            // Drops the whole collection instead of deleting documents, then recreates it with its
+            // indexes.
             LiteData().DropCollection(_key);
+
+            SetEnsure(GetCollection());
         }
 
         #endregion

@@ -12,13 +12,13 @@ namespace GalvaTro.DbBase
         protected static string DbName = LiteDbConfig.DbFile;
 
         /// <summary>
-        /// The null check and assignment are not locked, so two threads on first use can each open
-        /// a database and one instance is lost.
+        /// The null check and assignment are locked, so two threads on first use share one database.
         /// </summary>
         protected LiteDatabase LiteData()
         {
-            return LiteDbConfig.Db ??
-                   (LiteDbConfig.Db = new LiteDatabase($"Filename={DbName}; Upgrade=true;"));
+            lock (LiteDbConfig.Lock)
+                return LiteDbConfig.Db ??
+                       (LiteDbConfig.Db = new LiteDatabase($"Filename={DbName}; Upgrade=true;"));
         }
 
         #region 扩展

@@ -12,5 +12,7 @@ namespace GalvaTro.DbBase
         /// Must match the file name used by the backup copy.
         /// </summary>
         public static string DbFile = "GalvaTro.db";
+
+        internal static readonly object Lock = new object();
     }
 }

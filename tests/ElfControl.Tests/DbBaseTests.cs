@@ -76,6 +76,9 @@ namespace ElfControl.Tests
 
             Assert.Equal(5, count);
             Assert.Equal(new[] { 3, 2 }, list.Select(x => x.ShoutCount));
+            // Emptying the collection keeps the indexes its repository ensures.
+            Assert.Contains(LiteDbConfig.Db.GetCollection("$indexes").FindAll(),
+                x => x["collection"] == nameof(SimulatorRepo) && x["name"] == "Name");
         }
 
         [Fact]
@@ -89,6 +92,13 @@ namespace ElfControl.Tests
             Assert.Same(user, cache.FindOne(user.Id));
             var fromDb = LiteDbConfig.Db.GetCollection<UserData>(nameof(UserCache)).FindById(user.Id);
             Assert.Equal("elf", fromDb.Account);
+
+            // A write the database refuses leaves the cache as the database has it.
+            Assert.ThrowsAny<LiteException>(() => cache.Add(new UserData { Id = user.Id, Account = "other" }));
+            Assert.Equal("elf", cache.FindOne(user.Id).Account);
+            var unsaved = new UserData { Account = "ghost" };
+            Assert.False(cache.Update(unsaved));
+            Assert.Null(cache.FindOne(unsaved.Id));
 
             cache.Del(user.Id);
             Assert.False(cache.Exists(x => x.Account == "elf"));

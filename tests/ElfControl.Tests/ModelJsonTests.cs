@@ -31,6 +31,8 @@ namespace ElfControl.Tests
             Assert.Equal(new Point(10, 20), back.Pos);
             Assert.Equal(0xff0000, back.ColorItems[0].Color);
             Assert.Equal(200, back.MultiColor.Y2);
+            // A script saved with no multi-colour reads back without one.
+            Assert.Null(JsonConvert.DeserializeObject<Script>(JsonConvert.SerializeObject(new Script { Name = "none" })).MultiColor);
         }
 
         [Fact]

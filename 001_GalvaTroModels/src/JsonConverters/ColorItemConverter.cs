@@ -30,6 +30,7 @@ namespace GalvaTro.Models.JsonConverters
         /// </summary>
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null) return null;
 
             var items = new List<ColorItem>();
 

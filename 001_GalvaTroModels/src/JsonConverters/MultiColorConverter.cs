@@ -19,10 +19,12 @@ namespace GalvaTro.Models.JsonConverters
         /// <summary>
         /// The string form holds a hex colour, one quoted value, then sim, x1, y1, x2 and y2. For
         /// example, {ff8800,"abc",90,0,0,100,200} gives Color 16746496 and Sim 90. Any failure
-        /// while parsing returns null.
+        /// while parsing, or a JSON null, returns null.
         /// </summary>
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null) return null;
+
             // 如果是字符格式
             if (reader.ValueType == typeof(string))
             {
