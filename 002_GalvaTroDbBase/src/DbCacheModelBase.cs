@@ -74,9 +74,11 @@ namespace GalvaTro.DbBase
 
         public override bool AddOrUpdate(TModel data)
         {
-            _cache[data.Id] = data; //同步缓存
+            var result = base.AddOrUpdate(data);
 
-            return base.AddOrUpdate(data);
+            if (result) _cache[data.Id] = data; //同步缓存
+
+            return result;
         }
 
         public override void Adds(List<TModel> data)
