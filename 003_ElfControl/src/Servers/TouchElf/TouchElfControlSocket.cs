@@ -1324,7 +1324,7 @@ namespace ElfControl.Servers.TouchElf
                 return HttpUtility.UrlEncode(text);
             }
 
-            return text;
+            return text.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n");
         }
 
         #region 基础函数	
@@ -1415,7 +1415,8 @@ namespace ElfControl.Servers.TouchElf
         }
 
         /// <summary>
-        /// Returns true whenever the request completes without throwing. On a WebException, status
+        /// Returns true only for a 2xx answer, so an error status or an unreachable device gives
+        /// false. On a WebException, status
         /// 204 still counts as success, while 404 and 400 give false. Any other status, or none, is
         /// counted by HandleWebException and gives null.
         /// </summary>
@@ -1428,7 +1429,7 @@ namespace ElfControl.Servers.TouchElf
                 if (data.Length>0)
                     request.AddBody(data,"application/octet-stream");
                 var response = await client.ExecuteAsync(request, Method.Put, cancellationToken);
-                return true;
+                return response.IsSuccessful;
             }
             catch (WebException e)
             {
@@ -1497,7 +1498,7 @@ namespace ElfControl.Servers.TouchElf
 
                 var request = new RestRequest(resource);
                 var response = await client.ExecuteAsync(request, Method.Delete, cancellationToken);
-                return true;
+                return response.IsSuccessful;
             }
             catch (WebException e)
             {
