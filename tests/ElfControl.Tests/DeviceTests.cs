@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Device;
 using ElfControl.Entitys;
+using ElfControl.Servers.Interfaces;
 using Xunit;
 
 namespace ElfControl.Tests
@@ -91,6 +92,46 @@ namespace ElfControl.Tests
             var res = (await elfInfo.Control.GetFileList("/", "/res")).Files;
             Assert.Contains(res, x => x.StartsWith("mainlua"));
             Assert.Contains(res, x => x.StartsWith("zkconfig"));
+        }
+
+        [Fact]
+        public async Task EncryptingATouchElfScriptDropsItsBlockCommentAndTheNextRunSendsTheRealFile()
+        {
+            var port = FreePort();
+            using var device = new TouchElfDeviceStandIn(port, "elf-4");
+            var elfInfo = new ElfInfo { SoftType = SoftType.TouchElf, Ip = "127.0.0.1", Port = port };
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            var text = "--[[\nnotes\n]]\nfunction main()\n-- step\nend\n";
+            File.WriteAllText(Path.Combine(dir, "main.lua"), text);
+
+            await elfInfo.Control.RunAsync(dir, new Dictionary<string, object>(), null);
+            await elfInfo.Control.EncryptScript(dir, dir);
+            Assert.Equal("function main()\nend", Encoding.UTF8.GetString(device.Files["/scripts/main.lua"]).ReplaceLineEndings("\n").TrimEnd());
+
+            await elfInfo.Control.RunAsync(dir, new Dictionary<string, object>(), null);
+            Assert.Equal(text, Encoding.UTF8.GetString(device.Files["/scripts/main.lua"]));
+        }
+
+        [Fact]
+        public async Task TextTypedOnATouchElfDeviceIsSentAsALuaString()
+        {
+            var port = FreePort();
+            using var device = new TouchElfDeviceStandIn(port, "elf-5");
+            var elfInfo = new ElfInfo { SoftType = SoftType.TouchElf, Ip = "127.0.0.1", Port = port };
+
+            await elfInfo.Control.SyncSend(new EifInputDto { type = InputType.input, text = "say \"hi\" C:\\tmp\nok" });
+
+            Assert.Contains("inputText(\"say \\\"hi\\\" C:\\\\tmp\\nok\")", Encoding.UTF8.GetString(device.Files["/scripts/temp.lua"]));
+        }
+
+        [Fact]
+        public async Task UploadsToAGoneTouchElfDeviceReportFailure()
+        {
+            var elfInfo = new ElfInfo { SoftType = SoftType.TouchElf, Ip = "127.0.0.1", Port = FreePort() };
+
+            Assert.False(await elfInfo.Control.UploadFile(new byte[] { 1 }, "a.lua", "", "/scripts"));
+            Assert.False(await elfInfo.Control.CreateDirectory("/res"));
+            Assert.False(await elfInfo.Control.RunLuaContentAsync("print(1)"));
         }
 
         [Fact]

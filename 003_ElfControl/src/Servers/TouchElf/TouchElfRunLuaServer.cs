@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using GalvaTro.Util;
@@ -400,12 +401,26 @@ namespace ElfControl.Servers.TouchElf
 
             var lines = File.ReadAllLines(mainFile.FullName);
             StringBuilder content = new StringBuilder();
+            string commentEnd = null;
             foreach (var line in lines)
             {
                 // Drops blank lines, lines that start with "--" at column zero, and any line
                 // containing "--DELETE". Indented comments stay, because StartsWith sees the
-                // leading spaces.
-                if (line.Length == 0 || line.StartsWith("--")) continue;
+                // leading spaces. A block comment ("--[[" or "--[==[") opened at column zero is
+                // dropped up to the line holding its closing "]]" (or "]==]").
+                if (commentEnd != null)
+                {
+                    if (line.Contains(commentEnd)) commentEnd = null;
+                    continue;
+                }
+
+                if (line.Length == 0 || line.StartsWith("--"))
+                {
+                    var open = Regex.Match(line, @"^--\[(=*)\[");
+                    if (open.Success && !line.Substring(open.Length).Contains("]" + open.Groups[1].Value + "]"))
+                        commentEnd = "]" + open.Groups[1].Value + "]";
+                    continue;
+                }
                 if (line.Contains("--DELETE"))
                 {
                     continue;
@@ -415,12 +430,15 @@ namespace ElfControl.Servers.TouchElf
             }
 
             // The stripped text replaces the main file on the device under its own name before the
-            // device is asked to encrypt it.
+            // device is asked to encrypt it; its /res marker is removed, so the next run uploads
+            // the real file again.
             if (!await _control.UploadFile(Encoding.UTF8.GetBytes(content.ToString()), mainFile.Name))
             {
                 Console.WriteLine("上传文件失败");
                 return false;
             }
+
+            await _control.RemoveFile("", "/res", mainFile.Sign);
 
             var (name, bytes) = await _control.EncryptScript(mainFile.Name);
             // The name returned by the device becomes the file name in saveDir, and any existing
