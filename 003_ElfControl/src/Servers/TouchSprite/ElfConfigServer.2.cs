@@ -783,9 +783,9 @@ public static class ElfConfigServer
                                 e.Handled = true;
                             };
                             textBox.Inlines.Clear();
-                            textBox.Inlines.Add(textBox.Text.Substring(0, index));
+                            textBox.Inlines.Add(item.text.Substring(0, index));
                             textBox.Inlines.Add(hl);
-                            textBox.Inlines.Add(textBox.Text.Substring(index + m.Value.Length));
+                            textBox.Inlines.Add(item.text.Substring(index + m.Value.Length));
                         }
                     }
 

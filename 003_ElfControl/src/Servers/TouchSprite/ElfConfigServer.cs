@@ -766,9 +766,9 @@ namespace ElfControl.Servers.TouchSprite
 
                                 var index = lbl.Text.IndexOf(match.Value);
                                 lbl.Inlines.Clear();
-                                lbl.Inlines.Add(lbl.Text.Substring(0, index));
+                                lbl.Inlines.Add(control.text.Substring(0, index));
                                 lbl.Inlines.Add(hyperlink);
-                                lbl.Inlines.Add(lbl.Text.Substring(index + match.Value.Length));
+                                lbl.Inlines.Add(control.text.Substring(index + match.Value.Length));
                             }
                         }
 
