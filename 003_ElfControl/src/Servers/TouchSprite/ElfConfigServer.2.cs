@@ -974,6 +974,9 @@ public static class ElfConfigServer
                     if (config != null && config.ContainsKey(item.id))
                     {
                         id = (config[item.id] ?? "").ToString();
+                        // ZY saves the shown text, which is turned back into its index.
+                        if (type == VerType.ZY && array.Contains(id))
+                            id = Array.IndexOf(array, id).ToString();
                     }
 
                     // A saved value overrides the layout select. A non-numeric or out-of-range

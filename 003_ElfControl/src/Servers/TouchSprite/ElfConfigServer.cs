@@ -134,8 +134,8 @@ namespace ElfControl.Servers.TouchSprite
                             }
                             break;
                         case "ComboBox":
-                            // The combo value is the select text as written; GeneratePage only
-                            // uses it when it parses as an in-range index.
+                            // The combo value is the select text as written; GeneratePage uses
+                            // it as an in-range index or, for ZY, as an item's text.
                             cfg.Add(control.id, !string.IsNullOrWhiteSpace(control.select) ? control.select : "");
                             break;
                     }
@@ -949,12 +949,16 @@ namespace ElfControl.Servers.TouchSprite
                                 Content = str
                             });
 
-                        // The stored value or the select is used only as an index. A non-numeric
-                        // value, or one outside the item range, leaves no item selected.
+                        // The stored value or the select is used as an index. A ZY stored value
+                        // is the shown text, as SaveConfig writes it, and is turned back into its
+                        // index. A non-numeric value, or one outside the item range, leaves no
+                        // item selected.
                         var selText = control.select;
                         if (config != null && config.ContainsKey(control.id))
                         {
                             selText = (config[control.id] ?? "").ToString();
+                            if (type == Entitys.VerType.ZY && list.Contains(selText))
+                                selText = Array.IndexOf(list, selText).ToString();
                         }
 
                         if (int.TryParse(selText, out int sIndex) &&
