@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Device;
 using ElfControl.Entitys;
+using ElfControl.Servers.TouchSprite;
 using Xunit;
 
 namespace ElfControl.Tests
@@ -69,6 +70,17 @@ namespace ElfControl.Tests
             Assert.Contains("\"times\":3", Encoding.UTF8.GetString(device.Files.Single(x => x.Key.EndsWith(".config")).Value));
             Assert.DoesNotContain(device.Files.Keys, x => x.EndsWith("notes.md"));
             Assert.Equal("/var/mobile/Media/TouchSprite/lua/main.lua", device.RunningScript);
+        }
+
+        [Fact]
+        public void ALineLayoutControlKeepsAnUnquotedLastArgument()
+        {
+            var config = new Dictionary<string, object>();
+
+            ElfConfigServer.DiffDefaultConfig("UINew(1,\"设置\",\"\",\"\")\nUIRadio(1,\"mode\",\"日常,活动\",1)\nUICombo(1,\"server\",\"一区,二区\",1)", config, 0);
+
+            Assert.Equal("1", config["mode"]);
+            Assert.Equal("1", config["server"]);
         }
 
         [Fact]

@@ -1145,8 +1145,8 @@ public static class ElfConfigServer
         var b = new StringBuilder();
         var b2 = false;
         // Commas split arguments only outside double quotes, and the quotes themselves are
-        // dropped. The last argument is added only when its closing quote is the final character,
-        // so an unquoted trailing argument is lost. Example: UIRadio(1,"r","a,b","0") gives
+        // dropped. A quoted last argument is added when its closing quote is the final character,
+        // an unquoted one after the loop. Example: UIRadio(1,"r","a,b","0") gives
         // UIRadio, 1, r, a,b and 0.
         for (var i = 0; i < value.Length; i++)
         {
@@ -1170,6 +1170,8 @@ public static class ElfConfigServer
             }
             else b.Append(ch);
         }
+
+        if (b.Length > 0) list.Add(b.ToString());
 
         return list;
     }

@@ -1169,9 +1169,9 @@ namespace ElfControl.Servers.TouchSprite
                 if (c == '"')
                 {
                     isStr = !isStr;
-                    // The last argument is added only when the text ends with a closing quote.
-                    // UIRadio(1,"r","a,b","0") gives ["UIRadio","1","r","a,b","0"], while an
-                    // unquoted final argument, as in UIEdit(1,"e","p","t",12), is lost.
+                    // A quoted last argument is added when its closing quote ends the text.
+                    // UIRadio(1,"r","a,b","0") gives ["UIRadio","1","r","a,b","0"]; an unquoted
+                    // final argument is added after the loop.
                     if (!isStr && i == contextStr.Length - 1)
                     {
                         list.Add(contextBuilder.ToString());
@@ -1189,6 +1189,10 @@ namespace ElfControl.Servers.TouchSprite
 
                 contextBuilder.Append(c);
             }
+
+            // An unquoted final argument, as the 12 in UIEdit(1,"e","p","t",12), is added here.
+            if (contextBuilder.Length > 0)
+                list.Add(contextBuilder.ToString());
 
             return list;
         }
