@@ -503,6 +503,7 @@ public static class ElfConfigServer
         }
         catch (Exception)
         {
+            ZMessageBox.Show("配置文件可能出现错误", "错误", EnumPromptType.Error);
         }
     }
 

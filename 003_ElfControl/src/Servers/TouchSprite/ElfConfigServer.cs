@@ -503,6 +503,7 @@ namespace ElfControl.Servers.TouchSprite
             }
             catch (Exception e)
             {
+                ZMessageBox.Show("配置文件可能出现错误", "错误", EnumPromptType.Error);
             }
         }
 
