@@ -655,7 +655,6 @@ namespace ElfControl.Servers.TouchSprite
                     SetQuality(true);
                     Status = LuaStatus.Free;
                     _timeoutCount = 0;
-                    SetQuality(true);
                 }
                 else if (data.StartsWith("f01"))
                 {
@@ -663,7 +662,6 @@ namespace ElfControl.Servers.TouchSprite
                     SetQuality(true);
                     Status = LuaStatus.Run;
                     _timeoutCount = 0;
-                    SetQuality(true);
                 }
                 else
                 {

@@ -580,7 +580,6 @@ namespace ElfControl.Servers.TouchSprite
                     SetQuality(true);
                     Status = LuaStatus.Free;
                     _timeoutCount = 0;
-                    SetQuality(true);
                 }
                 else if (data.StartsWith("f01"))
                 {
@@ -588,7 +587,6 @@ namespace ElfControl.Servers.TouchSprite
                     SetQuality(true);
                     Status = LuaStatus.Run;
                     _timeoutCount = 0;
-                    SetQuality(true);
                 }
                 else
                 {
