@@ -161,9 +161,9 @@ namespace ElfControl.Servers.TouchSprite
             if (!string.IsNullOrWhiteSpace(config) && config != "null")
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                // For example, "zkconfig" followed by the config string's hash code, so any change
+                // For example, "zkconfig" followed by the config string's MD5, so any change
                 // to the JSON text produces a different marker.
-                var sign = ConfigName.Replace(".", "") + config.GetHashCode().ToString();
+                var sign = ConfigName.Replace(".", "") + GalvaTro.Util.Extensions.StringExtensions.Md5(config);
                 if (await IsNeedUpdate(fileList.Files, ConfigName, sign, true))
                 {
                     System.Console.WriteLine("上传:" + ConfigName);
@@ -255,15 +255,15 @@ namespace ElfControl.Servers.TouchSprite
         }
 
         /// <summary>
-        /// A marker's name starts with the file name with its dots removed. Only the first such
-        /// marker is checked: if it equals the sign, nothing is uploaded; otherwise the old marker
-        /// is deleted (when isDelOld) and true is returned.
+        /// A marker's name starts with the file name with its dots removed and has the sign's
+        /// length. Only the first such marker is checked: if it equals the sign, nothing is
+        /// uploaded; otherwise the old marker is deleted (when isDelOld) and true is returned.
         /// </summary>
         private async Task<bool> IsNeedUpdate(List<string> files, string name, string sign, bool isDelOld)
         {
             if (files == null) return true;
             foreach (var file in files)
-                if (file.StartsWith(name.Replace(".", "")))
+                if (file.StartsWith(name.Replace(".", "")) && file.Length == sign.Length)
                 {
                     if (file == sign) return false;
                     if (isDelOld) await _control.RemoveFile("config", "/", file);

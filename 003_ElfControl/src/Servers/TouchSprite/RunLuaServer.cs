@@ -20,7 +20,7 @@ namespace ElfControl.Servers.TouchSprite
     {
         private readonly IAPIElfControl _control;
         /// <summary>
-        /// Device name of the settings file. Its marker sign is "zkconfig" followed by the hash of
+        /// Device name of the settings file. Its marker sign is "zkconfig" followed by the MD5 of
         /// the JSON text.
         /// </summary>
         private static readonly string ConfigName = "zk.config";
@@ -230,7 +230,7 @@ namespace ElfControl.Servers.TouchSprite
                 cancellationToken.ThrowIfCancellationRequested();
 
                 //上传配置
-                var sign = ConfigName.Replace(".", "") + config.GetHashCode();
+                var sign = ConfigName.Replace(".", "") + GalvaTro.Util.Extensions.StringExtensions.Md5(config);
                 if (await IsNeedUpdate(fileList.Files, ConfigName, sign, true))
                 {
                     Console.WriteLine("上传:" + ConfigName);
@@ -385,9 +385,9 @@ namespace ElfControl.Servers.TouchSprite
             foreach (var file in files)
             {
                 // Markers are the file name without dots followed by a sign, e.g. "a.lua" gives
-                // "alua…". The first marker with that prefix decides, so "alua" also matches a
-                // marker for "alua2.lua".
-                if (file.StartsWith(name.Replace(".", "")))
+                // "alua…". The first marker with that prefix and the sign's length (the MD5 has 32
+                // digits) decides, so a marker for "alua2.lua" is not taken for "a.lua".
+                if (file.StartsWith(name.Replace(".", "")) && file.Length == sign.Length)
                 {
                     //旧文件
                     if (file == sign)
