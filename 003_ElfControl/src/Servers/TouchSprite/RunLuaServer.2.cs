@@ -211,14 +211,24 @@ namespace ElfControl.Servers.TouchSprite
 
         public async Task UploadConfigFile(string config, CancellationToken cancellationToken = default)
         {
-            await _control.UploadFile(Encoding.UTF8.GetBytes(config), ConfigName, "config", "/", 10000,
-                cancellationToken);
+            if (!await _control.UploadFile(Encoding.UTF8.GetBytes(config), ConfigName, "config", "/", 10000,
+                    cancellationToken))
+            {
+                System.Console.WriteLine("上传文件失败");
+                return;
+            }
+
             System.Console.WriteLine("上传:" + ConfigName);
         }
 
         public async Task UploadConfigFile(string config, string file, CancellationToken cancellationToken = default)
         {
-            await _control.UploadFile(Encoding.UTF8.GetBytes(config), file, "config", "/", 10000, cancellationToken);
+            if (!await _control.UploadFile(Encoding.UTF8.GetBytes(config), file, "config", "/", 10000, cancellationToken))
+            {
+                System.Console.WriteLine("上传文件失败");
+                return;
+            }
+
             System.Console.WriteLine("上传:" + file);
         }
 

@@ -277,9 +277,9 @@ namespace ElfControl.Servers.TouchSprite
         /// <returns></returns>
         public async Task UploadConfigFile(Dictionary<string, object> config, CancellationToken cancellationToken = default)
         {
-            // The string overload writes zk.config without a sign marker and ignores the upload
-            // result. A later RunScript whose config hash matches the existing marker therefore
-            // leaves this content in place.
+            // The string overload writes zk.config without a sign marker and does not return the
+            // upload result. A later RunScript whose config hash matches the existing marker
+            // therefore leaves this content in place.
             await UploadConfigFile(JsonConvert.SerializeObject(config), cancellationToken);
         }
 
@@ -292,7 +292,11 @@ namespace ElfControl.Servers.TouchSprite
         public async Task UploadConfigFile(string config, CancellationToken cancellationToken = default)
         {
             //上传配置
-            await _control.UploadFile(Encoding.UTF8.GetBytes(config), ConfigName, "config", "/", 10000, cancellationToken);
+            if (!await _control.UploadFile(Encoding.UTF8.GetBytes(config), ConfigName, "config", "/", 10000, cancellationToken))
+            {
+                Console.WriteLine("上传文件失败");
+                return;
+            }
             Console.WriteLine("上传:" + ConfigName);
         }
 
@@ -306,7 +310,11 @@ namespace ElfControl.Servers.TouchSprite
         public async Task UploadConfigFile(string config, string file, CancellationToken cancellationToken = default)
         {
             //上传配置
-            await _control.UploadFile(Encoding.UTF8.GetBytes(config), file, "config", "/", 10000, cancellationToken);
+            if (!await _control.UploadFile(Encoding.UTF8.GetBytes(config), file, "config", "/", 10000, cancellationToken))
+            {
+                Console.WriteLine("上传文件失败");
+                return;
+            }
             Console.WriteLine("上传:" + file);
         }
 
