@@ -780,7 +780,7 @@ public static class ElfConfigServer
                             };
                             hl.RequestNavigate += (s, e) =>
                             {
-                                System.Diagnostics.Process.Start(m.Value);
+                                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(m.Value) { UseShellExecute = true });
                                 e.Handled = true;
                             };
                             textBox.Inlines.Clear();
