@@ -503,6 +503,7 @@ public static class ElfConfigServer
         }
         catch (Exception)
         {
+            ZMessageBox.Show("配置文件可能出现错误", "错误", EnumPromptType.Error);
         }
     }
 
@@ -779,13 +780,13 @@ public static class ElfConfigServer
                             };
                             hl.RequestNavigate += (s, e) =>
                             {
-                                System.Diagnostics.Process.Start(m.Value);
+                                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(m.Value) { UseShellExecute = true });
                                 e.Handled = true;
                             };
                             textBox.Inlines.Clear();
-                            textBox.Inlines.Add(textBox.Text.Substring(0, index));
+                            textBox.Inlines.Add(item.text.Substring(0, index));
                             textBox.Inlines.Add(hl);
-                            textBox.Inlines.Add(textBox.Text.Substring(index + m.Value.Length));
+                            textBox.Inlines.Add(item.text.Substring(index + m.Value.Length));
                         }
                     }
 
@@ -974,6 +975,9 @@ public static class ElfConfigServer
                     if (config != null && config.ContainsKey(item.id))
                     {
                         id = (config[item.id] ?? "").ToString();
+                        // ZY saves the shown text, which is turned back into its index.
+                        if (type == VerType.ZY && array.Contains(id))
+                            id = Array.IndexOf(array, id).ToString();
                     }
 
                     // A saved value overrides the layout select. A non-numeric or out-of-range
@@ -1142,8 +1146,8 @@ public static class ElfConfigServer
         var b = new StringBuilder();
         var b2 = false;
         // Commas split arguments only outside double quotes, and the quotes themselves are
-        // dropped. The last argument is added only when its closing quote is the final character,
-        // so an unquoted trailing argument is lost. Example: UIRadio(1,"r","a,b","0") gives
+        // dropped. A quoted last argument is added when its closing quote is the final character,
+        // an unquoted one after the loop. Example: UIRadio(1,"r","a,b","0") gives
         // UIRadio, 1, r, a,b and 0.
         for (var i = 0; i < value.Length; i++)
         {
@@ -1167,6 +1171,8 @@ public static class ElfConfigServer
             }
             else b.Append(ch);
         }
+
+        if (b.Length > 0) list.Add(b.ToString());
 
         return list;
     }

@@ -134,8 +134,8 @@ namespace ElfControl.Servers.TouchSprite
                             }
                             break;
                         case "ComboBox":
-                            // The combo value is the select text as written; GeneratePage only
-                            // uses it when it parses as an in-range index.
+                            // The combo value is the select text as written; GeneratePage uses
+                            // it as an in-range index or, for ZY, as an item's text.
                             cfg.Add(control.id, !string.IsNullOrWhiteSpace(control.select) ? control.select : "");
                             break;
                     }
@@ -503,6 +503,7 @@ namespace ElfControl.Servers.TouchSprite
             }
             catch (Exception e)
             {
+                ZMessageBox.Show("配置文件可能出现错误", "错误", EnumPromptType.Error);
             }
         }
 
@@ -766,9 +767,9 @@ namespace ElfControl.Servers.TouchSprite
 
                                 var index = lbl.Text.IndexOf(match.Value);
                                 lbl.Inlines.Clear();
-                                lbl.Inlines.Add(lbl.Text.Substring(0, index));
+                                lbl.Inlines.Add(control.text.Substring(0, index));
                                 lbl.Inlines.Add(hyperlink);
-                                lbl.Inlines.Add(lbl.Text.Substring(index + match.Value.Length));
+                                lbl.Inlines.Add(control.text.Substring(index + match.Value.Length));
                             }
                         }
 
@@ -949,12 +950,16 @@ namespace ElfControl.Servers.TouchSprite
                                 Content = str
                             });
 
-                        // The stored value or the select is used only as an index. A non-numeric
-                        // value, or one outside the item range, leaves no item selected.
+                        // The stored value or the select is used as an index. A ZY stored value
+                        // is the shown text, as SaveConfig writes it, and is turned back into its
+                        // index. A non-numeric value, or one outside the item range, leaves no
+                        // item selected.
                         var selText = control.select;
                         if (config != null && config.ContainsKey(control.id))
                         {
                             selText = (config[control.id] ?? "").ToString();
+                            if (type == Entitys.VerType.ZY && list.Contains(selText))
+                                selText = Array.IndexOf(list, selText).ToString();
                         }
 
                         if (int.TryParse(selText, out int sIndex) &&
@@ -1165,9 +1170,9 @@ namespace ElfControl.Servers.TouchSprite
                 if (c == '"')
                 {
                     isStr = !isStr;
-                    // The last argument is added only when the text ends with a closing quote.
-                    // UIRadio(1,"r","a,b","0") gives ["UIRadio","1","r","a,b","0"], while an
-                    // unquoted final argument, as in UIEdit(1,"e","p","t",12), is lost.
+                    // A quoted last argument is added when its closing quote ends the text.
+                    // UIRadio(1,"r","a,b","0") gives ["UIRadio","1","r","a,b","0"]; an unquoted
+                    // final argument is added after the loop.
                     if (!isStr && i == contextStr.Length - 1)
                     {
                         list.Add(contextBuilder.ToString());
@@ -1185,6 +1190,10 @@ namespace ElfControl.Servers.TouchSprite
 
                 contextBuilder.Append(c);
             }
+
+            // An unquoted final argument, as the 12 in UIEdit(1,"e","p","t",12), is added here.
+            if (contextBuilder.Length > 0)
+                list.Add(contextBuilder.ToString());
 
             return list;
         }
