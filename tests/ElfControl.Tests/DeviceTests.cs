@@ -1,12 +1,17 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Device;
 using ElfControl.Entitys;
+using ElfControl.Servers.EasyClick;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace ElfControl.Tests
@@ -156,6 +161,68 @@ namespace ElfControl.Tests
 
             await elfInfo.Control.StopLuaAsync();
             Assert.Null(device.RunningScript);
+        }
+
+        [Fact]
+        public async Task AnEasyClickConnectCheckedTwiceWithinEightSecondsGivesNoResult()
+        {
+            var control = new ElfInfo { SoftType = SoftType.EasyClick, DeviceId = "ec-3", Ip = "127.0.0.1", Port = FreePort() }.Control;
+
+            _ = control.CheckConnect(() => { });
+
+            Assert.Null(await control.CheckConnect(() => { }));
+        }
+
+        [Fact]
+        public async Task AnEasyClickMultiTouchSendsEachPointsActionAndPosition()
+        {
+            var port = FreePort();
+            using var hub = new HttpListener();
+            hub.Prefixes.Add($"http://127.0.0.1:{port}/");
+            hub.Start();
+            var body = Task.Run(async () =>
+            {
+                var context = await hub.GetContextAsync();
+                var text = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
+                context.Response.Close();
+                return text;
+            });
+            var control = (EasyClickControlSocket)new ElfInfo { SoftType = SoftType.EasyClick, DeviceId = "ec-4", Ip = "127.0.0.1", Port = port }.Control;
+
+            await control.MultiTouch((0, 10, 20));
+
+            var point = JObject.Parse(await body)["finger1"][0];
+            Assert.Equal(new[] { 0, 10, 20 }, new[] { (int)point["action"], (int)point["x"], (int)point["y"] });
+        }
+
+        [Fact]
+        public async Task AnEasyClickPollThatGetsNoAnswerLowersQualityAndKeepsTheStatus()
+        {
+            var hub = new TcpListener(IPAddress.Loopback, 0);
+            hub.Start();
+            var elfInfo = new ElfInfo { SoftType = SoftType.EasyClick, DeviceId = "ec-5", Ip = "127.0.0.1", Port = ((IPEndPoint)hub.LocalEndpoint).Port };
+
+            await elfInfo.Control.GetStatus(elfInfo, 200);
+            hub.Stop();
+
+            Assert.Equal(0, elfInfo.Control.Quality);
+            Assert.NotEqual(LuaStatus.Disconnect, elfInfo.LuaStatus);
+        }
+
+        [Fact]
+        public async Task AMirrorStreamServerOnItsOwnPortKeepsThePhonesFrames()
+        {
+            var port = FreePort();
+            using var server = new MirrorStreamServer(port);
+            using var phone = new ClientWebSocket();
+            await phone.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/video"), CancellationToken.None);
+
+            await phone.SendAsync(new byte[] { 1, 0, 0, 0, 0, 0, 0, 0, 0, 0xFF, 0xD8, 0xFF, 0xD9 }, WebSocketMessageType.Binary, true, CancellationToken.None);
+
+            byte[] jpeg = null;
+            for (var i = 0; i < 200 && !server.TryGetLatestFrame("127.0.0.1", 5000, out jpeg); i++) await Task.Delay(100);
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }, jpeg);
+            Assert.True(server.IsDeviceConnected("127.0.0.1"));
         }
 
         [Fact]

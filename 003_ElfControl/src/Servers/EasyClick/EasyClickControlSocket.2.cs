@@ -108,7 +108,7 @@ namespace ElfControl.Servers.EasyClick
             // okAction runs on the worker thread, not on the UI thread.
             if (_lastCheckTime != null && (DateTime.Now - _lastCheckTime.Value).TotalSeconds <= 8)
             {
-                return null;
+                return Task.FromResult<bool?>(null);
             }
             _lastCheckTime = DateTime.Now;
             return Task.Run(() =>
@@ -189,7 +189,7 @@ namespace ElfControl.Servers.EasyClick
         public async Task InputText(string content, CancellationToken cancellationToken = default)
         {
             await PostTaskAsync("/openapi/inputText",
-                new { deviceId = _deviceId, contet = content, delay = 1000 },
+                new { deviceId = _deviceId, content = content, delay = 1000 },
                 1000,
                 cancellationToken);
         }
@@ -602,7 +602,7 @@ namespace ElfControl.Servers.EasyClick
                         deviceIds = new[] {_deviceId}
                     }
                     , timeout, cancellationToken);
-                if (data == null) return null;
+                if (data == null) throw new WebException("no reply");
                 // The reply is keyed by device id under data. The flags arrive as the string "1",
                 // and numeric fields that are missing default to 0.
                 dynamic jObject = JsonConvert.DeserializeObject(Encoding.UTF8.GetString(data));
@@ -632,7 +632,7 @@ namespace ElfControl.Servers.EasyClick
                 };
                 return msg;
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is WebException))
             {
                 Console.WriteLine(e);
                 return null;
@@ -640,10 +640,10 @@ namespace ElfControl.Servers.EasyClick
         }
 
         /// <summary>
-        /// A successful refresh resets the failure count and marks the device Free or Run. An empty
-        /// reply, a missing id or offline marks it NotConnect at once. Web errors mark it
-        /// NotConnect only after _timeoutSum consecutive failures. RefreshStateTime is stamped on
-        /// every outcome.
+        /// A successful refresh resets the failure count and marks the device Free or Run. An
+        /// unreadable reply, a missing id or offline marks it NotConnect at once. No reply at all
+        /// is a web error, and web errors mark it NotConnect only after _timeoutSum consecutive
+        /// failures. RefreshStateTime is stamped on every outcome.
         /// </summary>
         public async Task<LuaStatus> GetStatus(ElfInfo elfInfo, int timeout = 1000,
             CancellationToken cancellationToken = default)
@@ -885,7 +885,7 @@ namespace ElfControl.Servers.EasyClick
             try
             {
                 var client = GetBaseClient(timeout);
-                var request = new RestRequest(resource, Method.Get);
+                var request = new RestRequest(resource, Method.Post);
                 request.AddJsonBody(data);
                 var response = await client.ExecuteAsync(request, cancellationToken);
                 return response.RawBytes;

@@ -525,9 +525,9 @@ namespace ElfControl.Servers.EasyClick
                     deviceId = _deviceId,
                     finger1 = actions.Select(x => new
                     {
-                        x.Item1,
-                        x.Item2,
-                        x.Item3,
+                        action = x.Item1,
+                        x = x.Item2,
+                        y = x.Item3,
                         pointer = 1,
                         delay = 20
                     }).ToArray()
@@ -940,9 +940,8 @@ namespace ElfControl.Servers.EasyClick
             // 上一次检查时间到现在是否大于8秒，如果小于返回null
             if (_lastCheckTime.HasValue && (DateTime.Now - _lastCheckTime.Value).TotalSeconds <= 8)
             {
-                // This returns a null Task, not a Task holding null, so callers must check the
-                // returned Task itself before awaiting it.
-                return null;
+                // A Task holding null, so callers can await it as they await a real check.
+                return Task.FromResult<bool?>(null);
             }
             // Stamped before the ping, so a failed ping also starts the 8-second window.
             _lastCheckTime = DateTime.Now;
@@ -1299,7 +1298,7 @@ namespace ElfControl.Servers.EasyClick
                 {
                     deviceIds = new[] { _deviceId }
                 }, timeOut, cancellationToken);
-                if (data == null) return null;
+                if (data == null) throw new WebException("no reply");
                 dynamic t = JsonConvert.DeserializeObject(Encoding.UTF8.GetString(data));
                 // A reply with a non-zero code is treated as no data.
                 if (t == null || t.code != 0)
@@ -1311,8 +1310,8 @@ namespace ElfControl.Servers.EasyClick
                 // The data object is keyed by device id. A missing entry fails on the first field
                 // read and ends up as null through the catch.
                 var msg = t.data[_deviceId];
-                // Battery is read only when isCharging is present; otherwise it is 0.
-                model.battery = msg.isCharging == null ? 0 : msg.battery;
+                // A missing battery is 0.
+                model.battery = msg.battery == null ? 0 : msg.battery;
                 // Flags arrive as the string "1". Any other value or a missing field means false.
                 model.isCharging = msg.isCharging != null && msg.isCharging == "1";
                 model.deviceId = msg.deviceId;
@@ -1334,7 +1333,7 @@ namespace ElfControl.Servers.EasyClick
 
                 return model;
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is WebException))
             {
                 Console.WriteLine(e);
                 return null;
@@ -1362,8 +1361,8 @@ namespace ElfControl.Servers.EasyClick
             try
             {
                 var state = await GetTouchElfRefreshMsg(timeout, cancellationToken);
-                // A missing reply, an empty device id or the offline flag is an immediate
-                // Disconnect, with no timeout counting.
+                // An unreadable reply, an empty device id or the offline flag is an immediate
+                // Disconnect, with no timeout counting. No reply at all is counted below.
                 if (state == null || string.IsNullOrEmpty(state.deviceId) || !state.online)
                 {
                     DispatcherHelper.Invoke(() =>
