@@ -189,8 +189,9 @@ namespace ElfControl.Servers.EasyClick
                     return false;
                 }
             }
-            // Handshake runs outside the lock, and Cmd takes _gate for each command.
-            if (!Handshake()) return false;
+            // Handshake runs outside the lock, and Cmd takes _gate for each command. A failed
+            // handshake closes the port again, so the next Open retries it.
+            if (!Handshake()) { Close(); return false; }
             // 握手完成后若有保存的目标设备尺寸，立即应用（无弹窗，失败不影响使用）
             if (ScreenWidth > 0 && ScreenHeight > 0)
             {
@@ -339,10 +340,10 @@ namespace ElfControl.Servers.EasyClick
             cx = ClampX(x);
             cy = ClampY(y);
             if (Mode != "ble") return;
-            // Inverse of ui = cmd * Scale + Offset: x=540, OffsetX=20 and ScaleX=2.0 give 260. The
-            // offset is only applied when the scale differs from 1 by more than 1e-4.
-            if (Math.Abs(ScaleX - 1.0) > 1e-4) cx = (int)Math.Round((cx - OffsetX) / ScaleX);
-            if (Math.Abs(ScaleY - 1.0) > 1e-4) cy = (int)Math.Round((cy - OffsetY) / ScaleY);
+            // Inverse of ui = cmd * Scale + Offset: x=540, OffsetX=20 and ScaleX=2.0 give 260. An
+            // axis with scale 1 (within 1e-4) and offset 0 is left as it is.
+            if (Math.Abs(ScaleX - 1.0) > 1e-4 || OffsetX != 0) cx = (int)Math.Round((cx - OffsetX) / ScaleX);
+            if (Math.Abs(ScaleY - 1.0) > 1e-4 || OffsetY != 0) cy = (int)Math.Round((cy - OffsetY) / ScaleY);
         }
 
         // ========= 基础指令 =========
@@ -436,11 +437,12 @@ namespace ElfControl.Servers.EasyClick
                 return IsOk(Cmd(string.Format("TOUCH {0} {1}", ClampX(x), ClampY(y))));
             }
             if (!Down(x, y)) return false;
-            // Up runs in finally so the button is released even if a move throws. The results of
-            // the two moves are not checked.
-            try { MoveDrag(x + 2, y + 2); MoveDrag(x, y); }
-            finally { Up(); }
-            return true;
+            // Up runs in finally so the button is released even if a move throws. Both moves and
+            // the release must succeed.
+            bool ok = false;
+            try { ok = MoveDrag(x + 2, y + 2) & MoveDrag(x, y); }
+            finally { ok = Up() && ok; }
+            return ok;
         }
 
         /// <summary>按下左键 —— 开始一次可拖动的长按</summary>
