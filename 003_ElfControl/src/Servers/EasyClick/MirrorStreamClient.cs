@@ -80,9 +80,10 @@ namespace ElfControl.Servers.EasyClick
         private void Loop()
         {
             // Retry delay after each dropped or failed connection goes 1 s, 2 s, 4 s, 8 s, then
-            // stays at 8 s. A successful Connect resets it to 1 s.
+            // stays at 8 s. A successful Connect resets it to 1 s. A loop that a later Start
+            // replaced ends at its next check.
             int delay = 1000;
-            while (_running)
+            while (_running && _thread == Thread.CurrentThread)
             {
                 try
                 {
@@ -99,11 +100,11 @@ namespace ElfControl.Servers.EasyClick
                         lock (_gate) { _lastError = e != null ? e.Message : "ws error"; }
                     };
                     _ws.Connect();
-                    // Reached only after Connect returns without throwing, so the backoff resets
-                    // once per successful connection.
-                    delay = 1000;
+                    // Connect reports a failure through OnError without throwing, so the backoff
+                    // resets only once the socket is open.
+                    if (_ws != null && _ws.IsAlive) delay = 1000;
                     // 阻塞直到关闭
-                    while (_running && _ws != null && _ws.IsAlive) Thread.Sleep(200);
+                    while (_running && _thread == Thread.CurrentThread && _ws != null && _ws.IsAlive) Thread.Sleep(200);
                 }
                 catch (Exception ex)
                 {
@@ -111,7 +112,7 @@ namespace ElfControl.Servers.EasyClick
                 }
                 finally
                 {
-                    try { if (_ws != null) { _ws.Close(); _ws = null; } } catch { }
+                    try { if (_ws != null && _thread == Thread.CurrentThread) { _ws.Close(); _ws = null; } } catch { }
                 }
                 if (!_running) return;
                 Thread.Sleep(delay);

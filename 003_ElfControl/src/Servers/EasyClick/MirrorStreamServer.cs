@@ -63,7 +63,7 @@ namespace ElfControl.Servers.EasyClick
         }
         /// <summary>
         /// Neither creates nor restarts the server. After Dispose this is null, so FrameService
-        /// instances created later ignore all events.
+        /// instances created later without an owner ignore all events.
         /// </summary>
         internal static MirrorStreamServer Current { get { return _instance; } }
 
@@ -95,9 +95,9 @@ namespace ElfControl.Servers.EasyClick
                     // Any earlier server is stopped before the same port is bound again.
                     if (_server != null) { try { _server.Stop(); } catch { } }
                     _server = new WebSocketServer(Port) { ReuseAddress = true };
-                    _server.AddWebSocketService<FrameService>("/video");
+                    _server.AddWebSocketService<FrameService>("/video", () => new FrameService(this));
                     // Both paths feed the same handler, so phones may connect to either one.
-                    _server.AddWebSocketService<FrameService>("/");
+                    _server.AddWebSocketService<FrameService>("/", () => new FrameService(this));
 
                     _server.Start();
                     LastError = IsListening ? null : "WebSocket 未进入监听状态";
@@ -334,8 +334,8 @@ namespace ElfControl.Servers.EasyClick
         private readonly MirrorStreamServer _owner;
         private string _remoteIpCache;
         /// <summary>
-        /// websocket-sharp builds one instance per connection with this constructor, capturing
-        /// whichever server is current at that moment.
+        /// Captures whichever server is current at that moment. Each server has websocket-sharp
+        /// build one instance per connection with the constructor below, owned by that server.
         /// </summary>
         public FrameService() { _owner = MirrorStreamServer.Current; }
         public FrameService(MirrorStreamServer owner) { _owner = owner; }
