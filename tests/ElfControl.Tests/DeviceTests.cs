@@ -217,13 +217,16 @@ namespace ElfControl.Tests
         }
 
         [Fact]
-        public async Task AnEasyClickConnectCheckedTwiceWithinEightSecondsGivesNoResult()
+        public async Task AConnectCheckedTwiceWithinEightSecondsGivesNoResult()
         {
-            var control = new ElfInfo { SoftType = SoftType.EasyClick, DeviceId = "ec-3", Ip = "127.0.0.1", Port = FreePort() }.Control;
+            foreach (var softType in new[] { SoftType.EasyClick, SoftType.TouchSprite })
+            {
+                var control = new ElfInfo { SoftType = softType, DeviceId = "ec-3", Ip = "127.0.0.1", Port = FreePort() }.Control;
 
-            _ = control.CheckConnect(() => { });
+                _ = control.CheckConnect(() => { });
 
-            Assert.Null(await control.CheckConnect(() => { }));
+                Assert.Null(await control.CheckConnect(() => { }));
+            }
         }
 
         [Fact]

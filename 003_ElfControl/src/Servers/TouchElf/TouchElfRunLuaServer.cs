@@ -215,10 +215,9 @@ namespace ElfControl.Servers.TouchElf
             // dictionary.
             if (!string.IsNullOrWhiteSpace(config) && config != "null")
             {
-                // The marker is "zkconfig" followed by the string's hash code, for example
-                // "zkconfig-1234567". Identical settings text gives the same hash within one
-                // process, so unchanged settings are not sent again.
-                var sign = ConfigName.Replace(".", "") + config.GetHashCode();
+                // The marker is "zkconfig" followed by the string's MD5. Identical settings text
+                // gives the same MD5, so unchanged settings are not sent again.
+                var sign = ConfigName.Replace(".", "") + GalvaTro.Util.Extensions.StringExtensions.Md5(config);
 
                 if (await IsNeedUpdate(fileList.Files, ConfigName, sign, true))
                 {
@@ -343,11 +342,11 @@ namespace ElfControl.Servers.TouchElf
         }
 
         /// <summary>
-        /// Finds the first entry that starts with the dot-free name, and only that entry decides
-        /// the result. An exact match with sign means the file is unchanged and returns false. Any
-        /// other match is deleted from /res when isDelOld is set and returns true. No match, or a
-        /// null list, also returns true. For example, for zk.config with the entry "zkconfig99" and
-        /// the sign "zkconfig42", the entry is removed and true is returned.
+        /// Finds the first entry that starts with the dot-free name and has the sign's length (the
+        /// MD5 has 32 digits), and only that entry decides the result, so a marker of "a2.lua" is
+        /// not taken for "a.lua". An exact match with sign means the file is unchanged and returns
+        /// false. Any other match is deleted from /res when isDelOld is set and returns true. No
+        /// match, or a null list, also returns true.
         /// </summary>
         private async Task<bool> IsNeedUpdate(List<string> files, string name, string sign, bool isDelOld)
         {
@@ -358,7 +357,7 @@ namespace ElfControl.Servers.TouchElf
 
             foreach (var file in files)
             {
-                if (file.StartsWith(name.Replace(".", "")))
+                if (file.StartsWith(name.Replace(".", "")) && file.Length == sign.Length)
                 {
                     if (file == sign)
                     {

@@ -178,10 +178,10 @@ namespace ElfControl.Servers.TouchSprite
         public Task<bool?> CheckConnect(Action okAction, CancellationToken cancellationToken = default)
         {
             // Checks are throttled to one per 8 seconds. Inside that window the method returns a
-            // null Task rather than a task, so callers must check before awaiting.
+            // task holding null.
             if (_lastCheckTime != null && (DateTime.Now - _lastCheckTime.Value).TotalSeconds <= 8)
             {
-                return null;
+                return Task.FromResult<bool?>(null);
             }
 
             // The time is stamped before the ping, so a failed check also starts the 8 second

@@ -149,15 +149,14 @@ namespace ElfControl.Servers.TouchSprite
 
         /// <summary>
         /// Checks reachability by ping and then /deviceid, and invokes okAction only when both
-        /// succeed. Within 8 seconds of the previous call it returns a null task instead of a task,
-        /// so callers must check for null before awaiting. The timestamp is taken before the work
+        /// succeed. Within 8 seconds of the previous call it returns a task holding null. The timestamp is taken before the work
         /// runs, so a check that is still running also blocks new ones.
         /// </summary>
         public Task<bool?> CheckConnect(Action okAction, CancellationToken cancellationToken = default)
         {
             if (_lastCheckTime != null && (DateTime.Now - _lastCheckTime.Value).TotalSeconds <= 8)
             {
-                return null;
+                return Task.FromResult<bool?>(null);
             }
             _lastCheckTime = DateTime.Now;
             return Task.Run<bool?>(async () =>
