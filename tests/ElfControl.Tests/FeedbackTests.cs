@@ -38,5 +38,14 @@ namespace ElfControl.Tests
             vm.DelCommand.Execute(vm.UploadFileList[0]);
             Assert.Equal("c.jpg", vm.UploadFileList.Single().Name);
         }
+
+        [Fact]
+        public void AnImageWhoseExtensionIsUpperCaseIsAttached()
+        {
+            var vm = new UCFeedbackIssueViewModel();
+
+            vm.FileUploadCommand.Execute(new[] { "/tmp/SHOT.PNG", "/tmp/photo.Jpg" });
+            Assert.Equal(new[] { "SHOT.PNG", "photo.Jpg" }, vm.UploadFileList.Select(x => x.Name));
+        }
     }
 }

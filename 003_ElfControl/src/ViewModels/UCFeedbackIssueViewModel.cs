@@ -27,9 +27,9 @@ namespace ElfControl.ViewModels
                     for (var i = 0; i < len; i++)
                     {
                         string f = value.GetValue(i).ToString();
-                        var fileExt = Path.GetExtension(f);
-                        // The extension match is case-sensitive, so a file ending in ".PNG" or
-                        // ".JPG" is not added.
+                        var fileExt = Path.GetExtension(f).ToLowerInvariant();
+                        // The extension match ignores case, so a file ending in ".PNG" or ".JPG"
+                        // is added too.
                         if (fileExt == ".bmp" || fileExt == ".jpeg" || fileExt == ".jpg" || fileExt == ".png")
                             UploadFileList.Add(new Attachment { FilePath = f, Name = Path.GetFileName(f), Extension = Path.GetExtension(f) });
                     }
