@@ -82,7 +82,7 @@ public class WinLoginViewModel : GalvaTro.Wpf.Util.Mvvm.BindableBase
 
                     this.GetAppConfig().IsLoginRemember = IsRemember;
                     this.GetAppConfig().Account = Account;
-                    this.GetAppConfig().Password = Password;
+                    this.GetAppConfig().Password = IsRemember ? Password : null;
                     RuntimeData.CurrentUser = new UserData { Id = res.Data, Account = Account, Password = Password };
                     this.GetEvent<LoginResultEvent>().Publish(true);
                 }
