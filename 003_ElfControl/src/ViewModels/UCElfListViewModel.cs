@@ -1162,7 +1162,8 @@ namespace ElfControl.ViewModels
                             elfInfo.LuaVersion = elfInfo.Group.Script.Version;
                             await elfInfo.Run(runType, tokenSource.Token);
                         }
-                        tokenSource.Token.ThrowIfCancellationRequested();
+                        // A cancel ends the loop here; this branch has no catch for a thrown one.
+                        if (tokenSource.Token.IsCancellationRequested) break;
                     }
                 }
                 else
@@ -1460,10 +1461,12 @@ namespace ElfControl.ViewModels
         {
             try
             {
-                // Closing a window runs its Closing handler, which clears ShowWindow. Any
+                // Closing a window runs its Closing handler, which clears ShowWindow and the
+                // switch flag, so the flag is set before each close to keep sync mode on. Any
                 // exception while closing is ignored.
                 foreach (var item in RuntimeData.ElfInfos.Where(x => x.ShowWindow != null))
                 {
+                    _flagSwitchView = true;
                     item.ShowWindow.Close();
                 }
             }
