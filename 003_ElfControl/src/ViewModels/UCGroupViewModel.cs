@@ -223,13 +223,14 @@ namespace ElfControl.ViewModels
                                 MessageBoxButton.YesNo, EnumPromptType.Info) == MessageBoxResult.Yes;
                             // Answering no clears the group config, its own configs and the config
                             // of every device in the group, so the new script starts without
-                            // settings. Only the group is saved here.
+                            // settings. Each cleared device is saved, and the group below.
                             if (!r)
                             {
                                 foreach (var elfInfo in RuntimeData.ElfInfos.Where(x => x.GroupId == groupInfo.Id))
                                 {
                                     elfInfo.Config = null;
                                     elfInfo.ConfigHashCode = 0;
+                                    SingleInstance<ElfInfoProvider>.Instance.Update(elfInfo);
                                 }
                                 groupInfo.Config = null;
                                 groupInfo.OwnConfigs = null;
