@@ -5,6 +5,7 @@ using Microsoft.Win32;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading;
+using System.Threading.Tasks;
 using ZdfFlatUI;
 using Path = System.IO.Path;
 
@@ -51,6 +52,7 @@ namespace ElfControl.ViewModels
             {
                 if (!System.IO.File.Exists(FileName)) return;
                 IsBusy = true;
+                var failed = new List<string>();
 
                 foreach (var elfInfo in ElfInfos)
                 {
@@ -72,12 +74,18 @@ namespace ElfControl.ViewModels
                         #endregion
                     }
                     #endregion
+                    // A device whose upload failed gets no install and is named at the end.
+                    if (!flag)
+                    {
+                        failed.Add(elfInfo.DevAlias ?? elfInfo.DevName);
+                        continue;
+                    }
 
                     #region 安装
                     BusyContent = "安装文件 设备名称：" + (elfInfo.DevAlias ?? elfInfo.DevName);
 
                     // Waits 2 seconds between the upload and the install on each device.
-                    Thread.Sleep(2000);
+                    await Task.Delay(2000);
 
                     // The name sits in a single-quoted shell string inside a Lua double-quoted
                     // string, so shell escaping comes first. For example, a'b.deb becomes
@@ -88,10 +96,13 @@ namespace ElfControl.ViewModels
                     if (SoftType == SoftType.TouchSprite)
                     {
                         #region 触动X
-                        ssh = "os.execute(\"dpkg -i '\"..userPath()..\"/" + SelectedRoot + "/" + fileName + "'\");";
+                        // The file was uploaded into Path under the root, so dpkg looks there too.
+                        // For example, res and "/sub/" give /res/sub/, and res and "/" give /res/.
+                        string folder = EscapeLua(("/" + SelectedRoot + "/" + Path.Trim('/') + "/").Replace("//", "/").Replace("'", "'\\''"));
+                        ssh = "os.execute(\"dpkg -i '\"..userPath()..\"" + folder + fileName + "'\");";
                         if (IsLogout)
                         {
-                            ssh = "os.execute(\"dpkg -i '\"..userPath()..\"/" + SelectedRoot + "/" + fileName + "' && killall SpringBoard\");";
+                            ssh = "os.execute(\"dpkg -i '\"..userPath()..\"" + folder + fileName + "' && killall SpringBoard\");";
                         }
                         #endregion
                     }
@@ -115,7 +126,7 @@ namespace ElfControl.ViewModels
 
                 IsBusy = false;
                 BusyContent = "上传中";
-                ZMessageBox.Show("安装完毕");
+                ZMessageBox.Show(failed.Count == 0 ? "安装完毕" : "上传失败 设备名称：" + string.Join("，", failed));
             });
         }
 

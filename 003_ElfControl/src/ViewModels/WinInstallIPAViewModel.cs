@@ -5,6 +5,7 @@ using Microsoft.Win32;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading;
+using System.Threading.Tasks;
 using ZdfFlatUI;
 using Path = System.IO.Path;
 
@@ -48,6 +49,7 @@ namespace ElfControl.ViewModels
             {
                 if (!System.IO.File.Exists(FileName)) return;
                 IsBusy = true;
+                var failed = new List<string>();
                 foreach (var elfInfo in ElfInfos)
                 {
                     BusyContent = "上传文件 设备名称：" + (elfInfo.DevAlias ?? elfInfo.DevName);
@@ -68,20 +70,27 @@ namespace ElfControl.ViewModels
                         #endregion
                     }
                     #endregion
+                    // A device whose upload failed gets no install and is named at the end.
+                    if (!flag)
+                    {
+                        failed.Add(elfInfo.DevAlias ?? elfInfo.DevName);
+                        continue;
+                    }
 
                     #region 安装
                     BusyContent = "安装文件 设备名称：" + (elfInfo.DevAlias ?? elfInfo.DevName);
 
                     // Waits 2 seconds after each upload before installing.
-                    Thread.Sleep(2000);
+                    await Task.Delay(2000);
 
                     if (SoftType == SoftType.TouchSprite)
                     {
                         #region 触动X
                         // The name is only Lua-escaped because it goes straight into a Lua
                         // double-quoted string with no shell in between. The result is shown on
-                        // the device for 3 seconds.
-                        await elfInfo.Control.RunLuaContentAsync("flag = ipaInstall(userPath()..\"/" + SelectedRoot + "/" + EscapeLua(System.IO.Path.GetFileName(FileName)) + "\");if flag == 1 then dialog(\"安装成功\",3) else dialog(\"安装失败\",3) end");
+                        // the device for 3 seconds. The file is looked for in Path under the root,
+                        // where it was uploaded: res and "/sub/" give /res/sub/.
+                        await elfInfo.Control.RunLuaContentAsync("flag = ipaInstall(userPath()..\"" + EscapeLua(("/" + SelectedRoot + "/" + Path.Trim('/') + "/").Replace("//", "/")) + EscapeLua(System.IO.Path.GetFileName(FileName)) + "\");if flag == 1 then dialog(\"安装成功\",3) else dialog(\"安装失败\",3) end");
                         #endregion
                     }
                     else
@@ -97,7 +106,7 @@ namespace ElfControl.ViewModels
                 }
                 IsBusy = false;
                 BusyContent = "上传中";
-                ZMessageBox.Show("安装完毕");
+                ZMessageBox.Show(failed.Count == 0 ? "安装完毕" : "上传失败 设备名称：" + string.Join("，", failed));
             });
         }
 
