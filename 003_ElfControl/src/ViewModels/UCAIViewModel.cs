@@ -224,12 +224,13 @@ namespace ElfControl.ViewModels
         private void DrawYoloPrediction(Bitmap source, YOLO.DetectData[] predictions, Brush boxColor, Brush labelColor)
         {
             if (predictions == null || predictions.Length == 0) return;
-            var font = new Font("Arial", 8f);
+            using var font = new Font("Arial", 8f);
             using (var gd = Graphics.FromImage(source))
             {
                 foreach (YOLO.DetectData prediction in predictions)
                 {
-                    gd.DrawRectangle(new Pen(boxColor, 2), new Rectangle(prediction.x, prediction.y, prediction.width, prediction.height));
+                    using var pen = new Pen(boxColor, 2);
+                    gd.DrawRectangle(pen, new Rectangle(prediction.x, prediction.y, prediction.width, prediction.height));
                     // The probability is shown with two decimals, e.g. 0.8734 gives "{label},
                     // 0.87".
                     gd.DrawString($"{prediction.label}, {prediction.prob:0.00}", font, labelColor, prediction.x, prediction.y);

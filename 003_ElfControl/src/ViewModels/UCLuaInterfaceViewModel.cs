@@ -81,7 +81,7 @@ namespace ElfControl.ViewModels
                 if (info != null)
                 {
                     // Read as UTF-8. Content and Document.Text receive the same text.
-                    var reader = new StreamReader(info.Stream, Encoding.UTF8);
+                    using var reader = new StreamReader(info.Stream, Encoding.UTF8);
                     Content = reader.ReadToEnd();
                     Document.Text = Content;
                     Language = SelectedMenu.Language;
