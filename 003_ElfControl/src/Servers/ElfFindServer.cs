@@ -33,7 +33,7 @@ namespace ElfControl.Servers
         {
             if (_receiveThread == null)
             {
-                _receiveThread = new Thread(Receive) {IsBackground = true};
+                _receiveThread = new Thread(() => { try { Receive(); } catch (Exception e) { Console.WriteLine(e); } }) {IsBackground = true};
                 _receiveThread.Start();
             }
 
@@ -41,7 +41,7 @@ namespace ElfControl.Servers
             {
                 if (RuntimeData.SoftType == SoftType.TouchSprite)
                 {
-                    var client = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
+                    using var client = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
                     var ips = Extensions.Extensions.GetUserConfig().LocalIp;
                     //发送指定UDP通知
                     foreach (var ip in ips.Split(';'))
@@ -337,7 +337,7 @@ namespace ElfControl.Servers
 
             bool isTip = false;
 
-            Parallel.ForEach(ips, async x =>
+            Parallel.ForEach(ips, x =>
             {
                 if (token.IsCancellationRequested) return;
                 if (string.IsNullOrWhiteSpace(x)) return;
@@ -370,7 +370,7 @@ namespace ElfControl.Servers
                         switch (RuntimeData.SoftType)
                         {
                             case SoftType.TouchSprite:
-                                var (id, port) = await ElfControlSocket.GetDeviceByIp(x, 50005);
+                                var (id, port) = ElfControlSocket.GetDeviceByIp(x, 50005).GetAwaiter().GetResult();
                                 if (id != null)
                                 {
                                     var info = new ElfInfo();
@@ -382,7 +382,7 @@ namespace ElfControl.Servers
                                     info.OsType = "IOS";
                                     info.ClientType = -1;
 
-                                    info.DevName = await ElfControlSocket.GetDeviceName(x, port);
+                                    info.DevName = ElfControlSocket.GetDeviceName(x, port).GetAwaiter().GetResult();
 
                                     AddElf(info);
                                 }
@@ -390,7 +390,7 @@ namespace ElfControl.Servers
                                 break;
                             case SoftType.TouchElf:
                                 var tePort = 8000;
-                                var state = await TouchElfControlSocket.GetTouchElfStatus(x, tePort);
+                                var state = TouchElfControlSocket.GetTouchElfStatus(x, tePort).GetAwaiter().GetResult();
                                 if (state != null)
                                 {
                                     if (AddElf(new ElfInfo()
@@ -407,7 +407,7 @@ namespace ElfControl.Servers
                                             BatteryLevel = (int) state.system.battery,
                                         }))
                                     {
-                                        await TouchElfControlSocket.SetCloseNotify(x, tePort);
+                                        TouchElfControlSocket.SetCloseNotify(x, tePort).GetAwaiter().GetResult();
                                     }
                                 }
 
