@@ -40,5 +40,30 @@ namespace ElfControl.Tests
             Assert.Null(device.RunningScript);
             Assert.False(TimerTaskProvider.Instance.FindAll(x => x.Id == task.Id).Single().IsOpen);
         }
+
+        [Fact]
+        public async Task AnIntervalTaskWhoseNextRunHasPassedRunsAndIsRescheduled()
+        {
+            var port = DeviceTests.FreePort();
+            using var device = new TouchSpriteDeviceStandIn(port, "dev-interval");
+            var elfInfo = new ElfInfo { SoftType = SoftType.TouchSprite, Ip = "127.0.0.1", Port = port, GroupId = "g-interval" };
+            await elfInfo.Control.RunLuaContentAsync("toast(1)");
+            elfInfo.LuaStatus = LuaStatus.Run;
+            elfInfo.IsConnect = true;
+            RuntimeData.ElfInfos = new ObservableCollection<ElfInfo> { elfInfo };
+            var task = new TimerTask
+            {
+                IsOpen = true, TimerType = TimerType.Interval, TaskType = TaskType.Stop, Interval = TimeSpan.FromMinutes(5),
+                NextRunTime = DateTime.Now.AddMinutes(-10), GroupIds = new List<string> { "g-interval" }
+            };
+            TimerTaskProvider.Instance.Add(task);
+
+            ElfTimerTaskServer.Init();
+            Assert.NotNull(device.RunningScript);
+            for (var i = 0; i < 40 && device.RunningScript != null; i++) await Task.Delay(200);
+
+            Assert.Null(device.RunningScript);
+            Assert.True(TimerTaskProvider.Instance.FindAll(x => x.Id == task.Id).Single().NextRunTime > DateTime.Now);
+        }
     }
 }

@@ -45,7 +45,7 @@ namespace ElfControl.Servers
                                 SingleInstance<TimerTaskProvider>.Instance.Update(task);
                             }
 
-                            if ((int)(task.NextRunTime.Value - DateTime.Now).TotalSeconds == 0)
+                            if ((int)(task.NextRunTime.Value - DateTime.Now).TotalSeconds <= 0)
                             {
                                 Run(task);
                                 task.NextRunTime = DateTime.Now.AddSeconds(task.Interval.TotalSeconds);
