@@ -203,7 +203,7 @@ namespace ElfControl
                     Task.Run(() =>
                     {
                         Thread.Sleep(2000);
-                        foreach (var item in AIYOLOs)
+                        foreach (var item in AIYOLOs.ToList())
                         {
                             item.LoadedModel(false);
                         }

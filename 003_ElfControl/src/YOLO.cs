@@ -171,19 +171,22 @@ namespace ElfControl
             // An empty class list fails before the current engine is touched, so that engine stays
             // loaded.
             if (classNames.Length == 0) return false;
-            // The old engine is freed first. If the new load fails, _engine stays zero and
-            // detection is off.
-            if (_engine != IntPtr.Zero)
+            // The old engine is freed first, under the detection lock so that no running Detect
+            // uses it. If the new load fails, _engine stays zero and detection is off.
+            lock (typeof(YOLO))
             {
-                yolo_free_engine(_engine);
-                _engine = IntPtr.Zero;
+                if (_engine != IntPtr.Zero)
+                {
+                    yolo_free_engine(_engine);
+                    _engine = IntPtr.Zero;
+                }
+                // Its length goes to the native side as the class count, and returned labels index
+                // into it. A label past its end throws, and Detect then returns an empty array.
+                _classNames = classNames;
+                // The path is marshalled as ANSI, so characters outside the system code page do not
+                // survive.
+                _engine = yolo_init_model(new StringBuilder(model_path), version, cuda);
             }
-            // Its length goes to the native side as the class count, and returned labels index
-            // into it. A label past its end throws, and Detect then returns an empty array.
-            _classNames = classNames;
-            // The path is marshalled as ANSI, so characters outside the system code page do not
-            // survive.
-            _engine = yolo_init_model(new StringBuilder(model_path), version, cuda);
             if (_engine == IntPtr.Zero)
             {
                 Console.WriteLine("YOLO载入失败" + model_path);
@@ -204,13 +207,16 @@ namespace ElfControl
             // Same rules as the path overload, except the whole buffer length is passed as the
             // model size.
             if (classNames.Length == 0) return false;
-            if (_engine != IntPtr.Zero)
+            lock (typeof(YOLO))
             {
-                yolo_free_engine(_engine);
-                _engine = IntPtr.Zero;
+                if (_engine != IntPtr.Zero)
+                {
+                    yolo_free_engine(_engine);
+                    _engine = IntPtr.Zero;
+                }
+                _classNames = classNames;
+                _engine = yolo_init_model_buffer(bytes, bytes.Length, version, cuda);
             }
-            _classNames = classNames;
-            _engine = yolo_init_model_buffer(bytes, bytes.Length, version, cuda);
             if (_engine == IntPtr.Zero)
             {
                 Console.WriteLine("YOLO载入失败");

@@ -165,11 +165,13 @@ namespace ElfControl.Entitys
                 }
                 else
                 {
+                    IsLoaded = false;
                     LoadError = ("未知");
                 }
             }
             catch (Exception)
             {
+                IsLoaded = false;
                 LoadError = ("内部异常");
             }
 

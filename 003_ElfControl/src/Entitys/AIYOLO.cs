@@ -101,23 +101,25 @@ namespace ElfControl.Entitys
                 }
                 try
                 {
-                    // A false result or an exception only sets LoadError; the exception details
-                    // are not kept.
+                    // A false result or an exception sets LoadError and clears IsLoaded, since the
+                    // old engine is gone; the exception details are not kept.
                     if (Detector.Init(ModelPath, s.ToArray(), YOLOVersion, true))
                     {
                         IsLoaded = true;
                     }
                     else
                     {
+                        IsLoaded = false;
                         LoadError = "未知";
                     }
                 }
                 catch (Exception)
                 {
+                    IsLoaded = false;
                     LoadError = "内部异常";
                 }
 
-                // Returns IsLoaded as it now stands; this method only ever sets it to true.
+                // Returns IsLoaded as it now stands.
                 return IsLoaded;
             }
         }

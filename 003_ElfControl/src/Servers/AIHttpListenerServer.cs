@@ -190,6 +190,11 @@ public class AIHttpListenerServer
 
                 var temp = request.Body.Base64ToImage();
 
+                if (temp is null)
+                {
+                    return new MyHttpResponse(-1, "图片参数错误");
+                }
+
                 int direction = 0;
 
                 if (request.Query.ContainsKey("dir"))
@@ -301,29 +306,38 @@ public class AIHttpListenerServer
 
                 HttpListenerRequest request = context.Request;
 
-                if (_httpInfos.ContainsKey(request.HttpMethod))
+                // A handler, query or body failure leaves responseData null, so the request is
+                // still answered below.
+                try
                 {
-                    var pDictionary = _httpInfos[request.HttpMethod];
-
-                    if (pDictionary.ContainsKey(request.Url.AbsolutePath))
+                    if (_httpInfos.ContainsKey(request.HttpMethod))
                     {
-                        if (request.HttpMethod == "GET")
+                        var pDictionary = _httpInfos[request.HttpMethod];
+
+                        if (pDictionary.ContainsKey(request.Url.AbsolutePath))
                         {
-                            responseData =
-                                await pDictionary[request.Url.AbsolutePath](new MyGetRequest()
-                                    { Context = request, Query = EncodeQueryString(request.Url) });
-                        }
-                        else if (request.HttpMethod == "POST")
-                        {
-                            //post 请求数据
-                            Stream stream = request.InputStream;
-                            StreamReader reader = new StreamReader(stream, Encoding.UTF8);
-                            var content = await reader.ReadToEndAsync();
-                            responseData =
-                                await pDictionary[request.Url.AbsolutePath](new MyPostRequest()
-                                    { Query = EncodeQueryString(request.Url), Context = request, Body = content });
+                            if (request.HttpMethod == "GET")
+                            {
+                                responseData =
+                                    await pDictionary[request.Url.AbsolutePath](new MyGetRequest()
+                                        { Context = request, Query = EncodeQueryString(request.Url) });
+                            }
+                            else if (request.HttpMethod == "POST")
+                            {
+                                //post 请求数据
+                                Stream stream = request.InputStream;
+                                StreamReader reader = new StreamReader(stream, Encoding.UTF8);
+                                var content = await reader.ReadToEndAsync();
+                                responseData =
+                                    await pDictionary[request.Url.AbsolutePath](new MyPostRequest()
+                                        { Query = EncodeQueryString(request.Url), Context = request, Body = content });
+                            }
                         }
                     }
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex.Message);
                 }
 
                 var response = context.Response;
@@ -367,8 +381,8 @@ public class AIHttpListenerServer
             foreach (string kv in queryString.Substring(1).Split('&'))
             {
                 string[] segments = kv.Split(new[] { '=' }, 2);
-                dic.Add(System.Web.HttpUtility.UrlDecode(segments[0]),
-                    segments.Length > 1 ? System.Web.HttpUtility.UrlDecode(segments[1]) : "");
+                dic[System.Web.HttpUtility.UrlDecode(segments[0])] =
+                    segments.Length > 1 ? System.Web.HttpUtility.UrlDecode(segments[1]) : "";
             }
         }
 
