@@ -27,6 +27,11 @@ namespace IWshRuntimeLibrary
             get;
         }
         /// <summary>
+        /// Each _VtblGapN_M stands for M vtable slots of members left out here (Arguments get/set,
+        /// Hotkey get/set, RelativePath set, Load), so the members after it keep their slots.
+        /// </summary>
+        void _VtblGap1_2();
+        /// <summary>
         /// Calls dispatch by these DispIds, so each must match the COM definition. InternalCall
         /// means the runtime supplies the bodies.
         /// </summary>
@@ -42,6 +47,7 @@ namespace IWshRuntimeLibrary
             [param: MarshalAs(UnmanagedType.BStr)]
             set;
         }
+        void _VtblGap2_2();
         [DispId(1003)]
         string IconLocation {
             [DispId(1003)]
@@ -54,6 +60,7 @@ namespace IWshRuntimeLibrary
             [param: MarshalAs(UnmanagedType.BStr)]
             set;
         }
+        void _VtblGap3_1();
         [DispId(1005)]
         string TargetPath {
             [DispId(1005)]
@@ -91,6 +98,7 @@ namespace IWshRuntimeLibrary
             [MethodImpl(MethodImplOptions.InternalCall)]
             set;
         }
+        void _VtblGap4_1();
         /// <summary>
         /// Setting properties writes nothing by itself, because Save is what stores the shortcut.
         /// </summary>
