@@ -25,7 +25,7 @@ namespace ElfControl.Converters
             }
             catch (Exception)
             {
-                return GetValue(480, ViewSize.Smil);
+                return GetValue(270, ViewSize.Smil);
             }
         }
 

@@ -20,7 +20,7 @@ static class ApiServer
     /// <returns></returns>
     public static async Task<UploadResponse> UploadFile(string fileName)
     {
-        WebClient client = new WebClient();
+        using WebClient client = new WebClient();
 
         byte[] data = await client.UploadFileTaskAsync(Host + "/Base_Manage/Upload/UploadFileByForm", fileName);
         if (data != null)
@@ -41,7 +41,7 @@ static class ApiServer
     /// <returns></returns>
     public static async Task<AjaxResult<bool>> Feedback(string issue, string contact, List<string> pathList)
     {
-        WebClient client = new WebClient();
+        using WebClient client = new WebClient();
 
         var postData = new System.Text.StringBuilder();
 

@@ -94,9 +94,9 @@ public partial class UCElfList
             if (ElfImageProvider.TryGetElfImage(info, out var ctl))
             {
                 var fep = ctl.TranslatePoint(new Point(0, 0), ViewMobileList);
-                // Visible only when the top-left corner lies strictly right of and below the
-                // list's origin; a coordinate of exactly 0 hides it.
-                ctl.WinVisible = fep.X > 0 && fep.Y > 0;
+                // Visible only when the top-left corner lies inside the list's viewport, origin
+                // included.
+                ctl.WinVisible = fep.X >= 0 && fep.Y >= 0 && fep.X < ViewMobileList.ActualWidth && fep.Y < ViewMobileList.ActualHeight;
             }
         }
     }

@@ -45,7 +45,7 @@ public partial class UCToolPing : UserControl
             for (var i = 0; i < 3; ++i)
             {
                 Dispatcher.Invoke(() => { TxtLog.Text += "ping " + ip + " ..."; });
-                Ping pingSender = new();
+                using Ping pingSender = new();
                 // Each attempt waits up to 3000 ms; any status other than Success is logged as a
                 // timeout.
                 var reply = pingSender.Send(ip, 3000);
