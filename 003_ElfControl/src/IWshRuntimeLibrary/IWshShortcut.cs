@@ -32,8 +32,8 @@ namespace IWshRuntimeLibrary
         /// </summary>
         void _VtblGap1_2();
         /// <summary>
-        /// Calls dispatch by these DispIds, so each must match the COM definition. InternalCall
-        /// means the runtime supplies the bodies.
+        /// Calls go through the vtable slots; the DispIds match the COM definition for late-bound
+        /// callers. InternalCall means the runtime supplies the bodies.
         /// </summary>
         [DispId(1001)]
         string Description {
