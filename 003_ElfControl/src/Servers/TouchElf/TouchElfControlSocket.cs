@@ -1416,9 +1416,8 @@ namespace ElfControl.Servers.TouchElf
 
         /// <summary>
         /// Returns true only for a 2xx answer, so an error status or an unreachable device gives
-        /// false. On a WebException, status
-        /// 204 still counts as success, while 404 and 400 give false. Any other status, or none, is
-        /// counted by HandleWebException and gives null.
+        /// false. On a WebException, status 204 still counts as success, while 404 and 400 give
+        /// false. Any other status, or none, is counted by HandleWebException and gives null.
         /// </summary>
         private async Task<bool?> PutDataTaskAsync(string resource, byte[] data, int timeout, CancellationToken cancellationToken = default)
         {

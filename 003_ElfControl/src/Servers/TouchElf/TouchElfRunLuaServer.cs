@@ -17,6 +17,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using GalvaTro.Util;
+using GalvaTro.Util.Extensions;
 using ElfControl.Entitys;
 using ElfControl.Servers.Interfaces;
 using ElfControl.Servers.TouchSprite;
@@ -217,7 +218,7 @@ namespace ElfControl.Servers.TouchElf
             {
                 // The marker is "zkconfig" followed by the string's MD5. Identical settings text
                 // gives the same MD5, so unchanged settings are not sent again.
-                var sign = ConfigName.Replace(".", "") + GalvaTro.Util.Extensions.StringExtensions.Md5(config);
+                var sign = ConfigName.Replace(".", "") + config.Md5();
 
                 if (await IsNeedUpdate(fileList.Files, ConfigName, sign, true))
                 {

@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using GalvaTro.Util;
+using GalvaTro.Util.Extensions;
 using ElfControl.Entitys;
 using ElfControl.Servers.Interfaces;
 using Newtonsoft.Json;
@@ -163,7 +164,7 @@ namespace ElfControl.Servers.TouchSprite
                 cancellationToken.ThrowIfCancellationRequested();
                 // For example, "zkconfig" followed by the config string's MD5, so any change
                 // to the JSON text produces a different marker.
-                var sign = ConfigName.Replace(".", "") + GalvaTro.Util.Extensions.StringExtensions.Md5(config);
+                var sign = ConfigName.Replace(".", "") + config.Md5();
                 if (await IsNeedUpdate(fileList.Files, ConfigName, sign, true))
                 {
                     System.Console.WriteLine("上传:" + ConfigName);

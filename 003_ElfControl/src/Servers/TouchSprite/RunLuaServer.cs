@@ -1,6 +1,7 @@
 using ElfControl.Entitys;
 using ElfControl.Servers.Interfaces;
 using Newtonsoft.Json;
+using GalvaTro.Util.Extensions;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -230,7 +231,7 @@ namespace ElfControl.Servers.TouchSprite
                 cancellationToken.ThrowIfCancellationRequested();
 
                 //上传配置
-                var sign = ConfigName.Replace(".", "") + GalvaTro.Util.Extensions.StringExtensions.Md5(config);
+                var sign = ConfigName.Replace(".", "") + config.Md5();
                 if (await IsNeedUpdate(fileList.Files, ConfigName, sign, true))
                 {
                     Console.WriteLine("上传:" + ConfigName);
