@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
 using GalvaTro.Models.Base;
 using Newtonsoft.Json;
-using ns;
+using GalvaTro.Models.Util;
 using System;
 
 namespace GalvaTro.Models.Eifs

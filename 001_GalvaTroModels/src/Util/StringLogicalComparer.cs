@@ -1,4 +1,4 @@
-namespace ns
+namespace GalvaTro.Models.Util
 {
     /// <summary>
     /// 自然排序：数字段按数值比较，如 "a2" 在 "a10" 之前

@@ -1,4 +1,4 @@
-using ns;
+using GalvaTro.Models.Util;
 using System.Collections;
 using System.ComponentModel;
 
