@@ -70,8 +70,6 @@ namespace GalvaTro.Models.JsonConverters
                 return items;
             }
 
-            var list = items;
-
             // The array form is [[x,y,color],...] with colour in decimal. An inner array shorter
             // than three throws.
             var jars = serializer.Deserialize<Newtonsoft.Json.Linq.JArray>(reader);
@@ -87,10 +85,10 @@ namespace GalvaTro.Models.JsonConverters
                     Color = item[2].Value<int>()
                 };
 
-                list.Add(colorItem);
+                items.Add(colorItem);
             }
 
-            return list;
+            return items;
         }
 
         /// <summary>
