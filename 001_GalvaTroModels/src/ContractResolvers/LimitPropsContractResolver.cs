@@ -33,7 +33,7 @@ namespace GalvaTro.Models.ContractResolvers
         /// </summary>
         protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
         {
-            var list = base.CreateProperties(type, memberSerialization)
+            return base.CreateProperties(type, memberSerialization)
             .Where(p =>
             {
                 // retain true keeps only the listed names, and an empty list then keeps nothing.
@@ -44,9 +44,6 @@ namespace GalvaTro.Models.ContractResolvers
                     return !_props.Contains(p.PropertyName);
             })
             .ToList();
-
-            return list;
-
         }
     }
 }

@@ -84,12 +84,11 @@ namespace GalvaTro.Models.JsonConverters
         /// </summary>
         public List<int> ConverterPint2List(Point point)
         {
-            var values = new List<int>()
+            return new List<int>()
             {
                 point.X,
                 point.Y
             };
-            return values;
         }
     }
 }

@@ -130,7 +130,7 @@ namespace GalvaTro.Models.JsonConverters
         /// </summary>
         public List<object> ConverterList(MultiColor multiColor)
         {
-            var result = new List<object>
+            return new List<object>
             {
                 multiColor.Color,
                 multiColor.Value?.Replace("\"", ""),
@@ -140,8 +140,6 @@ namespace GalvaTro.Models.JsonConverters
                 multiColor.X2,
                 multiColor.Y2
             };
-
-            return result;
         }
     }
 }

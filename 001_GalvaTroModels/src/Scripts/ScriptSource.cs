@@ -22,7 +22,7 @@ namespace GalvaTro.Models.Scripts
             var domain = "http://203.0.113.10";
 
             // The keyword 一刀传世 is a prefix of 一刀传世2021. Entries keep the order written here.
-            var list = new List<ScriptSource>()
+            return new List<ScriptSource>()
             {
                 new ScriptSource(){Keyword = "冒险王" , Url =  domain + "/maoxian/version.json" },
                 new ScriptSource(){Keyword = "一刀传世",Url = domain +"/yidao/version.json"},
@@ -34,8 +34,6 @@ namespace GalvaTro.Models.Scripts
                 new ScriptSource(){Keyword = "原始传奇", Url = domain + "/yscq/version.json"},
                 new ScriptSource(){Keyword = "魔龙与消除", Url = domain + "/miti/version.json"},
             };
-
-            return list;
         }
 
     }
