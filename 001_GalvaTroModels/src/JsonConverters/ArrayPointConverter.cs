@@ -71,7 +71,7 @@ namespace GalvaTro.Models.JsonConverters
             {
                 writer.WriteStartArray();
 
-                foreach (var item in ConverterPint2List(point))
+                foreach (var item in ConverterPoint2List(point))
                     writer.WriteValue(item);
 
                 writer.WriteEndArray();
@@ -82,7 +82,7 @@ namespace GalvaTro.Models.JsonConverters
         /// <summary>
         /// Returns X then Y, the same order WriteJson uses.
         /// </summary>
-        public List<int> ConverterPint2List(Point point)
+        public List<int> ConverterPoint2List(Point point)
         {
             return new List<int>()
             {
