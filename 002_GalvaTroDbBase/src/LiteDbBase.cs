@@ -73,10 +73,10 @@ namespace GalvaTro.DbBase
         }
 
         //数据装换
-        protected (int, List<T>) DataConverterList<T>((int Item1, IEnumerable<T> Item2) tuple)
+        protected (int, List<T>) DataConverterList<T>((int count, IEnumerable<T> list) page)
         {
             // Forces enumeration here so the page is read while the collection is still in scope.
-            return (tuple.Item1, tuple.Item2.ToList());
+            return (page.count, page.list.ToList());
         }
         #endregion
     }
