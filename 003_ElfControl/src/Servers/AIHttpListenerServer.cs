@@ -70,7 +70,7 @@ public class AIHttpListenerServer
         _httpInfos["GET"]["/api/detect"] = async (_) =>
         {
             var request = (MyGetRequest)_;
-            var (ok, code, msg) = HttpTrtGetElfInfo(request, out var elfInfo);
+            var (ok, code, msg) = TryGetElfInfo(request, out var elfInfo);
 
             if (ok)
             {
@@ -179,7 +179,7 @@ public class AIHttpListenerServer
         _httpInfos["POST"]["/api/matching"] = async (_) =>
         {
             var request = (MyPostRequest)_;
-            var (ok, code, msg) = HttpTrtGetElfInfo(request, out var elfInfo);
+            var (ok, code, msg) = TryGetElfInfo(request, out var elfInfo);
 
             if (ok)
             {
@@ -248,7 +248,7 @@ public class AIHttpListenerServer
         };
     }
 
-    private (bool ok, int code, string msg) HttpTrtGetElfInfo(IMyRequest request, out ElfInfo info)
+    private (bool ok, int code, string msg) TryGetElfInfo(IMyRequest request, out ElfInfo info)
     {
         info = null;
 
@@ -312,15 +312,15 @@ public class AIHttpListenerServer
                 {
                     if (_httpInfos.ContainsKey(request.HttpMethod))
                     {
-                        var pDictionary = _httpInfos[request.HttpMethod];
+                        var routes = _httpInfos[request.HttpMethod];
 
-                        if (pDictionary.ContainsKey(request.Url.AbsolutePath))
+                        if (routes.ContainsKey(request.Url.AbsolutePath))
                         {
                             if (request.HttpMethod == "GET")
                             {
                                 responseData =
-                                    await pDictionary[request.Url.AbsolutePath](new MyGetRequest()
-                                        { Context = request, Query = EncodeQueryString(request.Url) });
+                                    await routes[request.Url.AbsolutePath](new MyGetRequest()
+                                        { Context = request, Query = ParseQueryString(request.Url) });
                             }
                             else if (request.HttpMethod == "POST")
                             {
@@ -329,8 +329,8 @@ public class AIHttpListenerServer
                                 StreamReader reader = new StreamReader(stream, Encoding.UTF8);
                                 var content = await reader.ReadToEndAsync();
                                 responseData =
-                                    await pDictionary[request.Url.AbsolutePath](new MyPostRequest()
-                                        { Query = EncodeQueryString(request.Url), Context = request, Body = content });
+                                    await routes[request.Url.AbsolutePath](new MyPostRequest()
+                                        { Query = ParseQueryString(request.Url), Context = request, Body = content });
                             }
                         }
                     }
@@ -371,7 +371,7 @@ public class AIHttpListenerServer
         }
     }
 
-    private Dictionary<string, string> EncodeQueryString(Uri uri)
+    private Dictionary<string, string> ParseQueryString(Uri uri)
     {
         var dic = new Dictionary<string, string>();
 
