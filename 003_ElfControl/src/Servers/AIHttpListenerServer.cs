@@ -30,7 +30,7 @@ public class AIHttpListenerServer
         try
         {
             _httpListener = new HttpListener();
-            new AIHttpListenerServer().Start(_httpListener, ElfControl.Extensions.Extensions.GetUserConfig(1).AIHttpPort);
+            new AIHttpListenerServer().Start(_httpListener, ElfControl.Extensions.Extensions.GetUserConfig().AIHttpPort);
             _isInit = true;
         }
         catch (Exception e)
@@ -40,7 +40,7 @@ public class AIHttpListenerServer
                 RuntimeData.SendNotification(new ZdfFlatUI.NotifiactionModel()
                 {
                     Title = "警告",
-                    Content = $"AI引擎Http服务启动失败，端口号为{ElfControl.Extensions.Extensions.GetUserConfig(1).AIHttpPort}",
+                    Content = $"AI引擎Http服务启动失败，端口号为{ElfControl.Extensions.Extensions.GetUserConfig().AIHttpPort}",
                     NotifiactionType =ZdfFlatUI.EnumPromptType.Danger
                 });
             });

@@ -22,7 +22,7 @@ public static class HttpListenerServer
     public static void Start()
     {
         if (_httpListener != null) return;
-        var port = ElfControl.Extensions.Extensions.GetUserConfig(1).HttpPort;
+        var port = ElfControl.Extensions.Extensions.GetUserConfig().HttpPort;
         try
         {
             _httpListener = new HttpListener();

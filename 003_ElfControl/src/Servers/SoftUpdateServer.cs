@@ -87,7 +87,7 @@ namespace ElfControl.Servers
                     Update();
                     if (saveData)
                     {
-                        Extensions.Extensions.SaveUserConfig(1);
+                        Extensions.Extensions.SaveUserConfig();
                     }
                 }
             }
