@@ -44,7 +44,7 @@ namespace ElfControl.Servers
                                 var action = Actions[i];
                                 switch (action.Type)
                                 {
-                                    case ActionTimeType.Look:
+                                    case ActionTimeType.Loop:
                                         // Index counts passes, and when it reaches Total the
                                         // callback runs and the count restarts at zero. For
                                         // example, sec = 3 with index 0 fires on passes 3, 6 and
@@ -107,7 +107,7 @@ namespace ElfControl.Servers
 
         private enum ActionTimeType
         {
-            Look = 0,
+            Loop = 0,
             OnceTimer = 1
         }
 
@@ -124,7 +124,7 @@ namespace ElfControl.Servers
                     Action = action,
                     Index = index,
                     Total = sec,
-                    Type = ActionTimeType.Look
+                    Type = ActionTimeType.Loop
                 });
             }
         }
@@ -151,7 +151,7 @@ namespace ElfControl.Servers
 
             public DateTime RunDateTime { get; set; }
 
-            public ActionTimeType Type { get; set; } = ActionTimeType.Look;
+            public ActionTimeType Type { get; set; } = ActionTimeType.Loop;
         }
     }
 }
