@@ -160,14 +160,14 @@ namespace ElfControl.Servers
                     });
                     break;
                 case "notifiaction":
-                    UdpNotifiaction dialogDto = Json2Dto<UdpNotifiaction>(json);
+                    UdpNotifiaction notification = Json2Dto<UdpNotifiaction>(json);
                     DispatcherHelper.Invoke(() =>
                     {
                         RuntimeData.SendNotification(new ZdfFlatUI.NotifiactionModel()
                         {
-                            Title = (dialogDto.title ?? "提示") + "（" + (info.DevAlias ?? info.DevName) + "）",
-                            Content = dialogDto.content ?? "无内容消息",
-                            NotifiactionType = (ZdfFlatUI.EnumPromptType)dialogDto.type,
+                            Title = (notification.title ?? "提示") + "（" + (info.DevAlias ?? info.DevName) + "）",
+                            Content = notification.content ?? "无内容消息",
+                            NotifiactionType = (ZdfFlatUI.EnumPromptType)notification.type,
                         });
                     });
                     break;
@@ -217,13 +217,13 @@ namespace ElfControl.Servers
                     info.Control.UploadConfigFile(JsonConvert.SerializeObject(elfInfoEx), json);
                     break;
                 case "moveGroupRun":
-                    string groupName2 = Json2Dto<string>(json);
+                    string targetGroupName = Json2Dto<string>(json);
                     Task.Run(async () =>
                     {
                         await info.Control.StopLuaAsync();
-                        if (info.Group != null && info.Group.Name != groupName2)
+                        if (info.Group != null && info.Group.Name != targetGroupName)
                         {
-                            GroupInfo targetGroup = RuntimeData.GroupInfos.FirstOrDefault(x => x.Name == groupName2);
+                            GroupInfo targetGroup = RuntimeData.GroupInfos.FirstOrDefault(x => x.Name == targetGroupName);
                             if (targetGroup?.Script != null)
                             {
                                 await info.MoveGroup(targetGroup, true);
