@@ -301,8 +301,8 @@ namespace ElfControl.Servers
         {
             return Task.Run(() =>
             {
-                var dic = IPAddressHelper.GetAllDevicesOnLAN();
-                TryAddDeviceByIps(dic.Keys.Select(x => x.ToString()).ToList(), token);
+                var devices = IPAddressHelper.GetAllDevicesOnLAN();
+                TryAddDeviceByIps(devices.Keys.Select(x => x.ToString()).ToList(), token);
             }, token);
         }
 
