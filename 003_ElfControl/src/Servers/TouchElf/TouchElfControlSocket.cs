@@ -573,14 +573,14 @@ namespace ElfControl.Servers.TouchElf
             var actions = new List<ScriptAction>();
             for (var i = 0; i < _actions.Count; i++)
             {
-                var var = _actions[i];
-                actions.Add(var);
+                var recordAction = _actions[i];
+                actions.Add(recordAction);
                 if (i + 1 < _actions.Count)
                 {
                     actions.Add(new ScriptAction
                     {
                         Type = InputType.sleep,
-                        X = (int)(_actions[i + 1].Time - var.Time).TotalMilliseconds
+                        X = (int)(_actions[i + 1].Time - recordAction.Time).TotalMilliseconds
                     });
                 }
             }
@@ -1006,13 +1006,13 @@ namespace ElfControl.Servers.TouchElf
                     switch (extName)
                     {
                         case ".lua":
-                            var nn = fileName + ".e3";
-                            var bs = await GetFileBytes("", "/scripts", fileName + ".e3");
-                            return (nn, bs);
+                            var e3Name = fileName + ".e3";
+                            var e3Bytes = await GetFileBytes("", "/scripts", fileName + ".e3");
+                            return (e3Name, e3Bytes);
                         case ".tep":
-                            var nn1 = fileName + ".tepe";
-                            var bs1 = await GetFileBytes("", "/scripts", fileName + ".tepe");
-                            return (nn1, bs1);
+                            var tepeName = fileName + ".tepe";
+                            var tepeBytes = await GetFileBytes("", "/scripts", fileName + ".tepe");
+                            return (tepeName, tepeBytes);
                     }
                 }
             }
