@@ -296,8 +296,7 @@ namespace ElfControl.Servers.TouchElf
 
                 if (reply?.Status == IPStatus.Success)
                 {
-                    var deviceId = await GetDeviceId(cancellationToken);
-                    _deviceId = deviceId;
+                    _deviceId = await GetDeviceId(cancellationToken);
                     if (_deviceId != null)
                     {
                         okAction.Invoke();
@@ -824,7 +823,7 @@ namespace ElfControl.Servers.TouchElf
             // The parts are joined and one pass of Replace collapses doubled slashes, e.g. "",
             // "/scripts", "a.e3" gives "/scripts/a.e3"; three slashes in a row become two. Returns
             // null when the download fails.
-            var pathName = $"{(root + path + "/" + file).Replace("//", "/")}";
+            var pathName = (root + path + "/" + file).Replace("//", "/");
             return await DownloadDataTaskAsync($"/api/file?path={pathName}", timeout, cancellationToken);
         }
 
@@ -838,7 +837,7 @@ namespace ElfControl.Servers.TouchElf
         {
             // Entries typed "file" go to Files and any other type goes to Dirs. A failed request
             // or unparsable body returns null instead of an empty listing.
-            var pathName = $"{(root + "/" + path).Replace("//", "/")}";
+            var pathName = (root + "/" + path).Replace("//", "/");
             var infos = await GetDtoTaskAsync<List<ElfFileInfo>>($"/api/file?path={pathName}", 1500,cancellationToken);
             if (infos != null)
             {
@@ -877,7 +876,7 @@ namespace ElfControl.Servers.TouchElf
         public async Task<bool> RemoveFile(string root, string path, string file, CancellationToken cancellationToken = default)
         {
             // Only path and file form the device path here; root is not used.
-            var pathName = $"{(path + "/" + file).Replace("//", "/")}";
+            var pathName = (path + "/" + file).Replace("//", "/");
             return await DeleteSuccessTaskAsync($"/api/file?path={pathName}", 1000,cancellationToken) == true;
         }
 
@@ -934,7 +933,7 @@ namespace ElfControl.Servers.TouchElf
         {
             // Only path and name build the target; root is not used. The result is true only when
             // PutDataTaskAsync reports true, so null from a failure maps to false.
-            var pathName = $"{(path + "/" + name).Replace("//", "/")}";
+            var pathName = (path + "/" + name).Replace("//", "/");
             return await PutDataTaskAsync($"/api/file?path={pathName}",allBytes, timeout, cancellationToken) == true;
         }
 
@@ -1667,7 +1666,7 @@ namespace ElfControl.Servers.TouchElf
                 var request = new RestRequest($"http://{ip}:{port}/api/config");
                 request.AddJsonBody(new
                 {
-                    cloud = new { enable = false, address = $"ws://{ip}:{3000}" },
+                    cloud = new { enable = false, address = $"ws://{ip}:3000" },
                     notify_stop = false
                 }, "application/json");
                 await client.ExecuteAsync(request, Method.Put);
