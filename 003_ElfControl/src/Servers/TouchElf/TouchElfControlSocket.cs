@@ -1244,7 +1244,7 @@ namespace ElfControl.Servers.TouchElf
         /// </summary>
         public async Task SyncSend(EifInputDto input, CancellationToken cancellationToken = default)
         {
-            if ((int)input.type > 3)
+            if (input.type > InputType.up)
             {
                 await InputTypeAction(input.type, input.text, cancellationToken);
             }
