@@ -186,12 +186,12 @@ end");
                                         uI.ui.Add(new TouchElfUILabel(label));
                                         label = null;
                                     }
-                                    var us = page.list.Split(',');
+                                    var options = page.list.Split(',');
                                     // Saved checkbox values are '@'-joined indexes, so "0@2" ticks
                                     // options 0 and 2. A missing value ticks none.
                                     var values = (config[page.id] != null ? config[page.id].ToString() : "").Split('@');
-                                    for(int j = 0; j < us.Length; j++) {
-                                        var str = us[j];
+                                    for(int j = 0; j < options.Length; j++) {
+                                        var str = options[j];
                                         var id = page.id + j;
                                         uI.ui.Add(new TouchElfUISelect(id, new[] { "是", "否" }, values.Contains(j.ToString()) ? "是" : "否", str + ":"));
                                     }
