@@ -296,8 +296,7 @@ namespace ElfControl.Servers.TouchElf
 
                 if (reply?.Status == IPStatus.Success)
                 {
-                    var deviceId = await GetDeviceId(cancellationToken);
-                    _deviceId = deviceId;
+                    _deviceId = await GetDeviceId(cancellationToken);
                     if (_deviceId != null)
                     {
                         okAction.Invoke();
@@ -573,14 +572,14 @@ namespace ElfControl.Servers.TouchElf
             var actions = new List<ScriptAction>();
             for (var i = 0; i < _actions.Count; i++)
             {
-                var var = _actions[i];
-                actions.Add(var);
+                var recordAction = _actions[i];
+                actions.Add(recordAction);
                 if (i + 1 < _actions.Count)
                 {
                     actions.Add(new ScriptAction
                     {
                         Type = InputType.sleep,
-                        X = (int)(_actions[i + 1].Time - var.Time).TotalMilliseconds
+                        X = (int)(_actions[i + 1].Time - recordAction.Time).TotalMilliseconds
                     });
                 }
             }
@@ -824,7 +823,7 @@ namespace ElfControl.Servers.TouchElf
             // The parts are joined and one pass of Replace collapses doubled slashes, e.g. "",
             // "/scripts", "a.e3" gives "/scripts/a.e3"; three slashes in a row become two. Returns
             // null when the download fails.
-            var pathName = $"{(root + path + "/" + file).Replace("//", "/")}";
+            var pathName = (root + path + "/" + file).Replace("//", "/");
             return await DownloadDataTaskAsync($"/api/file?path={pathName}", timeout, cancellationToken);
         }
 
@@ -838,7 +837,7 @@ namespace ElfControl.Servers.TouchElf
         {
             // Entries typed "file" go to Files and any other type goes to Dirs. A failed request
             // or unparsable body returns null instead of an empty listing.
-            var pathName = $"{(root + "/" + path).Replace("//", "/")}";
+            var pathName = (root + "/" + path).Replace("//", "/");
             var infos = await GetDtoTaskAsync<List<ElfFileInfo>>($"/api/file?path={pathName}", 1500,cancellationToken);
             if (infos != null)
             {
@@ -877,7 +876,7 @@ namespace ElfControl.Servers.TouchElf
         public async Task<bool> RemoveFile(string root, string path, string file, CancellationToken cancellationToken = default)
         {
             // Only path and file form the device path here; root is not used.
-            var pathName = $"{(path + "/" + file).Replace("//", "/")}";
+            var pathName = (path + "/" + file).Replace("//", "/");
             return await DeleteSuccessTaskAsync($"/api/file?path={pathName}", 1000,cancellationToken) == true;
         }
 
@@ -934,7 +933,7 @@ namespace ElfControl.Servers.TouchElf
         {
             // Only path and name build the target; root is not used. The result is true only when
             // PutDataTaskAsync reports true, so null from a failure maps to false.
-            var pathName = $"{(path + "/" + name).Replace("//", "/")}";
+            var pathName = (path + "/" + name).Replace("//", "/");
             return await PutDataTaskAsync($"/api/file?path={pathName}",allBytes, timeout, cancellationToken) == true;
         }
 
@@ -1006,13 +1005,13 @@ namespace ElfControl.Servers.TouchElf
                     switch (extName)
                     {
                         case ".lua":
-                            var nn = fileName + ".e3";
-                            var bs = await GetFileBytes("", "/scripts", fileName + ".e3");
-                            return (nn, bs);
+                            var e3Name = fileName + ".e3";
+                            var e3Bytes = await GetFileBytes("", "/scripts", fileName + ".e3");
+                            return (e3Name, e3Bytes);
                         case ".tep":
-                            var nn1 = fileName + ".tepe";
-                            var bs1 = await GetFileBytes("", "/scripts", fileName + ".tepe");
-                            return (nn1, bs1);
+                            var tepeName = fileName + ".tepe";
+                            var tepeBytes = await GetFileBytes("", "/scripts", fileName + ".tepe");
+                            return (tepeName, tepeBytes);
                     }
                 }
             }
@@ -1245,7 +1244,7 @@ namespace ElfControl.Servers.TouchElf
         /// </summary>
         public async Task SyncSend(EifInputDto input, CancellationToken cancellationToken = default)
         {
-            if ((int)input.type > 3)
+            if (input.type > InputType.up)
             {
                 await InputTypeAction(input.type, input.text, cancellationToken);
             }
@@ -1667,7 +1666,7 @@ namespace ElfControl.Servers.TouchElf
                 var request = new RestRequest($"http://{ip}:{port}/api/config");
                 request.AddJsonBody(new
                 {
-                    cloud = new { enable = false, address = $"ws://{ip}:{3000}" },
+                    cloud = new { enable = false, address = $"ws://{ip}:3000" },
                     notify_stop = false
                 }, "application/json");
                 await client.ExecuteAsync(request, Method.Put);
