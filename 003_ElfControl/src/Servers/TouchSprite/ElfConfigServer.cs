@@ -76,7 +76,6 @@ namespace ElfControl.Servers.TouchSprite
                 return null;
 
             // The content hash is not needed for defaults, so it is discarded.
-            int _;
             var elfConfig = ReadConfigFile(path, out _);
             return GetDefaultConfig(elfConfig);
         }
@@ -286,7 +285,7 @@ namespace ElfControl.Servers.TouchSprite
                 // here for string input.
                 return PreviewConfigUI(configs);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return null;
             }
@@ -306,9 +305,7 @@ namespace ElfControl.Servers.TouchSprite
             }
 
             // With a null config, every control shows the defaults written in the description.
-            var tabControl = GeneratePage(configs.Type, configs.Params.pages, titles, null);
-
-            return tabControl;
+            return GeneratePage(configs.Type, configs.Params.pages, titles, null);
         }
 
         /// <summary>
@@ -501,7 +498,7 @@ namespace ElfControl.Servers.TouchSprite
                 window.Content = grid;
                 window.Show();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 ZMessageBox.Show("配置文件可能出现错误", "错误", EnumPromptType.Error);
             }
@@ -542,9 +539,7 @@ namespace ElfControl.Servers.TouchSprite
             var ts = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0);
             // Convert.ToInt64 on a double rounds to the nearest value (ties to even) instead of
             // truncating, so 1.6 s becomes "2".
-            var timestamp = flag ? Convert.ToInt64(ts.TotalSeconds).ToString() : Convert.ToInt64(ts.TotalMilliseconds).ToString();
-
-            return timestamp;
+            return flag ? Convert.ToInt64(ts.TotalSeconds).ToString() : Convert.ToInt64(ts.TotalMilliseconds).ToString();
         }
 
         /// <summary>
@@ -830,7 +825,7 @@ namespace ElfControl.Servers.TouchSprite
                     case "Edit":
                         // Starts with the description text; a stored value replaces it below, and
                         // a null stored value becomes "".
-                        var editBox = new IconTextBox()
+                        var textBox = new IconTextBox()
                         {
                             Tag = new ControlTag("Edit", control.id, type),
                             Margin = margin,
@@ -841,7 +836,6 @@ namespace ElfControl.Servers.TouchSprite
                             Watermark = control.prompt ?? ""
                         };
 
-                        var textBox = editBox;
                         if (config != null && config.ContainsKey(control.id))
                         {
                             textBox.Text = (config[control.id] ?? "").ToString();
