@@ -167,7 +167,7 @@ namespace ElfControl.Servers.TouchSprite
                 // New ids get their defaults; ids already present keep the user's value. Example:
                 // config {a:"1", old:"x"} and defaults {a:"0", b:""} give {a:"1", b:""}.
                 foreach (var kv in defaultConfig)
-                    if (!(config.ContainsKey(kv.Key)))
+                    if (!config.ContainsKey(kv.Key))
                         config.Add(kv.Key, kv.Value);
 
                 // Keys are collected first and removed in a second loop, because removing from a
@@ -326,12 +326,12 @@ namespace ElfControl.Servers.TouchSprite
 
                 // Missing or non-numeric width and height fall back to 520 and 740. Only height is
                 // capped, at 740, so a description asking for 900 gets 740.
-                if (!(int.TryParse(configs.Params.width, out var width)))
+                if (!int.TryParse(configs.Params.width, out var width))
                 {
                     width = 520;
                 }
 
-                if (!(int.TryParse(configs.Params.height, out var height)))
+                if (!int.TryParse(configs.Params.height, out var height))
                 {
                     height = 740;
                 }
@@ -1058,7 +1058,7 @@ namespace ElfControl.Servers.TouchSprite
                     var method = values[0];
                     // The second value is a 1-based page number (for UINew, the page count),
                     // turned into a 0-based index.
-                    if (!(int.TryParse(values[1], out var contentIndex)))
+                    if (!int.TryParse(values[1], out var contentIndex))
                         continue;
                     contentIndex--;
 
@@ -1080,7 +1080,7 @@ namespace ElfControl.Servers.TouchSprite
                             // Params.id, width and height are not assigned on this path, so
                             // ShowConfigUI falls back to 520x740 and names the file after the
                             // titles.
-                            elfConfigs.Params.pages[(contentIndex)].Add(new Entitys.ElfPage()
+                            elfConfigs.Params.pages[contentIndex].Add(new Entitys.ElfPage()
                             {
                                 type = "Label",
                                 text = values[2],
@@ -1090,7 +1090,7 @@ namespace ElfControl.Servers.TouchSprite
                             break;
                         case "UIEdit":
                             // Size and align are optional fifth and sixth arguments for UIEdit.
-                            elfConfigs.Params.pages[(contentIndex)].Add(new Entitys.ElfPage()
+                            elfConfigs.Params.pages[contentIndex].Add(new Entitys.ElfPage()
                             {
                                 type = "Edit",
                                 id = values[2],
@@ -1101,7 +1101,7 @@ namespace ElfControl.Servers.TouchSprite
                             });
                             break;
                         case "UIRadio":
-                            elfConfigs.Params.pages[(contentIndex)].Add(new Entitys.ElfPage()
+                            elfConfigs.Params.pages[contentIndex].Add(new Entitys.ElfPage()
                             {
                                 type = "RadioGroup",
                                 id = values[2],
@@ -1110,7 +1110,7 @@ namespace ElfControl.Servers.TouchSprite
                             });
                             break;
                         case "UICheck":
-                            elfConfigs.Params.pages[(contentIndex)].Add(new Entitys.ElfPage()
+                            elfConfigs.Params.pages[contentIndex].Add(new Entitys.ElfPage()
                             {
                                 type = "CheckBoxGroup",
                                 id = values[2],
@@ -1119,7 +1119,7 @@ namespace ElfControl.Servers.TouchSprite
                             });
                             break;
                         case "UICombo":
-                            elfConfigs.Params.pages[(contentIndex)].Add(new Entitys.ElfPage()
+                            elfConfigs.Params.pages[contentIndex].Add(new Entitys.ElfPage()
                             {
                                 type = "ComboBox",
                                 id = values[2],
