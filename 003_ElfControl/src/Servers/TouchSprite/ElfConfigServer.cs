@@ -94,8 +94,8 @@ namespace ElfControl.Servers.TouchSprite
             // Keys are control ids. Labels have no case in the switch and add nothing. A duplicate
             // id makes Add throw ArgumentException, which leaves this method.
             var cfg = new Dictionary<string, object>();
-            foreach (var plist in elfConfig.Params.pages)
-                foreach (var control in plist)
+            foreach (var page in elfConfig.Params.pages)
+                foreach (var control in page)
                     switch (control.type)
                     {
                         case "RadioGroup":
@@ -219,9 +219,9 @@ namespace ElfControl.Servers.TouchSprite
                 // With no config, only the prefix is returned.
                 if (config != null)
                 {
-                    foreach (var plist in elfConfig.Params.pages)
+                    foreach (var page in elfConfig.Params.pages)
                     {
-                        foreach (var control in plist)
+                        foreach (var control in page)
                         {
                             // Labels and other controls without an id are skipped.
                             if (control == null || control.id == null) continue;
@@ -532,14 +532,14 @@ namespace ElfControl.Servers.TouchSprite
             config["_ZKRUNTIME_"] = GetTimeStamp(true);
         }
 
-        private static string GetTimeStamp(bool flag)
+        private static string GetTimeStamp(bool inSeconds)
         {
-            // Time elapsed since the Unix epoch in UTC; flag true gives seconds, false gives
+            // Time elapsed since the Unix epoch in UTC; inSeconds true gives seconds, false gives
             // milliseconds.
             var ts = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0);
             // Convert.ToInt64 on a double rounds to the nearest value (ties to even) instead of
             // truncating, so 1.6 s becomes "2".
-            return flag ? Convert.ToInt64(ts.TotalSeconds).ToString() : Convert.ToInt64(ts.TotalMilliseconds).ToString();
+            return inSeconds ? Convert.ToInt64(ts.TotalSeconds).ToString() : Convert.ToInt64(ts.TotalMilliseconds).ToString();
         }
 
         /// <summary>
@@ -610,10 +610,10 @@ namespace ElfControl.Servers.TouchSprite
                                         break;
 
                                     case "CheckBoxGroup":
-                                        if (childControl is WrapPanel wrapPanel3)
+                                        if (childControl is WrapPanel checkPanel)
                                         {
                                             // Indices of the checked boxes, in display order.
-                                            var checkBoxs = wrapPanel3.Children.Cast<FlatCheckBox>().ToList();
+                                            var checkBoxs = checkPanel.Children.Cast<FlatCheckBox>().ToList();
                                             var indexs = new List<int>();
                                             for (var i = 0; i < checkBoxs.Count; i++)
                                                 if (checkBoxs[i].IsChecked.GetValueOrDefault())
@@ -1058,9 +1058,9 @@ namespace ElfControl.Servers.TouchSprite
                     var method = values[0];
                     // The second value is a 1-based page number (for UINew, the page count),
                     // turned into a 0-based index.
-                    if (!int.TryParse(values[1], out var contentIndex))
+                    if (!int.TryParse(values[1], out var pageIndex))
                         continue;
-                    contentIndex--;
+                    pageIndex--;
 
                     switch (method)
                     {
@@ -1070,7 +1070,7 @@ namespace ElfControl.Servers.TouchSprite
                             // ConvertElfConfig then returns null.
                             elfConfigs.Params.titles = values[2];
                             elfConfigs.Params.pages = new List<List<Entitys.ElfPage>>();
-                            for (var i = 0; i < contentIndex + 1; i++)
+                            for (var i = 0; i < pageIndex + 1; i++)
                             {
                                 elfConfigs.Params.pages.Add(new List<Entitys.ElfPage>());
                             }
@@ -1080,7 +1080,7 @@ namespace ElfControl.Servers.TouchSprite
                             // Params.id, width and height are not assigned on this path, so
                             // ShowConfigUI falls back to 520x740 and names the file after the
                             // titles.
-                            elfConfigs.Params.pages[contentIndex].Add(new Entitys.ElfPage()
+                            elfConfigs.Params.pages[pageIndex].Add(new Entitys.ElfPage()
                             {
                                 type = "Label",
                                 text = values[2],
@@ -1090,7 +1090,7 @@ namespace ElfControl.Servers.TouchSprite
                             break;
                         case "UIEdit":
                             // Size and align are optional fifth and sixth arguments for UIEdit.
-                            elfConfigs.Params.pages[contentIndex].Add(new Entitys.ElfPage()
+                            elfConfigs.Params.pages[pageIndex].Add(new Entitys.ElfPage()
                             {
                                 type = "Edit",
                                 id = values[2],
@@ -1101,7 +1101,7 @@ namespace ElfControl.Servers.TouchSprite
                             });
                             break;
                         case "UIRadio":
-                            elfConfigs.Params.pages[contentIndex].Add(new Entitys.ElfPage()
+                            elfConfigs.Params.pages[pageIndex].Add(new Entitys.ElfPage()
                             {
                                 type = "RadioGroup",
                                 id = values[2],
@@ -1110,7 +1110,7 @@ namespace ElfControl.Servers.TouchSprite
                             });
                             break;
                         case "UICheck":
-                            elfConfigs.Params.pages[contentIndex].Add(new Entitys.ElfPage()
+                            elfConfigs.Params.pages[pageIndex].Add(new Entitys.ElfPage()
                             {
                                 type = "CheckBoxGroup",
                                 id = values[2],
@@ -1119,7 +1119,7 @@ namespace ElfControl.Servers.TouchSprite
                             });
                             break;
                         case "UICombo":
-                            elfConfigs.Params.pages[contentIndex].Add(new Entitys.ElfPage()
+                            elfConfigs.Params.pages[pageIndex].Add(new Entitys.ElfPage()
                             {
                                 type = "ComboBox",
                                 id = values[2],
