@@ -189,13 +189,12 @@ namespace ElfControl.Servers.TouchSprite
         /// </summary>
         public async Task<byte[]> GetSnapshotImageAsync(ScreenDirection? direction, CancellationToken cancellationToken = default)
         {
-            var bytes = direction != null
+            return direction != null
                 ? await DownloadDataTaskAsync(
                     $"/snapshot1?ext=jpg&compress=0.00001&scale={Scale}&orient={(int) direction.Value}", 3000,
                     cancellationToken)
                 : await DownloadDataTaskAsync($"/snapshot1?ext=jpg&compress=0.00001&scale={Scale}", 3000,
                     cancellationToken);
-            return bytes;
         }
 
         /// <summary>
@@ -204,11 +203,10 @@ namespace ElfControl.Servers.TouchSprite
         /// </summary>
         public async Task<byte[]> GetSnapshotFullImageAsync(ScreenDirection? direction, CancellationToken cancellationToken = default)
         {
-            var bytes = direction != null
+            return direction != null
                 ? await DownloadDataTaskAsync($"/snapshot?ext=png&orient={(int) direction.Value}", 5000,
                     cancellationToken)
                 : await DownloadDataTaskAsync($"/snapshot?ext=png", 5000, cancellationToken);
-            return bytes;
         }
 
         public async Task Home(CancellationToken cancellationToken = default)
