@@ -277,8 +277,8 @@ namespace ElfControl.Servers.TouchSprite
 
             // Normalizes the view position to fractions of the displayed image, so Width and
             // Height must be the current on-screen size and not zero.
-            double wB = (double) x / Width;
-            double hB = (double) y / Height;
+            double wB = x / Width;
+            double hB = y / Height;
             int nowX;
             int nowY;
             // Each case maps the fractions onto a 750 by 1334 device grid (IphoneWeight by
