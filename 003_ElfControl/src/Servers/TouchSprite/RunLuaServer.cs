@@ -332,18 +332,18 @@ namespace ElfControl.Servers.TouchSprite
             var luaFile =
                 luaFiles.FirstOrDefault(x => x.Extension == ".tsp") ??
                 luaFiles.FirstOrDefault(x => x.Name == "main.lua") ??
-                GetMainFileNameByReadLua(luaFiles) ??
+                GetMainFileByReadLua(luaFiles) ??
                 luaFiles.FirstOrDefault(x => x.Extension == ".lua") ??
                 luaFiles[0];
             return luaFile.Name;
         }
 
         /// <summary>
-        /// 获取主脚本名字
+        /// 获取主脚本文件
         /// </summary>
         /// <param name="luaFiles">Lua脚本</param>
         /// <returns></returns>
-        private LuaFile GetMainFileNameByReadLua(LuaFile[] luaFiles)
+        private LuaFile GetMainFileByReadLua(LuaFile[] luaFiles)
         {
             // The choice is cached on _control and reused while it is still among the files, so
             // moving main() to another file has no effect until this one leaves the list.
