@@ -535,14 +535,14 @@ public static class ElfConfigServer
     /// <summary>
     /// 获取精确到秒的时间戳,10位
     /// </summary>
-    /// <param name="flag">true：10位时间戳 false：13位时间戳</param>
+    /// <param name="inSeconds">true：10位时间戳 false：13位时间戳</param>
     /// <returns></returns>
-    private static string GetTimeStamp(bool flag)
+    private static string GetTimeStamp(bool inSeconds)
     {
         var ts = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0);
         // Convert.ToInt64 rounds to the nearest value rather than truncating, so 1.6 seconds
         // becomes 2.
-        var time = flag ? Convert.ToInt64(ts.TotalSeconds).ToString() : Convert.ToInt64(ts.TotalMilliseconds).ToString();
+        var time = inSeconds ? Convert.ToInt64(ts.TotalSeconds).ToString() : Convert.ToInt64(ts.TotalMilliseconds).ToString();
         return time;
     }
 
@@ -613,9 +613,9 @@ public static class ElfConfigServer
 
                                         break;
                                     case "CheckBoxGroup":
-                                        if (ele is WrapPanel wrapPanel1)
+                                        if (ele is WrapPanel checkPanel)
                                         {
-                                            var list = wrapPanel1.Children.Cast<FlatCheckBox>().ToList();
+                                            var list = checkPanel.Children.Cast<FlatCheckBox>().ToList();
                                             var list2 = new List<int>();
                                             for (var i = 0; i < list.Count; i++)
                                             {

@@ -239,13 +239,13 @@ namespace ElfControl.Servers.TouchSprite
             // .lua, then the first file. The list is non-empty because of the check in RunScript.
             var mainLuaFile = luaFiles.FirstOrDefault(x => x.Extension == ".tsp") ??
                               luaFiles.FirstOrDefault(x => x.Name == "main.lua") ??
-                              GetMainFileNameByReadLua(luaFiles) ??
+                              GetMainFileByReadLua(luaFiles) ??
                               luaFiles.FirstOrDefault(x => x.Extension == ".lua") ?? luaFiles[0];
             return mainLuaFile.Name;
         }
         //通过读取lua脚本是否存在main()来确定主文件
 
-        private LuaFile GetMainFileNameByReadLua(LuaFile[] luaFiles)
+        private LuaFile GetMainFileByReadLua(LuaFile[] luaFiles)
         {
             // A previously found main file is reused, so files don't have to be read again.
             if (_control.TempMainFile != null && luaFiles.Contains(_control.TempMainFile))
