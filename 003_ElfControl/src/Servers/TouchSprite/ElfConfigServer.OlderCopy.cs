@@ -83,7 +83,7 @@ public static class ElfConfigServer
     {
         if (elfConfig == null) return null;
 
-        var d = new Dictionary<string, object>();
+        var cfg = new Dictionary<string, object>();
         // Dictionary.Add throws on a repeated id, and the exception is not caught here. Labels and
         // unknown types add nothing.
         foreach (var pages in elfConfig.Params.pages)
@@ -94,10 +94,10 @@ public static class ElfConfigServer
                 {
                     case "RadioGroup":
                         // "0" selects the first option by index.
-                        d.Add(elfPage.id, string.IsNullOrWhiteSpace(elfPage.select) ? "0" : elfPage.select);
+                        cfg.Add(elfPage.id, string.IsNullOrWhiteSpace(elfPage.select) ? "0" : elfPage.select);
                         break;
                     case "Edit":
-                        d.Add(elfPage.id, string.IsNullOrEmpty(elfPage.text) ? "" : elfPage.text);
+                        cfg.Add(elfPage.id, string.IsNullOrEmpty(elfPage.text) ? "" : elfPage.text);
                         break;
                     case "CheckBoxGroup":
                         // A comma in the id means one key per checkbox. select lists the checked
@@ -107,29 +107,29 @@ public static class ElfConfigServer
                         // select must not be null.
                         if (elfPage.id.Contains(','))
                         {
-                            var split1 = elfPage.id.Split(',');
-                            var split2 = elfPage.select.Split('@');
-                            var arr = elfPage.list.Split(',');
-                            for (var j = 0; j < split1.Length; j++)
+                            var ids = elfPage.id.Split(',');
+                            var selects = elfPage.select.Split('@');
+                            var lists = elfPage.list.Split(',');
+                            for (var j = 0; j < ids.Length; j++)
                             {
-                                var key = split1[j];
-                                d.Add(key, split2.Contains(j.ToString()) ? arr[j] : "");
+                                var key = ids[j];
+                                cfg.Add(key, selects.Contains(j.ToString()) ? lists[j] : "");
                             }
                         }
                         else
                         {
-                            d.Add(elfPage.id, !string.IsNullOrWhiteSpace(elfPage.select) ? elfPage.select : "");
+                            cfg.Add(elfPage.id, !string.IsNullOrWhiteSpace(elfPage.select) ? elfPage.select : "");
                         }
 
                         break;
                     case "ComboBox":
-                        d.Add(elfPage.id, !string.IsNullOrWhiteSpace(elfPage.select) ? elfPage.select : "");
+                        cfg.Add(elfPage.id, !string.IsNullOrWhiteSpace(elfPage.select) ? elfPage.select : "");
                         break;
                 }
             }
         }
 
-        return d;
+        return cfg;
     }
 
     /// <summary>
@@ -616,13 +616,13 @@ public static class ElfConfigServer
                                         if (ele is WrapPanel checkPanel)
                                         {
                                             var list = checkPanel.Children.Cast<FlatCheckBox>().ToList();
-                                            var list2 = new List<int>();
+                                            var indexs = new List<int>();
                                             for (var i = 0; i < list.Count; i++)
                                             {
                                                 var btn = list[i];
                                                 if (btn.IsChecked == true)
                                                 {
-                                                    list2.Add(i);
+                                                    indexs.Add(i);
                                                 }
                                             }
 
@@ -631,8 +631,8 @@ public static class ElfConfigServer
                                                 // The checked indices are joined by '@', for example
                                                 // "0@2". The value is an empty string when nothing
                                                 // is checked.
-                                                def.Add(tag.Value, string.Join("@", list2));
-                                                spBuilder.Append($"{tag.Value}$$${string.Join("@", list2)}CheckBoxGroup###");
+                                                def.Add(tag.Value, string.Join("@", indexs));
+                                                spBuilder.Append($"{tag.Value}$$${string.Join("@", indexs)}CheckBoxGroup###");
                                             }
                                             else
                                             {
@@ -645,7 +645,7 @@ public static class ElfConfigServer
                                                     def.Add(btn.Name, btn.IsChecked == true ? btn.Content.ToString() : "");
                                                 }
 
-                                                spBuilder.Append($"{tag.Value}$$${string.Join("@", list2)}CheckBoxGroup###");
+                                                spBuilder.Append($"{tag.Value}$$${string.Join("@", indexs)}CheckBoxGroup###");
                                             }
                                         }
 
@@ -745,14 +745,14 @@ public static class ElfConfigServer
         foreach (var item in pages)
         {
             // This is null when the item has no list, and the option-based types below then throw.
-            var array = item.list?.Split(',');
+            var list = item.list?.Split(',');
             var foreground = Brushes.Black;
             if (!string.IsNullOrWhiteSpace(item.color))
             {
-                var array2 = item.color.Split(',');
+                var colors = item.color.Split(',');
                 // A color is "r,g,b" with each part from 0 to 255, e.g. "255,0,0". Anything else
                 // leaves the text black.
-                if (array2.Length == 3 && byte.TryParse(array2[0], out var r) && byte.TryParse(array2[1], out var g) && byte.TryParse(array2[2], out var b))
+                if (colors.Length == 3 && byte.TryParse(colors[0], out var r) && byte.TryParse(colors[1], out var g) && byte.TryParse(colors[2], out var b))
                 {
                     foreground = new SolidColorBrush(Color.FromRgb(r, g, b));
                 }
@@ -761,7 +761,7 @@ public static class ElfConfigServer
             switch (item.type)
             {
                 case "Label":
-                    var textBox = new TextBlock()
+                    var lbl = new TextBlock()
                     {
                         Text = item.text,
                         FontWeight = FontWeights.Bold,
@@ -771,38 +771,38 @@ public static class ElfConfigServer
 
                     if (item.text.Contains("http"))
                     {
-                        var m = new Regex("[a-zA-z]+://[^\\s]*").Match(item.text);
-                        if (m != null && !string.IsNullOrWhiteSpace(m.Value))
+                        var match = new Regex("[a-zA-z]+://[^\\s]*").Match(item.text);
+                        if (match != null && !string.IsNullOrWhiteSpace(match.Value))
                         {
-                            var index = textBox.Text.IndexOf(m.Value);
-                            var hl = new Hyperlink(new Run(m.Value)){
-                                NavigateUri = new Uri(m.Value)
+                            var index = lbl.Text.IndexOf(match.Value);
+                            var hyperlink = new Hyperlink(new Run(match.Value)){
+                                NavigateUri = new Uri(match.Value)
                             };
-                            hl.RequestNavigate += (s, e) =>
+                            hyperlink.RequestNavigate += (s, e) =>
                             {
-                                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(m.Value) { UseShellExecute = true });
+                                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(match.Value) { UseShellExecute = true });
                                 e.Handled = true;
                             };
-                            textBox.Inlines.Clear();
-                            textBox.Inlines.Add(item.text.Substring(0, index));
-                            textBox.Inlines.Add(hl);
-                            textBox.Inlines.Add(item.text.Substring(index + m.Value.Length));
+                            lbl.Inlines.Clear();
+                            lbl.Inlines.Add(item.text.Substring(0, index));
+                            lbl.Inlines.Add(hyperlink);
+                            lbl.Inlines.Add(item.text.Substring(index + match.Value.Length));
                         }
                     }
 
                     if (item.align == "center")
                     {
-                        textBox.HorizontalAlignment = HorizontalAlignment.Center;
+                        lbl.HorizontalAlignment = HorizontalAlignment.Center;
                     }
                     else if (item.align == "right")
                     {
-                        textBox.HorizontalAlignment = HorizontalAlignment.Right;
+                        lbl.HorizontalAlignment = HorizontalAlignment.Right;
                     }
 
-                    textBox.Foreground = foreground;
+                    lbl.Foreground = foreground;
                     // size must be an integer, otherwise int.Parse throws.
-                    textBox.FontSize = int.Parse(item.size);
-                    panel.Children.Add(textBox);
+                    lbl.FontSize = int.Parse(item.size);
+                    panel.Children.Add(lbl);
                     break;
                 case "RadioGroup":
                     var wrapPanel = new WrapPanel
@@ -821,9 +821,9 @@ public static class ElfConfigServer
                         select = config[item.id].ToString();
                     }
 
-                    for (var i = 0; i < array.Length; i++)
+                    for (var i = 0; i < list.Length; i++)
                     {
-                        var itemText = array[i];
+                        var itemText = list[i];
 
 
                         if (type == VerType.QY)
@@ -884,23 +884,23 @@ public static class ElfConfigServer
                     panel.Children.Add(box);
                     break;
                 case "CheckBoxGroup":
-                    var warp = new WrapPanel
+                    var checkPanel = new WrapPanel
                     {
                         Margin = margin
                     };
 
-                    var flag = true;
+                    var noConfig = true;
                     if (type == VerType.ZY)
                     {
-                        warp.Tag = new ControlTag(item.type, item.id, type);
+                        checkPanel.Tag = new ControlTag(item.type, item.id, type);
 
                         // Each checkbox is named by the key at its position, so id needs at least
                         // as many comma-separated keys as list has options.
                         var keys = item.id.Split(',');
-                        for (var i = 0; i < array.Length; i++)
+                        for (var i = 0; i < list.Length; i++)
                         {
-                            var itemText = array[i];
-                            warp.Children.Add(new FlatCheckBox
+                            var itemText = list[i];
+                            checkPanel.Children.Add(new FlatCheckBox
                             {
                                 Name = keys[i],
                                 Margin = new Thickness(0, 0, 12, 8),
@@ -914,14 +914,14 @@ public static class ElfConfigServer
                         // With a saved config, the per-key values decide which boxes are checked
                         // and the select indices below are skipped. Without one, the select
                         // indices apply.
-                        flag = (config == null);
+                        noConfig = (config == null);
                     }
                     else
                     {
-                        warp.Tag = new ControlTag(item.type, item.id, type);
-                        foreach (var itemText in array)
+                        checkPanel.Tag = new ControlTag(item.type, item.id, type);
+                        foreach (var itemText in list)
                         {
-                            warp.Children.Add(new FlatCheckBox
+                            checkPanel.Children.Add(new FlatCheckBox
                             {
                                 Margin = new Thickness(0, 0, 12, 8),
                                 Foreground = foreground,
@@ -930,28 +930,28 @@ public static class ElfConfigServer
                         }
                     }
 
-                    if (flag)
+                    if (noConfig)
                     {
                         // Only a null select defaults to "0", which checks the first box; an empty
                         // select checks none. A saved value overrides it, and non-numeric or
                         // out-of-range indices are ignored.
-                        var s = item.select ?? "0";
+                        var selectStr = item.select ?? "0";
                         if (config != null && config.ContainsKey(item.id))
                         {
-                            s = (config[item.id] ?? "").ToString();
+                            selectStr = (config[item.id] ?? "").ToString();
                         }
 
-                        var ss = s.Split('@');
-                        foreach (var c in ss)
+                        var selects = selectStr.Split('@');
+                        foreach (var indexText in selects)
                         {
-                            if (int.TryParse(c, out var index) && index >= 0 && index < warp.Children.Count)
+                            if (int.TryParse(indexText, out var index) && index >= 0 && index < checkPanel.Children.Count)
                             {
-                                ((FlatCheckBox)warp.Children[index]).IsChecked = true;
+                                ((FlatCheckBox)checkPanel.Children[index]).IsChecked = true;
                             }
                         }
                     }
 
-                    panel.Children.Add(warp);
+                    panel.Children.Add(checkPanel);
                     break;
                 case "ComboBox":
                     var comboBox = new ZComboBox()
@@ -962,7 +962,7 @@ public static class ElfConfigServer
                         Margin = margin
                     };
 
-                    foreach (var itemText in array)
+                    foreach (var itemText in list)
                     {
                         comboBox.Items.Add(new ComboBoxItem()
                         {
@@ -971,20 +971,20 @@ public static class ElfConfigServer
                         });
                     }
 
-                    var id = item.select;
+                    var selText = item.select;
                     if (config != null && config.ContainsKey(item.id))
                     {
-                        id = (config[item.id] ?? "").ToString();
+                        selText = (config[item.id] ?? "").ToString();
                         // ZY saves the shown text, which is turned back into its index.
-                        if (type == VerType.ZY && array.Contains(id))
-                            id = Array.IndexOf(array, id).ToString();
+                        if (type == VerType.ZY && list.Contains(selText))
+                            selText = Array.IndexOf(list, selText).ToString();
                     }
 
                     // A saved value overrides the layout select. A non-numeric or out-of-range
                     // index leaves nothing selected.
-                    if (int.TryParse(id, out var select2) && select2 >= 0 && select2 < comboBox.Items.Count)
+                    if (int.TryParse(selText, out var sIndex) && sIndex >= 0 && sIndex < comboBox.Items.Count)
                     {
-                        comboBox.SelectedIndex = select2;
+                        comboBox.SelectedIndex = sIndex;
                     }
 
                     panel.Children.Add(comboBox);
@@ -1143,8 +1143,8 @@ public static class ElfConfigServer
         // Takes everything between the first '(' and the final character, so the line is expected
         // to end with ')'. A line without '(' makes IndexOf return -1, and Substring then throws.
         var value = line.Substring(index + 1, line.Length - index - 2);
-        var b = new StringBuilder();
-        var b2 = false;
+        var contextBuilder = new StringBuilder();
+        var isStr = false;
         // Commas split arguments only outside double quotes, and the quotes themselves are
         // dropped. A quoted last argument is added when its closing quote is the final character,
         // an unquoted one after the loop. Example: UIRadio(1,"r","a,b","0") gives
@@ -1154,25 +1154,25 @@ public static class ElfConfigServer
             char ch = value[i];
             if (ch == '"')
             {
-                b2 = !b2;
-                if (!b2)
+                isStr = !isStr;
+                if (!isStr)
                 {
                     if (i == value.Length - 1)
                     {
-                        list.Add(b.ToString());
-                        b.Clear();
+                        list.Add(contextBuilder.ToString());
+                        contextBuilder.Clear();
                     }
                 }
             }
-            else if (!b2 && ch == ',')
+            else if (!isStr && ch == ',')
             {
-                list.Add(b.ToString());
-                b.Clear();
+                list.Add(contextBuilder.ToString());
+                contextBuilder.Clear();
             }
-            else b.Append(ch);
+            else contextBuilder.Append(ch);
         }
 
-        if (b.Length > 0) list.Add(b.ToString());
+        if (contextBuilder.Length > 0) list.Add(contextBuilder.ToString());
 
         return list;
     }
