@@ -796,8 +796,8 @@ namespace ElfControl.Servers.TouchSprite
                 ["file"] = HttpUtility.UrlEncode(file)
             };
             SetHeadAuth(header);
-            var luaList = await GetSuccessTaskAsync("/rmFile", header, 1000, cancellationToken);
-            return luaList ?? false;
+            var ret = await GetSuccessTaskAsync("/rmFile", header, 1000, cancellationToken);
+            return ret ?? false;
         }
 
         /// <summary>
@@ -870,14 +870,14 @@ namespace ElfControl.Servers.TouchSprite
                 ["filename"] = HttpUtility.UrlEncode(name)
             };
             SetHeadAuth(header);
-            var luaList = await PostDataTaskAsync(
+            var ret = await PostDataTaskAsync(
                 resource: "/upload",
                 data: allBytes,
                 contentType: "touchsprite/uploadfile",
                 header: header,
                 timeout: timeout,
                 cancellationToken: cancellationToken);
-            return luaList ?? false;
+            return ret ?? false;
         }
 
 
@@ -906,10 +906,10 @@ namespace ElfControl.Servers.TouchSprite
         {
             // Posts the JSON {"path": ...} with the default application/json type. Success means
             // the body was exactly "ok", and a null result becomes false.
-            var luaList =
+            var ret =
                 await PostDataTaskAsync("/setLuaPath", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new {path})), 1000,
                     cancellationToken);
-            return luaList ?? false;
+            return ret ?? false;
         }
 
         #endregion
