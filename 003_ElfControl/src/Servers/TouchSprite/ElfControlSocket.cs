@@ -189,13 +189,12 @@ namespace ElfControl.Servers.TouchSprite
         /// </summary>
         public async Task<byte[]> GetSnapshotImageAsync(ScreenDirection? direction, CancellationToken cancellationToken = default)
         {
-            var bytes = direction != null
+            return direction != null
                 ? await DownloadDataTaskAsync(
                     $"/snapshot1?ext=jpg&compress=0.00001&scale={Scale}&orient={(int) direction.Value}", 3000,
                     cancellationToken)
                 : await DownloadDataTaskAsync($"/snapshot1?ext=jpg&compress=0.00001&scale={Scale}", 3000,
                     cancellationToken);
-            return bytes;
         }
 
         /// <summary>
@@ -204,11 +203,10 @@ namespace ElfControl.Servers.TouchSprite
         /// </summary>
         public async Task<byte[]> GetSnapshotFullImageAsync(ScreenDirection? direction, CancellationToken cancellationToken = default)
         {
-            var bytes = direction != null
+            return direction != null
                 ? await DownloadDataTaskAsync($"/snapshot?ext=png&orient={(int) direction.Value}", 5000,
                     cancellationToken)
                 : await DownloadDataTaskAsync($"/snapshot?ext=png", 5000, cancellationToken);
-            return bytes;
         }
 
         public async Task Home(CancellationToken cancellationToken = default)
@@ -279,8 +277,8 @@ namespace ElfControl.Servers.TouchSprite
 
             // Normalizes the view position to fractions of the displayed image, so Width and
             // Height must be the current on-screen size and not zero.
-            double wB = (double) x / Width;
-            double hB = (double) y / Height;
+            double wB = x / Width;
+            double hB = y / Height;
             int nowX;
             int nowY;
             // Each case maps the fractions onto a 750 by 1334 device grid (IphoneWeight by
