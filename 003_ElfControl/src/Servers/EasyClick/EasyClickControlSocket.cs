@@ -359,14 +359,14 @@ namespace ElfControl.Servers.EasyClick
             // when a direction is passed.
             if (direction != null)
             {
-                var array = await PostTaskAsync("/openapi/captureFullScreenByteEx",
+                var bytes = await PostTaskAsync("/openapi/captureFullScreenByteEx",
                     new
                     {
                         deviceId = _deviceId,
                         type = 2,
                         quality = Scale * 100
                     }, 1000, cancellationToken);
-                return array.ToRotateByte((int)direction);
+                return bytes.ToRotateByte((int)direction);
             }
             return await PostTaskAsync("/openapi/captureFullScreenByteEx",
                 new
@@ -389,12 +389,12 @@ namespace ElfControl.Servers.EasyClick
             }
             if (direction != null)
             {
-                var array = await PostTaskAsync("/openapi/captureFullScreenPng",
+                var bytes = await PostTaskAsync("/openapi/captureFullScreenPng",
                     new
                     {
                         deviceId = _deviceId
                     }, 1000, cancellationToken);
-                return array.ToRotateByte((int)direction);
+                return bytes.ToRotateByte((int)direction);
             }
             return await PostTaskAsync("/openapi/captureFullScreenPng",
                 new
@@ -666,15 +666,15 @@ namespace ElfControl.Servers.EasyClick
                 }
                 if (_hid != null && _hid.IsOpen)
                 {
-                    var fb = _hid;
+                    var board = _hid;
 
                     // The position is normalized against the preview size. A zero preview size
                     // maps to 0 instead of dividing by zero.
                     var pbx = Width > 0 ? x / Width : 0;
                     var pby = Height > 0 ? y / Height : 0;
                     // 390 x 844 is used when the board reports no screen size.
-                    int hw = fb.ScreenWidth > 0 ? fb.ScreenWidth : 390;
-                    int hh = fb.ScreenHeight > 0 ? fb.ScreenHeight : 844;
+                    int hw = board.ScreenWidth > 0 ? board.ScreenWidth : 390;
+                    int hh = board.ScreenHeight > 0 ? board.ScreenHeight : 844;
                     int hx, hy;
                     // Example with the 390 x 844 fallback and a point at half width and quarter
                     // height (pbx 0.5, pby 0.25). Upright gives (195, 211), HomeRight gives (390 -
@@ -696,10 +696,10 @@ namespace ElfControl.Servers.EasyClick
                     }
                     switch (type)
                     {
-                        case InputType.down: fb.Down(hx, hy); break;
-                        case InputType.move: fb.MoveDrag(hx, hy); break;
-                        case InputType.up: fb.Up(); break;
-                        default: fb.Tap(hx, hy); break;
+                        case InputType.down: board.Down(hx, hy); break;
+                        case InputType.move: board.MoveDrag(hx, hy); break;
+                        case InputType.up: board.Up(); break;
+                        default: board.Tap(hx, hy); break;
                     }
                     // The tap dot gets board coordinates, and only on down.
                     if (type == InputType.down)
@@ -1280,8 +1280,7 @@ namespace ElfControl.Servers.EasyClick
                     deviceId = _deviceId
                 }, timeOut, cancellationToken);
                 if (data == null) return null;
-                var t = JsonConvert.DeserializeObject<EasyClickState<AppState>>(Encoding.UTF8.GetString(data));
-                return t;
+                return JsonConvert.DeserializeObject<EasyClickState<AppState>>(Encoding.UTF8.GetString(data));
             }
             catch (Exception e)
             {
@@ -1299,9 +1298,9 @@ namespace ElfControl.Servers.EasyClick
                     deviceIds = new[] { _deviceId }
                 }, timeOut, cancellationToken);
                 if (data == null) throw new WebException("no reply");
-                dynamic t = JsonConvert.DeserializeObject(Encoding.UTF8.GetString(data));
+                dynamic reply = JsonConvert.DeserializeObject(Encoding.UTF8.GetString(data));
                 // A reply with a non-zero code is treated as no data.
-                if (t == null || t.code != 0)
+                if (reply == null || reply.code != 0)
                 {
                     return null;
                 }
@@ -1309,7 +1308,7 @@ namespace ElfControl.Servers.EasyClick
                 var model = new RefreshMsg();
                 // The data object is keyed by device id. A missing entry fails on the first field
                 // read and ends up as null through the catch.
-                var msg = t.data[_deviceId];
+                var msg = reply.data[_deviceId];
                 // A missing battery is 0.
                 model.battery = msg.battery == null ? 0 : msg.battery;
                 // Flags arrive as the string "1". Any other value or a missing field means false.
