@@ -292,9 +292,9 @@ namespace ElfControl.Servers.EasyClick
 
             // 0 is none and is ignored. 1 to 3 are pointer events that need coordinate mapping.
             // Anything above 3 is a key or text command that is sent without coordinates.
-            if ((int) type != 0)
+            if (type != InputType.none)
             {
-                if ((int) type > 3)
+                if (type > InputType.up)
                 {
                     await InputTypeAction(type, text, cancellationToken);
 
@@ -822,7 +822,7 @@ namespace ElfControl.Servers.EasyClick
 
         public async Task SyncSend(EifInputDto input, CancellationToken cancellationToken = default)
         {
-            if ((int) input.type > 3)
+            if (input.type > InputType.up)
             {
                 await InputTypeAction(input.type, input.text, cancellationToken);
             }
