@@ -537,8 +537,7 @@ namespace ElfControl.Servers.EasyClick
             string r = Cmd("BATT");
             if (r == null) return null;
             // Removes every "BATT" in the reply and returns the rest as text.
-            string v = r.Replace("BATT", "").Trim();
-            return v;
+            return r.Replace("BATT", "").Trim();
         }
 
         // ========= 脚本解释器（动作序列） =========
