@@ -87,22 +87,22 @@ public class ElfImage : Image, IDisposable
     private void EifImage_MouseLeave(object sender, MouseEventArgs e)
     {
         if (Arg.Mode != ImageMode.Control) return;
-        var res = e.MouseDevice.GetPosition(this);
-        this.Arg.Control.MouseOption(InputType.up, ScreenDirection, (int)res.X, (int)res.Y);
+        var position = e.MouseDevice.GetPosition(this);
+        this.Arg.Control.MouseOption(InputType.up, ScreenDirection, (int)position.X, (int)position.Y);
     }
 
     private void EifImage_MouseUp(object sender, MouseButtonEventArgs e)
     {
         if (Arg.Mode != ImageMode.Control) return;
-        var res = e.MouseDevice.GetPosition(this);
-        this.Arg.Control.MouseOption(InputType.up, ScreenDirection, (int)res.X, (int)res.Y);
+        var position = e.MouseDevice.GetPosition(this);
+        this.Arg.Control.MouseOption(InputType.up, ScreenDirection, (int)position.X, (int)position.Y);
     }
 
     private void EifImage_MouseMove(object sender, MouseEventArgs e)
     {
         if (Arg.Mode != ImageMode.Control) return;
-        var res = e.MouseDevice.GetPosition(this);
-        this.Arg.Control.MouseOption(InputType.move, ScreenDirection, (int)res.X, (int)res.Y);
+        var position = e.MouseDevice.GetPosition(this);
+        this.Arg.Control.MouseOption(InputType.move, ScreenDirection, (int)position.X, (int)position.Y);
     }
 
     private void EifImage_MouseDown(object sender, MouseButtonEventArgs e)
@@ -110,8 +110,8 @@ public class ElfImage : Image, IDisposable
         if (Arg.Mode != ImageMode.Control) return;
         // Only the left button starts a touch. Moves are sent even when no button is down.
         if (e.LeftButton != MouseButtonState.Pressed) return;
-        var res = e.MouseDevice.GetPosition(this);
-        this.Arg.Control.MouseOption(InputType.down, ScreenDirection, (int)res.X, (int)res.Y);
+        var position = e.MouseDevice.GetPosition(this);
+        this.Arg.Control.MouseOption(InputType.down, ScreenDirection, (int)position.X, (int)position.Y);
     }
 
     /// <summary>
@@ -207,35 +207,34 @@ public class ElfImage : Image, IDisposable
                     {
                         // The frame is rotated before detection, so the boxes are drawn in the
                         // displayed orientation.
-                        var btSource = (Bitmap)bytes.ToImage();
-                        var sd = this.ScreenDirection;
-                        switch (sd)
+                        var bitmap = (Bitmap)bytes.ToImage();
+                        switch (this.ScreenDirection)
                         {
                             case ScreenDirection.HomeDown:
                                 break;
                             case ScreenDirection.HomeRight:
-                                btSource.RotateFlip(System.Drawing.RotateFlipType.Rotate270FlipNone);
+                                bitmap.RotateFlip(System.Drawing.RotateFlipType.Rotate270FlipNone);
                                 break;
                             case ScreenDirection.HomeLeft:
-                                btSource.RotateFlip(System.Drawing.RotateFlipType.Rotate90FlipNone);
+                                bitmap.RotateFlip(System.Drawing.RotateFlipType.Rotate90FlipNone);
                                 break;
                         }
 
-                        var data = await AI.DetectAsync(btSource, 0.2);
-                        if (data != null && data.Length > 0)
+                        var predictions = await AI.DetectAsync(bitmap, 0.2);
+                        if (predictions != null && predictions.Length > 0)
                         {
-                            DrawYoloPrediction(btSource, data, Brushes.DodgerBlue, Brushes.DodgerBlue);
+                            DrawYoloPrediction(bitmap, predictions, Brushes.DodgerBlue, Brushes.DodgerBlue);
                         }
                         GalvaTro.Wpf.Util.DispatcherHelper.Invoke(() =>
                         {
-                            var res = (ImageExtension.ToBitmapSource(btSource));
+                            var res = (ImageExtension.ToBitmapSource(bitmap));
                             if (res != null)
                             {
                                 RenderPre(res.PixelWidth, res.PixelHeight);
                                 Source = res;
                             }
                         });
-                        btSource.Dispose();
+                        bitmap.Dispose();
                     }
                     else
                     {
