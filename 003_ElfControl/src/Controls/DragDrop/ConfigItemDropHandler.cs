@@ -30,7 +30,7 @@ namespace ElfControl.Controls.DragDrop
 
             // A copy key state of 0 never requests a copy by key. A copy key state that includes
             // LeftMouseButton always requests a copy, whatever keys are held.
-            var shouldCopyData = (dropInfo.DragInfo.DragDropCopyKeyState != 0 && dropInfo.KeyStates.HasFlag(dropInfo.DragInfo.DragDropCopyKeyState)) ||
+            var shouldCopyData = (dropInfo.DragInfo.DragDropCopyKeyState != DragDropKeyStates.None && dropInfo.KeyStates.HasFlag(dropInfo.DragInfo.DragDropCopyKeyState)) ||
                                  dropInfo.DragInfo.DragDropCopyKeyState.HasFlag(DragDropKeyStates.LeftMouseButton);
             // Header and list-item sources never copy, so dragging them always shows Move.
             shouldCopyData = shouldCopyData && dropInfo.DragInfo.SourceItem is not HeaderedContentControl && dropInfo.DragInfo.SourceItem is not HeaderedItemsControl && dropInfo.DragInfo.SourceItem is not ListBoxItem;
@@ -46,7 +46,7 @@ namespace ElfControl.Controls.DragDrop
             // The effect value is only used as a yes/no gate, so the Link returned for plan drops
             // is replaced by Copy or Move here.
             var effects = CanAcceptData(dropInfo);
-            if (effects != 0)
+            if (effects != DragDropEffects.None)
             {
                 dropInfo.Effects = ShouldCopyData(dropInfo) ? DragDropEffects.Copy : DragDropEffects.Move;
                 // Over the centre of a TreeViewItem the item is highlighted; anywhere else an

@@ -29,7 +29,7 @@ namespace ElfControl.Controls.DragDrop
                 return false;
             }
 
-            var shouldCopyData = (dropInfo.DragInfo.DragDropCopyKeyState != 0 && dropInfo.KeyStates.HasFlag(dropInfo.DragInfo.DragDropCopyKeyState)) ||
+            var shouldCopyData = (dropInfo.DragInfo.DragDropCopyKeyState != DragDropKeyStates.None && dropInfo.KeyStates.HasFlag(dropInfo.DragInfo.DragDropCopyKeyState)) ||
                                  dropInfo.DragInfo.DragDropCopyKeyState.HasFlag(DragDropKeyStates.LeftMouseButton);
             shouldCopyData = shouldCopyData && dropInfo.DragInfo.SourceItem is not HeaderedContentControl && dropInfo.DragInfo.SourceItem is not HeaderedItemsControl && dropInfo.DragInfo.SourceItem is not ListBoxItem;
 
