@@ -143,19 +143,19 @@ namespace ElfControl.Controls.DragDrop
                 return DragDropEffects.None;
             }else
             {
-                ConfigPlan? param = null;
+                ConfigPlan? targetPlan = null;
                 // Only a Border bound to a ConfigPlan that has a non-null Config can accept the
                 // drop.
-                if (dropInfo.VisualTarget is Border p && p.DataContext is ConfigPlan p1)
+                if (dropInfo.VisualTarget is Border p && p.DataContext is ConfigPlan plan)
                 {
-                    param = p1;
-                    if (p1.Config == null)
+                    targetPlan = plan;
+                    if (plan.Config == null)
                     {
                         return DragDropEffects.None;
                     }
                 }
 
-                if (param == null)
+                if (targetPlan == null)
                 {
                     return DragDropEffects.None;
                 }
@@ -170,7 +170,7 @@ namespace ElfControl.Controls.DragDrop
 
                     // A device without a group gives a null id, which matches only a plan whose
                     // ScriptId is null.
-                    if (id != param.ScriptId)
+                    if (id != targetPlan.ScriptId)
                     {
                         return DragDropEffects.None;
                     }
