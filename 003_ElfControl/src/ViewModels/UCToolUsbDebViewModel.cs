@@ -146,18 +146,18 @@ namespace ElfControl.ViewModels
 
         private bool ReadMemState()
         {
-            byte[] numArray = new byte[MemSize];
+            byte[] content = new byte[MemSize];
             // A return of 0 from Read is treated as success. Anything else leaves the state
             // unchanged.
-            if (MemDB.Read(ref numArray, 0, (int)MemSize) == 0)
+            if (MemDB.Read(ref content, 0, (int)MemSize) == 0)
             {
-                string str2 = Encoding.UTF8.GetString(numArray);
+                string json = Encoding.UTF8.GetString(content);
                 try
                 {
-                    ShareState m = JsonConvert.DeserializeObject<ShareState>(str2);
-                    if (m != null)
+                    ShareState share = JsonConvert.DeserializeObject<ShareState>(json);
+                    if (share != null)
                     {
-                        _shareState = m;
+                        _shareState = share;
                         return true;
                     }
                 }
@@ -171,9 +171,9 @@ namespace ElfControl.ViewModels
 
         public static void StopProcess()
         {
-            foreach (var item in Process.GetProcessesByName("MobileDevice32"))
+            foreach (var process in Process.GetProcessesByName("MobileDevice32"))
             {
-                item.Kill();
+                process.Kill();
             }
         }
 
@@ -187,12 +187,12 @@ namespace ElfControl.ViewModels
             {
                 return;
             }
-            Process process2 = new Process();
-            process2.StartInfo.FileName = @"mobileDevice32\MobileDevice32.exe";
-            process2.StartInfo.UseShellExecute = false;
-            process2.StartInfo.CreateNoWindow = true;
-            process2.StartInfo.RedirectStandardOutput = true;
-            process2.Start();
+            Process process = new Process();
+            process.StartInfo.FileName = @"mobileDevice32\MobileDevice32.exe";
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.CreateNoWindow = true;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.Start();
         }
     }
 }
