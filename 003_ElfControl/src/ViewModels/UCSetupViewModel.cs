@@ -242,10 +242,9 @@ namespace ElfControl.ViewModels
                 openFileDialog.Title = "选择文件夹";
                 openFileDialog.Multiselect = false;
                 openFileDialog.IsFolderPicker = true;
-                CommonOpenFileDialog commonOpenFileDialog = openFileDialog;
-                if (commonOpenFileDialog.ShowDialog() == CommonFileDialogResult.Ok)
+                if (openFileDialog.ShowDialog() == CommonFileDialogResult.Ok)
                 {
-                    ScreenShotDir = commonOpenFileDialog.FileName;
+                    ScreenShotDir = openFileDialog.FileName;
                 }
             });
             BackupCommand = new RelayCommand(() =>
@@ -279,17 +278,16 @@ namespace ElfControl.ViewModels
                         // The dialog blocks until it is confirmed. Only after that is the restart
                         // started and the app shut down.
                         ZdfFlatUI.ZMessageBox.Show("点击确定后应用程序即将退出，请手动再次运行", "提示");
-                        var os = Environment.OSVersion;
-                        var v = os.Version;
+                        var v = Environment.OSVersion.Version;
                         // Version 6.1 or lower is Windows 7 and older. There the exe is started
                         // directly; newer systems use the WinForms restart.
                         if (v.Major < 6 || (v.Major == 6 && v.Minor <= 1))
                         {
                             // When the executing assembly is a .dll, the .exe of the same name
                             // beside it is launched instead.
-                            var file1 = Assembly.GetExecutingAssembly().Location;
-                            file1 = file1.Replace(".dll", ".exe");
-                            Process.Start(file1);
+                            var exePath = Assembly.GetExecutingAssembly().Location;
+                            exePath = exePath.Replace(".dll", ".exe");
+                            Process.Start(exePath);
                         }
                         else
                         {
