@@ -884,7 +884,7 @@ namespace ElfControl.ViewModels
 
                     ElfConfigServer.ShowConfigUI(firstInfo.Group?.Script.UIContent, config, elfInfos.Count > 1, async d =>
                     {
-                        var elfInfoGroupdInfos = new List<GroupInfo>();
+                        var changedGroups = new List<GroupInfo>();
                         if (d?.Data != null)
                         {
                             //差异化更新
@@ -964,9 +964,9 @@ namespace ElfControl.ViewModels
                                         if (elfInfo.Group != null)
                                         {
                                             elfInfo.Group.SetDeviceConfig(elfInfo);
-                                            if (!elfInfoGroupdInfos.Contains(elfInfo.Group))
+                                            if (!changedGroups.Contains(elfInfo.Group))
                                             {
-                                                elfInfoGroupdInfos.Add(elfInfo.Group);
+                                                changedGroups.Add(elfInfo.Group);
                                             }
                                         }
                                         // Only connected devices that are currently running a
@@ -993,9 +993,9 @@ namespace ElfControl.ViewModels
                                     if (elfInfo.Group != null)
                                     {
                                         elfInfo.Group.SetDeviceConfig(elfInfo);
-                                        if (!elfInfoGroupdInfos.Contains(elfInfo.Group))
+                                        if (!changedGroups.Contains(elfInfo.Group))
                                         {
-                                            elfInfoGroupdInfos.Add(elfInfo.Group);
+                                            changedGroups.Add(elfInfo.Group);
                                         }
                                     }
                                     if (elfInfo.IsConnect && elfInfo.LuaStatus == LuaStatus.Run && d.IsSync)
@@ -1007,7 +1007,7 @@ namespace ElfControl.ViewModels
                             }
                             // Each affected group is saved once, even when several edited devices
                             // share it.
-                            foreach (var groupInfo in elfInfoGroupdInfos)
+                            foreach (var groupInfo in changedGroups)
                             {
                                 GroupProvider.Instance.Update(groupInfo);
                             }
@@ -1037,15 +1037,15 @@ namespace ElfControl.ViewModels
                 winTimerTask.ShowOwnerDialog();
             }));
 
-            this.GetEvent<ElfApiErrorEvent>().Subscribe((_) =>
+            this.GetEvent<ElfApiErrorEvent>().Subscribe((error) =>
             {
-                var info = RuntimeData.ElfInfos.FirstOrDefault(x => x.Ip == _.Item1);
+                var info = RuntimeData.ElfInfos.FirstOrDefault(x => x.Ip == error.Item1);
                 if (info != null)
                 {
                     // Item1 is the device IP and Item2 an error count. Above 8 the device is
                     // marked disconnected with Error; at 8 or below it is only marked Timeout.
                     // Only the first device with that IP is updated.
-                    if (_.Item2 > 8)
+                    if (error.Item2 > 8)
                     {
                         info.IsConnect = false;
                         info.LuaStatus = LuaStatus.Error;
