@@ -219,12 +219,12 @@ namespace ElfControl.ViewModels
                     {
                         if (groupInfo.Config != null)
                         {
-                            var r = ZMessageBox.Show(Application.Current.MainWindow, "更换脚本成功，是否保留原来的脚本配置？(新脚本推荐选择：否)", "提示",
+                            var keepConfig = ZMessageBox.Show(Application.Current.MainWindow, "更换脚本成功，是否保留原来的脚本配置？(新脚本推荐选择：否)", "提示",
                                 MessageBoxButton.YesNo, EnumPromptType.Info) == MessageBoxResult.Yes;
                             // Answering no clears the group config, its own configs and the config
                             // of every device in the group, so the new script starts without
                             // settings. Each cleared device is saved, and the group below.
-                            if (!r)
+                            if (!keepConfig)
                             {
                                 foreach (var elfInfo in RuntimeData.ElfInfos.Where(x => x.GroupId == groupInfo.Id))
                                 {
@@ -245,19 +245,19 @@ namespace ElfControl.ViewModels
                 }
             });
 
-            DoubleClickCommand = new RelayCommand<GroupInfo>(config =>
+            DoubleClickCommand = new RelayCommand<GroupInfo>(groupInfo =>
             {
                 // With no script yet, a double-click opens script selection instead of the config
                 // screen.
-                if (config.Script == null)
+                if (groupInfo.Script == null)
                 {
-                    GroupSelectScriptCommand.Execute(config);
+                    GroupSelectScriptCommand.Execute(groupInfo);
                     return;
                 }
-                GroupConfigCommand.Execute(config);
+                GroupConfigCommand.Execute(groupInfo);
             });
 
-            VisibleManageCommand = new RelayCommand<GroupInfo>(config =>
+            VisibleManageCommand = new RelayCommand<GroupInfo>(groupInfo =>
             {
                 var win = new WinGroupManage();
                 win.ShowOwnerDialog();
