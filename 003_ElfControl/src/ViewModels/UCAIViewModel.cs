@@ -112,8 +112,8 @@ namespace ElfControl.ViewModels
                     }
                     else
                     {
-                        var script = (AIYOLO)o;
-                        if (script.Name.Contains(SearchText))
+                        var ai = (AIYOLO)o;
+                        if (ai.Name.Contains(SearchText))
                         {
                             return true;
                         }

@@ -39,8 +39,8 @@ namespace ElfControl.ViewModels
 			});
 			PasswordUpdateCommand = new RelayCommand(() =>
 			{
-				WinUpdatePwd winRecharge = new WinUpdatePwd();
-				winRecharge.ShowOwnerDialog();
+				WinUpdatePwd winUpdatePwd = new WinUpdatePwd();
+				winUpdatePwd.ShowOwnerDialog();
 			});
 
 			UpdateCommand = new RelayCommand(() =>

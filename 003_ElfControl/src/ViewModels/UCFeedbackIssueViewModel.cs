@@ -16,17 +16,17 @@ namespace ElfControl.ViewModels
             UploadFileList = new ObservableCollection<Attachment>();
             FileUploadCommand = new RelayCommand<object>(param =>
             {
-                if (param is Array value)
+                if (param is Array files)
                 {
-                    int len = value.Length;
+                    int len = files.Length;
                     // The cap of three counts entries before the extension check, so a drop whose
                     // first three entries are not images adds nothing, even if later entries are
                     // images.
-                    if (value.Length > 3)
+                    if (files.Length > 3)
                         len = 3;   //最大3
                     for (var i = 0; i < len; i++)
                     {
-                        string f = value.GetValue(i).ToString();
+                        string f = files.GetValue(i).ToString();
                         var fileExt = Path.GetExtension(f).ToLowerInvariant();
                         // The extension match ignores case, so a file ending in ".PNG" or ".JPG"
                         // is added too.
