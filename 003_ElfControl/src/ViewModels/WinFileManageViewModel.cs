@@ -54,7 +54,7 @@ namespace ElfControl.ViewModels
                         var textEditor = new WinTextEditor(item.Name, Encoding.UTF8.GetString(bytes));
                         if (textEditor.ShowOwnerDialog() == true)
                         {
-                            await ElfInfo.Control.UploadFile(Encoding.UTF8.GetBytes(((TextBox)textEditor.Txt).Text),
+                            await ElfInfo.Control.UploadFile(Encoding.UTF8.GetBytes(textEditor.Txt.Text),
                                 item.Name, SelectedRootMenu.Name, NavigatePath, 60000);
                         }
                     }

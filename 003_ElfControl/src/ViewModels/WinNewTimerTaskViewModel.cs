@@ -82,12 +82,12 @@ namespace ElfControl.ViewModels
 
         private void Init(TimerTask task = null)
         {
-            TimerTypes = ((TimerType[])Enum.GetValues(typeof(TimerType))).Cast<TimerType>().Select(x => new ComboBoxEntity<TimerType>
+            TimerTypes = Enum.GetValues(typeof(TimerType)).Cast<TimerType>().Select(x => new ComboBoxEntity<TimerType>
             {
                 Value = x,
                 Display = x.GetDescription()
             }).ToList();
-            TaskTypes = ((TaskType[])Enum.GetValues(typeof(TaskType))).Cast<TaskType>().Select(x => new ComboBoxEntity<TaskType>
+            TaskTypes = Enum.GetValues(typeof(TaskType)).Cast<TaskType>().Select(x => new ComboBoxEntity<TaskType>
             {
                 Value = x,
                 Display = x.GetDescription()
