@@ -205,7 +205,7 @@ namespace ElfControl.ViewModels
         public string SearchText
         {
             get => GetProperty(() => SearchText);
-            set => SetProperty(() => SearchText, value, new Action(OnSearchText));
+            set => SetProperty(() => SearchText, value, OnSearchText);
         }
         public int ScreenDirection
         {
@@ -335,7 +335,7 @@ namespace ElfControl.ViewModels
                 Filter = o => FilterElfInfo(o as ElfInfo),
                 CustomSort = new ElfInfoDevNameComparer(ListSortDirection.Ascending),
             };
-            RowDoubleClickCommand = new RelayCommand<ElfInfo>(new Action<ElfInfo>(async (info) =>
+            RowDoubleClickCommand = new RelayCommand<ElfInfo>(async (info) =>
             {
                 if (info == null) return;
                 // An already open window is restored and focused instead of a second one being
@@ -434,17 +434,17 @@ namespace ElfControl.ViewModels
                 {
                     info.IsChecked = true;
                 }
-            }));
+            });
 
-            RowClickCommand = new RelayCommand<ElfInfo>(new Action<ElfInfo>((info =>
+            RowClickCommand = new RelayCommand<ElfInfo>(info =>
             {
                 if (info == null) return;
                 //刷新 UnCheckAllBoolean 状态
                 SetProperty(() => UnCheckAll, RuntimeData.ElfInfos.All(x => x.IsChecked));
                 RefreshAllowRun(false);
-            })));
+            });
 
-            RefreshCommand = new RelayCommand(new Action(async () =>
+            RefreshCommand = new RelayCommand(async () =>
             {
                 AllowRefresh = false;
                 using (BusyFactory.Start("正在扫描局域网设备，稍等片刻"))
@@ -455,9 +455,9 @@ namespace ElfControl.ViewModels
                     await Task.Delay(3000);
                 }
                 AllowRefresh = true;
-            }));
+            });
 
-            RefreshStatusCommand = new RelayCommand(new Action(() =>
+            RefreshStatusCommand = new RelayCommand(() =>
             {
                 using (BusyFactory.Start("执行中"))
                 {
@@ -480,8 +480,8 @@ namespace ElfControl.ViewModels
                         AllowRefresh = true;
                     }
                 }
-            }));
-            SearchLanCommand = new RelayCommand(new Action(async () =>
+            });
+            SearchLanCommand = new RelayCommand(async () =>
             {
                 AllowRefresh = false;
                 var tokenSource = new CancellationTokenSource();
@@ -490,9 +490,9 @@ namespace ElfControl.ViewModels
                     await ElfFindServer.ARPScan(tokenSource.Token);
                 },tokenSource);
                 AllowRefresh = true;
-            }));
+            });
 
-            ScanCommand = new RelayCommand(new Action(() =>
+            ScanCommand = new RelayCommand(() =>
             {
                 var win = new WinIpScan();
                 // Refresh stays disabled for as long as the scan window is open.
@@ -504,18 +504,18 @@ namespace ElfControl.ViewModels
                 AllowRefresh = false;
                 win.Show();
 
-            }));
-            RunCommand = new RelayCommand(new Action(async () =>
+            });
+            RunCommand = new RelayCommand(async () =>
             {
                 await Run(LockRunType.None);
-            }));
-            RunLockCommand = new RelayCommand(new Action(async () =>
+            });
+            RunLockCommand = new RelayCommand(async () =>
             {
                 await Run(LockRunType.LockKeep);
-            }));
+            });
 
 
-            RunLastCommand = new RelayCommand(new Action(async () =>
+            RunLastCommand = new RelayCommand(async () =>
             {
                 var tokenSource = new CancellationTokenSource();
                 using (var busy = BusyFactory.Start("执行中", tokenSource))
@@ -549,10 +549,10 @@ namespace ElfControl.ViewModels
                     }
 
                 }
-            }));
+            });
 
 
-            StopCommand = new RelayCommand(new Action(async () =>
+            StopCommand = new RelayCommand(async () =>
             {
                 var tokenSource = new CancellationTokenSource();
                 using (var busy = BusyFactory.Start("执行中", tokenSource))
@@ -578,10 +578,10 @@ namespace ElfControl.ViewModels
                     await Task.Run(() => { RefreshStatus(elfInfos); });
 
                 }
-            }));
+            });
 
 
-            DeleteCommand = new RelayCommand(new Action(() =>
+            DeleteCommand = new RelayCommand(() =>
             {
                 var elfInfos = GroupWhere(x => x.IsChecked).ToList();
                 if (elfInfos.Count == 0) return;
@@ -599,9 +599,9 @@ namespace ElfControl.ViewModels
                 }
                 RefreshAllowRun();
                 this.GetEvent<RefreshGroupEvent>().Publish();
-            }));
+            });
 
-            LightLevelCommand = new RelayCommand(new Action(async () =>
+            LightLevelCommand = new RelayCommand(async () =>
             {
                 var win = new WinLightLevel();
                 if (win.ShowOwnerDialog() == true)
@@ -619,9 +619,9 @@ namespace ElfControl.ViewModels
                         }
                     }
                 }
-            }));
+            });
 
-            VolumeLevelCommand = new RelayCommand(new Action(async () =>
+            VolumeLevelCommand = new RelayCommand(async () =>
             {
                 var win = new WinVolumeLevel();
                 if (win.ShowOwnerDialog() == true)
@@ -637,17 +637,17 @@ namespace ElfControl.ViewModels
                         }
                     }
                 }
-            }));
+            });
 
-            RunTempScriptCommand = new RelayCommand(new Action(() =>
+            RunTempScriptCommand = new RelayCommand(() =>
             {
                 // Only one temporary script window may be open at a time.
                 if (WinTempScript.IsOpen) return;
                 var win = new WinTempScript();
                 win.Show();
-            }));
+            });
 
-            ClearAppCommand = new RelayCommand(new Action(async () =>
+            ClearAppCommand = new RelayCommand(async () =>
             {
                 if (ZMessageBox.Show(Application.Current.MainWindow, $"是否清空所有后台应用？(脚本也会停止)", "提示", MessageBoxButton.YesNo, EnumPromptType.Warming) != MessageBoxResult.Yes) return;
                 using (var busy = BusyFactory.Start("执行中"))
@@ -660,15 +660,15 @@ namespace ElfControl.ViewModels
                         await elfInfo.Control.RunLuaContentAsync($"require \"TSLib\" tb = getInstalledApps(); for k,v in pairs(tb) do if appIsRunning(v) == 1 then closeApp(v);end end");
                     }
                 }
-            }));
+            });
 
-            ViewSwitchCommand = new RelayCommand(new Action(() =>
+            ViewSwitchCommand = new RelayCommand(() =>
             {
                 IsListView = !IsListView;
                 RefreshAllowRun(false);
-            }));
+            });
 
-            HomeCommand = new RelayCommand(new Action(async () =>
+            HomeCommand = new RelayCommand(async () =>
             {
                 using (var busy = BusyFactory.Start("执行中"))
                 {
@@ -680,44 +680,44 @@ namespace ElfControl.ViewModels
                         await elfInfo.Control.Home();
                     }
                 }
-            }));
+            });
 
-            FileAdminCommand = new RelayCommand(new Action(() =>
+            FileAdminCommand = new RelayCommand(() =>
             {
                 var elfInfo = GroupWhere().FirstOrDefault(x => x.IsChecked && x.IsConnect);
                 if (elfInfo != null)
                 {
                     new WinFileManage(elfInfo).ShowOwnerDialog();
                 }
-            }));
+            });
 
-            SendFileCommand = new RelayCommand(new Action(() =>
+            SendFileCommand = new RelayCommand(() =>
             {
                 var win = new WinFileUpload(GroupWhere(x => x.IsChecked && x.IsConnect).ToList());
                 win.ShowOwnerDialog();
-            }));
-            SendBigFileCommand = new RelayCommand(new Action(() =>
+            });
+            SendBigFileCommand = new RelayCommand(() =>
             {
                 WinBigFileUpload.Show(() => GroupWhere(x => x.IsChecked && x.IsConnect).ToList());
-            }));
-            InstallIPACommand = new RelayCommand(new Action(() =>
+            });
+            InstallIPACommand = new RelayCommand(() =>
             {
                 var win = new WinInstallIPA(GroupWhere(x => x.IsChecked && x.IsConnect).ToList());
                 win.ShowOwnerDialog();
-            }));
+            });
 
-            InstallDEBCommand = new RelayCommand(new Action(() =>
+            InstallDEBCommand = new RelayCommand(() =>
             {
                 var win = new WinInstallDEB(GroupWhere(x => x.IsChecked && x.IsConnect).ToList());
                 win.ShowOwnerDialog();
-            }));
+            });
 
-            UnInstallDEBCommand = new RelayCommand(new Action(() =>
+            UnInstallDEBCommand = new RelayCommand(() =>
             {
                 var win = new WinUnInstallDEB(GroupWhere(x => x.IsChecked && x.IsConnect).ToList());
                 win.ShowOwnerDialog();
-            }));
-            LogoutCommand = new RelayCommand(new Action(async () =>
+            });
+            LogoutCommand = new RelayCommand(async () =>
             {
                 if (ZMessageBox.Show(Application.Current.MainWindow, $"是否注销设备？", "提示", MessageBoxButton.YesNo, EnumPromptType.Warming) != MessageBoxResult.Yes) return;
                 using (var busy = BusyFactory.Start("执行中"))
@@ -746,8 +746,8 @@ namespace ElfControl.ViewModels
                         await elfInfo.Control.Home();
                     }
                 }
-            }));
-            RepairControlCommand = new RelayCommand(new Action(async () =>
+            });
+            RepairControlCommand = new RelayCommand(async () =>
             {
                 if (ZMessageBox.Show(Application.Current.MainWindow, $"是否确认修复投屏控制？(该操作将会注销设备)", "提示", MessageBoxButton.YesNo, EnumPromptType.Warming) != MessageBoxResult.Yes) return;
                 using (var busy = BusyFactory.Start("执行中"))
@@ -760,8 +760,8 @@ namespace ElfControl.ViewModels
                         await elfInfo.Control.RunLuaContentAsync("os.execute(\"killall -9 SpringBoard\"); while true do mSleep(1000);if deviceIsLock() == 1 then pressHomeKey(0);pressHomeKey(1);unlockDevice(); break end end");
                     }
                 }
-            }));
-            RebootCommand = new RelayCommand(new Action(async () =>
+            });
+            RebootCommand = new RelayCommand(async () =>
             {
                 if (ZMessageBox.Show(Application.Current.MainWindow, $"是否重启设备？", "提示", MessageBoxButton.YesNo, EnumPromptType.Warming) != MessageBoxResult.Yes) return;
                 using (var busy = BusyFactory.Start("执行中"))
@@ -774,9 +774,9 @@ namespace ElfControl.ViewModels
                         await elfInfo.Control.Reboot();
                     }
                 }
-            }));
+            });
 
-            RepairCommand = new RelayCommand(new Action(async () =>
+            RepairCommand = new RelayCommand(async () =>
             {
                 if (ZMessageBox.Show(Application.Current.MainWindow, $"是否修复选中设备配置文件？", "提示", MessageBoxButton.YesNo, EnumPromptType.Warming) != MessageBoxResult.Yes) return;
                 using (var busy = BusyFactory.Start("执行中"))
@@ -789,8 +789,8 @@ namespace ElfControl.ViewModels
                         await elfInfo.Control.Repair();
                     }
                 }
-            }));
-            ClearFileCommand = new RelayCommand(new Action(async () =>
+            });
+            ClearFileCommand = new RelayCommand(async () =>
             {
                 if (ZMessageBox.Show(Application.Current.MainWindow, "是否清空选中设备触动相关全部文件？请考虑清楚后执行", "提示", MessageBoxButton.YesNo, EnumPromptType.Warming) != MessageBoxResult.Yes) return;
                 using (var busy = BusyFactory.Start("执行中"))
@@ -803,9 +803,9 @@ namespace ElfControl.ViewModels
                         await elfInfo.Control.ClearFile();
                     }
                 }
-            }));
+            });
 
-            UpdateDevNameCommand = new RelayCommand(new Action(() =>
+            UpdateDevNameCommand = new RelayCommand(() =>
             {
                 // Renaming needs exactly one checked device that is also connected. Alias editing
                 // below needs exactly one checked device, connected or not.
@@ -813,15 +813,15 @@ namespace ElfControl.ViewModels
                 {
                     new WinDevName(GroupWhere().First(x => x.IsConnect && x.IsChecked)).ShowOwnerDialog();
                 }
-            }));
-            UpdateDevAliasCommand = new RelayCommand(new Action(() =>
+            });
+            UpdateDevAliasCommand = new RelayCommand(() =>
             {
                 if (GroupCount(x => x.IsChecked) == 1)
                 {
                     new WinDevAlias(GroupWhere().First(x => x.IsChecked)).ShowOwnerDialog();
                 }
-            }));
-            SyncDevAliasCommand = new RelayCommand(new Action(() =>
+            });
+            SyncDevAliasCommand = new RelayCommand(() =>
             {
                 if (GroupCount(x => x.IsChecked) > 0)
                 {
@@ -837,9 +837,9 @@ namespace ElfControl.ViewModels
                         }
                     }
                 }
-            }));
+            });
 
-            AllSelectedCommand = new RelayCommand(new Action(() =>
+            AllSelectedCommand = new RelayCommand(() =>
             {
                 foreach (var item in GroupWhere())
                 {
@@ -848,9 +848,9 @@ namespace ElfControl.ViewModels
                 // Set without the callback, since the rows were already checked above.
                 SetProperty(() => UnCheckAll, true);
                 RefreshAllowRun(false);
-            }));
+            });
 
-            InvertSelectedCommand = new RelayCommand(new Action(() =>
+            InvertSelectedCommand = new RelayCommand(() =>
             {
                 foreach (var item in GroupWhere())
                 {
@@ -858,9 +858,9 @@ namespace ElfControl.ViewModels
                 }
                 SetProperty(() => UnCheckAll, RuntimeData.ElfInfos.All(x => x.IsChecked));
                 RefreshAllowRun(false);
-            }));
+            });
 
-            DevElfConfigCommand = new RelayCommand(new Action(() =>
+            DevElfConfigCommand = new RelayCommand(() =>
             {
                 // Only checked devices whose group has a script with UI content take part. The
                 // template device is the first of them found in RuntimeData.SelectedElfIds order,
@@ -1029,13 +1029,13 @@ namespace ElfControl.ViewModels
                         }
                     });
                 }
-            }));
+            });
 
-            TimerCommand = new RelayCommand(new Action(() =>
+            TimerCommand = new RelayCommand(() =>
             {
                 WinTimerTask winTimerTask = new WinTimerTask();
                 winTimerTask.ShowOwnerDialog();
-            }));
+            });
 
             this.GetEvent<ElfApiErrorEvent>().Subscribe((error) =>
             {
