@@ -57,12 +57,12 @@ namespace ElfControl.ViewModels
                 foreach (var elfInfo in ElfInfos)
                 {
                     BusyContent = "上传文件 设备名称：" + (elfInfo.DevAlias ?? elfInfo.DevName);
-                    bool flag = false;
+                    bool uploaded = false;
                     #region 上传
                     if (SoftType == SoftType.TouchSprite)
                     {
                         #region 触动X
-                        flag = await elfInfo.Control.UploadFile(FileName, SelectedRoot, Path, 10000);
+                        uploaded = await elfInfo.Control.UploadFile(FileName, SelectedRoot, Path, 10000);
                         #endregion
                     }
                     else
@@ -70,12 +70,12 @@ namespace ElfControl.ViewModels
                         #region 精灵
                         // The other agent gets an empty root, with SelectedRoot passed as its
                         // path.
-                        flag = await elfInfo.Control.UploadFile(FileName, "", SelectedRoot, 10000);
+                        uploaded = await elfInfo.Control.UploadFile(FileName, "", SelectedRoot, 10000);
                         #endregion
                     }
                     #endregion
                     // A device whose upload failed gets no install and is named at the end.
-                    if (!flag)
+                    if (!uploaded)
                     {
                         failed.Add(elfInfo.DevAlias ?? elfInfo.DevName);
                         continue;
