@@ -105,9 +105,8 @@ namespace ElfControl
         protected override Window CreateShell()
         {
             var win = Container.Resolve<Shell>();
-            var win2 = win;
             this.MainWindow = win;
-            return win2;
+            return win;
         }
 
         protected override void OnInitialized()
