@@ -32,9 +32,9 @@ namespace ElfControl
             // itself and exits without ever holding the mutex that would block the elevated copy.
             CheckAdministrator();
             // The named mutex is kept in a static field so it stays owned for the whole process
-            // lifetime; a second instance gets r == false and exits at once.
-            Mutex = new Mutex(true, "ElfControl", out bool r);
-            if (!r)
+            // lifetime; a second instance gets createdNew == false and exits at once.
+            Mutex = new Mutex(true, "ElfControl", out bool createdNew);
+            if (!createdNew)
             {
                 Environment.Exit(0);
                 return;
