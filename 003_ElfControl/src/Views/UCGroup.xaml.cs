@@ -21,9 +21,9 @@ public partial class UCGroup : UserControl
 
     private void GroupItem_OnLoaded(object sender, RoutedEventArgs e)
     {
-        Border dragSource = (Border)sender;
+        Border dropTarget = (Border)sender;
         // Each group border becomes a drop target once it is loaded.
-        ElfControl.Controls.DragDrop.DragDrop.SetDropHandler(dragSource, new GroupDropHandler());
+        ElfControl.Controls.DragDrop.DragDrop.SetDropHandler(dropTarget, new GroupDropHandler());
     }
 
     private void GroupItem_OnContextMenuOpening(object? sender, ContextMenuEventArgs e)
