@@ -28,7 +28,7 @@ public partial class WinLoading : ZWindow
     {
         var loading = new WinLoading { Indicator = { Text = title }, _tokenSource = tokenSource };
         loading.Show();
-        var selectedTime = DateTime.Now;
+        var startTime = DateTime.Now;
         try
         {
             // Exceptions from func are swallowed here, so the caller never sees them.
@@ -40,9 +40,9 @@ public partial class WinLoading : ZWindow
         }
         // The indicator stays up for at least one second so it does not flash. For example, a 300
         // ms task waits another 700 ms.
-        if ((DateTime.Now - selectedTime).TotalSeconds < 1)
+        if ((DateTime.Now - startTime).TotalSeconds < 1)
         {
-            await Task.Delay(1000 - (int)(DateTime.Now - selectedTime).TotalMilliseconds);
+            await Task.Delay(1000 - (int)(DateTime.Now - startTime).TotalMilliseconds);
         }
         loading.Close();
     }
