@@ -156,8 +156,8 @@ namespace ElfControl.Views
                     return;
                 }
                 //检查脚本文件夹中是否包含执行文件
-                var downloadRes =  Directory.GetFiles(TxtFolder.Text);
-                if ( !ElfSourceUpdateServer.HasRunFile(downloadRes))
+                var folderFiles =  Directory.GetFiles(TxtFolder.Text);
+                if ( !ElfSourceUpdateServer.HasRunFile(folderFiles))
                 {
                     ZMessageBox.Show("选择的文件夹中不包含可执行脚本");
                     return;
@@ -355,8 +355,8 @@ namespace ElfControl.Views
                 return;
             }
             Indicator.IsBusy = true;
-            var t = await CheckApi(TxtUrl.Text);
-            if (t == null)
+            var updateInfo = await CheckApi(TxtUrl.Text);
+            if (updateInfo == null)
             {
                 Indicator.IsBusy = false;
                 ZMessageBox.Show("关键字/源地址无效");
