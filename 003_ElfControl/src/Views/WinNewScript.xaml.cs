@@ -409,7 +409,7 @@ namespace ElfControl.Views
             }
         }
 
-        private void MyDev_Click(object sender, RoutedEventArgs e)
+        private void BtnHidePreviewTip_OnClick(object sender, RoutedEventArgs e)
         {
             PreviewTip.Visibility = Visibility.Collapsed;
         }
