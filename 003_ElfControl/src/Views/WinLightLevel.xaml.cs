@@ -16,7 +16,7 @@ public partial class WinLightLevel
     private void BtnOk_OnClick(object sender, RoutedEventArgs e)
     {
         // The slider value becomes a fraction: 75 gives 0.75.
-        LightLevel = Silder.Value / 100;
+        LightLevel = Slider.Value / 100;
         DialogResult = true;
     }
 }

@@ -16,7 +16,7 @@ public partial class WinVolumeLevel
     private void BtnOk_OnClick(object sender, RoutedEventArgs e)
     {
         // The slider value becomes a fraction: 75 gives 0.75.
-        VolumeLevel = Silder.Value / 100;
+        VolumeLevel = Slider.Value / 100;
         DialogResult = true;
     }
 }
