@@ -53,13 +53,13 @@ namespace ElfControl.Views
             if (_start == false)
             {
                 WebbrowserOnNewWindow eventFire = new WebbrowserOnNewWindow(this.WB);
-                eventFire.BeforeNewWidnow += new WebbrowserOnNewWindow.OnNewWindow(this.OnNewWindow_BeforeNewWidnow);
+                eventFire.BeforeNewWindow += new WebbrowserOnNewWindow.OnNewWindow(this.OnNewWindow_BeforeNewWindow);
 
                 _start = true;
             }
         }
 
-        private void OnNewWindow_BeforeNewWidnow(WebBrowserUrl2 webBrowserUrl, WebBrowserEvent webBrowserEvent)
+        private void OnNewWindow_BeforeNewWindow(WebBrowserUrl2 webBrowserUrl, WebBrowserEvent webBrowserEvent)
         {
             // Only absolute http or https addresses go to the default browser; anything else is
             // dropped.

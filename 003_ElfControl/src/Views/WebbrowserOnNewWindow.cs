@@ -6,13 +6,13 @@ namespace ElfControl.Views
 {
     /// <summary>
     /// Hooks the browser's COM events through its connection point, so a page's new-window request
-    /// reaches BeforeNewWidnow, whose handler decides whether it is cancelled.
+    /// reaches BeforeNewWindow, whose handler decides whether it is cancelled.
     /// </summary>
     public class WebbrowserOnNewWindow
     {
         public delegate void OnNewWindow(WebBrowserUrl2 webBrowserUrl, WebBrowserEvent webBrowserEvent);
 
-        public event OnNewWindow BeforeNewWidnow;
+        public event OnNewWindow BeforeNewWindow;
 
         public WebbrowserOnNewWindow(WebBrowser webBrowser)
         {
@@ -28,7 +28,7 @@ namespace ElfControl.Views
         public void OnBeforeNewWindow(string url, out bool cancel)
         {
             var e = new WebBrowserEvent();
-            BeforeNewWidnow?.Invoke(new WebBrowserUrl2(url, null), e);
+            BeforeNewWindow?.Invoke(new WebBrowserUrl2(url, null), e);
             cancel = e.cancel;
         }
     }
