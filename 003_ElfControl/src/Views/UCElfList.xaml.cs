@@ -93,10 +93,10 @@ public partial class UCElfList
             //判断控件是否在视窗内，执行显示或隐藏的操作
             if (ElfImageProvider.TryGetElfImage(info, out var ctl))
             {
-                var fep = ctl.TranslatePoint(new Point(0, 0), ViewMobileList);
+                var topLeft = ctl.TranslatePoint(new Point(0, 0), ViewMobileList);
                 // Visible only when the top-left corner lies inside the list's viewport, origin
                 // included.
-                ctl.WinVisible = fep.X >= 0 && fep.Y >= 0 && fep.X < ViewMobileList.ActualWidth && fep.Y < ViewMobileList.ActualHeight;
+                ctl.WinVisible = topLeft.X >= 0 && topLeft.Y >= 0 && topLeft.X < ViewMobileList.ActualWidth && topLeft.Y < ViewMobileList.ActualHeight;
             }
         }
     }
