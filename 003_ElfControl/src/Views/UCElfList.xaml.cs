@@ -111,7 +111,7 @@ public partial class UCElfList
     private void ElfInfoView_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
         FrameworkElement? fe = (FrameworkElement)sender;
-        MouseClickHelper.Down((FrameworkElement)sender, e, () =>
+        MouseClickHelper.Down(fe, e, () =>
         {
             // A non-negative result means the left button is not held, so the click acts only once
             // it is released.
@@ -149,7 +149,7 @@ public partial class UCElfList
             }
         }
         else
-            MouseClickHelper.Down((FrameworkElement)sender, e, () =>
+            MouseClickHelper.Down(fe, e, () =>
             {
                 if ((GetAsyncKeyState(0x01) >= 0) && fe.DataContext is ElfInfo info)
                 {
