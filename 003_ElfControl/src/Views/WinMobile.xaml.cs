@@ -45,23 +45,23 @@ public partial class WinMobile : ZWindow
         ToggleTopmost.IsChecked = this.GetUserConfig().WinMobileTopmostChecked;
         DataContext =  new WinMobileViewModel(elfImage);
         
-        Binding b = null;
+        Binding nameBinding = null;
         if (!string.IsNullOrWhiteSpace(info.DevAlias))
         {
-            b = new Binding {Path = new PropertyPath("ElfInfo.DevAlias")};
+            nameBinding = new Binding {Path = new PropertyPath("ElfInfo.DevAlias")};
         }
         else if (!string.IsNullOrWhiteSpace(info.DevName))
         {
-            b = new Binding {Path = new PropertyPath("ElfInfo.DevName")};
+            nameBinding = new Binding {Path = new PropertyPath("ElfInfo.DevName")};
         }
-        if (b != null)
+        if (nameBinding != null)
         {
             SetBinding(TitleProperty, new MultiBinding
             {
                 Bindings =
                 {
                     new Binding {Path = new PropertyPath("ElfInfo.Group.Name")},
-                    b, 
+                    nameBinding, 
                     new Binding {Path = new PropertyPath("ElfInfo.Remark")},
                     new Binding {Path = new PropertyPath("ElfInfo.Coords")}
                 },
