@@ -25,8 +25,8 @@ namespace ElfControl.Entitys
         /// YOLO and OCR use separate stopwatches but share DetectMilliseconds, which holds the
         /// latest detection of either kind.
         /// </summary>
-        private readonly Stopwatch _stopwatch1 = new Stopwatch() ;
-        private readonly Stopwatch _stopwatch2= new Stopwatch() ;
+        private readonly Stopwatch _detectStopwatch = new Stopwatch() ;
+        private readonly Stopwatch _ocrStopwatch= new Stopwatch() ;
 
         /// <summary>
         /// 序号
@@ -188,10 +188,10 @@ namespace ElfControl.Entitys
             // Returns null, not an empty array, when no model is loaded.
             if (!IsLoaded || Detector == null) return null;
 
-            _stopwatch1.Restart();
+            _detectStopwatch.Restart();
             var data = await Detector.Detect(bitmap, prob);
-            _stopwatch1.Stop();
-            DetectMilliseconds = _stopwatch1.ElapsedMilliseconds;
+            _detectStopwatch.Stop();
+            DetectMilliseconds = _detectStopwatch.ElapsedMilliseconds;
             return data;
         }
 
@@ -199,10 +199,10 @@ namespace ElfControl.Entitys
         {
             if (!IsLoaded) return null;
 
-            _stopwatch2.Restart();
+            _ocrStopwatch.Restart();
             var data = PaddleOCR.OCR.DetectText(imagefile);
-            _stopwatch2.Stop();
-            DetectMilliseconds = _stopwatch2.ElapsedMilliseconds;
+            _ocrStopwatch.Stop();
+            DetectMilliseconds = _ocrStopwatch.ElapsedMilliseconds;
             return data;
         }
 
@@ -210,10 +210,10 @@ namespace ElfControl.Entitys
         {
             if (!IsLoaded) return null;
 
-            _stopwatch2.Restart();
+            _ocrStopwatch.Restart();
             var data = PaddleOCR.OCR.DetectTextBase64(base64);
-            _stopwatch2.Stop();
-            DetectMilliseconds = _stopwatch2.ElapsedMilliseconds;
+            _ocrStopwatch.Stop();
+            DetectMilliseconds = _ocrStopwatch.ElapsedMilliseconds;
             return data;
         }
 

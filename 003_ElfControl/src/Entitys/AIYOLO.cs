@@ -124,32 +124,32 @@ namespace ElfControl.Entitys
             }
         }
 
-        readonly Stopwatch _stopwatch1 = new Stopwatch();
+        readonly Stopwatch _detectStopwatch = new Stopwatch();
         public async Task<YOLO.DetectData[]> DetectAsync(Bitmap bitmap, double prob = 0.2)
         {
             // Returns null while no model is loaded. prob goes unchanged to Detector.Detect, with
             // a default of 0.2, and DetectMilliseconds keeps the time of the latest call.
             if (!IsLoaded || Detector == null) return null;
-            _stopwatch1.Restart();
+            _detectStopwatch.Restart();
             var data = await Detector.Detect(bitmap, prob);
-            _stopwatch1.Stop();
-            DetectMilliseconds = _stopwatch1.ElapsedMilliseconds;
+            _detectStopwatch.Stop();
+            DetectMilliseconds = _detectStopwatch.ElapsedMilliseconds;
             return data;
         }
 
-        readonly Stopwatch _stopwatch2 = new Stopwatch();
+        readonly Stopwatch _ocrStopwatch = new Stopwatch();
         /// <summary>
-        /// Both OCR methods share _stopwatch2 and DetectMilliseconds with the YOLO path, and they
+        /// Both OCR methods share _ocrStopwatch, and DetectMilliseconds with the YOLO path; they
         /// return null while IsLoaded is false.
         /// </summary>
         public string DetectOCR(string imagefile)
         {
             if (IsLoaded)
             {
-                _stopwatch2.Restart();
+                _ocrStopwatch.Restart();
                 var txt = OCR.DetectText(imagefile);
-                _stopwatch2.Stop();
-                DetectMilliseconds = _stopwatch2.ElapsedMilliseconds;
+                _ocrStopwatch.Stop();
+                DetectMilliseconds = _ocrStopwatch.ElapsedMilliseconds;
                 return txt;
             }
             return null;
@@ -159,10 +159,10 @@ namespace ElfControl.Entitys
         {
             if (IsLoaded)
             {
-                _stopwatch2.Restart();
+                _ocrStopwatch.Restart();
                 var txt = OCR.DetectTextBase64(base64);
-                _stopwatch2.Stop();
-                DetectMilliseconds = _stopwatch2.ElapsedMilliseconds;
+                _ocrStopwatch.Stop();
+                DetectMilliseconds = _ocrStopwatch.ElapsedMilliseconds;
                 return txt;
             }
             return null;
