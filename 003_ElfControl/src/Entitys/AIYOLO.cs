@@ -85,11 +85,11 @@ namespace ElfControl.Entitys
                     return false;
                 }
 
-                string[] all = File.ReadAllLines(ClassPath, Encoding.UTF8);
+                string[] lines = File.ReadAllLines(ClassPath, Encoding.UTF8);
                 // Blank lines are dropped, so a class file reading "cat", "", "dog" gives two
                 // names; a file with only blank lines stops here.
-                string[] s = all.Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
-                if (s.Length == 0)
+                string[] classNames = lines.Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
+                if (classNames.Length == 0)
                 {
                     LoadError = "类别名数据空";
                     return false;
@@ -103,7 +103,7 @@ namespace ElfControl.Entitys
                 {
                     // A false result or an exception sets LoadError and clears IsLoaded, since the
                     // old engine is gone; the exception details are not kept.
-                    if (Detector.Init(ModelPath, s.ToArray(), YOLOVersion, true))
+                    if (Detector.Init(ModelPath, classNames, YOLOVersion, true))
                     {
                         IsLoaded = true;
                     }
@@ -176,11 +176,7 @@ namespace ElfControl.Entitys
         {
             if (IsLoaded)
             {
-                return Task.Run(() =>
-                {
-                    string txt = OCR.DetectTextBase64(base64);
-                    return txt;
-                });
+                return Task.Run(() => OCR.DetectTextBase64(base64));
             }
             return null;
         }
