@@ -201,10 +201,10 @@ namespace ElfControl.Entitys
             {
                 foreach (var pair in OwnConfigs)
                 {
-                    var hashCode1 = ElfConfigServer.DiffDefaultConfig(ui, pair.Value.Config, pair.Value.ConfigHashCode);
-                    if (hashCode1 != 0)
+                    var deviceHashCode = ElfConfigServer.DiffDefaultConfig(ui, pair.Value.Config, pair.Value.ConfigHashCode);
+                    if (deviceHashCode != 0)
                     {
-                        pair.Value.ConfigHashCode = hashCode1;
+                        pair.Value.ConfigHashCode = deviceHashCode;
                         isModify = true;
                     }
                 }
