@@ -719,7 +719,7 @@ namespace ElfControl.Entitys
                 // runs it on the UI thread.
                 DispatcherHelper.Invoke(() =>
                 {
-                    1.GetEvent<RefreshGroupEvent>().Publish();
+                    this.GetEvent<RefreshGroupEvent>().Publish();
                 });
             }
         }
