@@ -150,17 +150,17 @@ namespace ElfControl
         {
             // Data must be packed at width*3 bytes per row with no padding. For example, 101 wide
             // needs 303 bytes per row and 303*height in all.
-            var bitmap1 = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-            Rectangle Brect = new Rectangle(0, 0, bitmap1.Width, bitmap1.Height);
-            System.Drawing.Imaging.BitmapData Bbmp1 = bitmap1.LockBits(Brect, System.Drawing.Imaging.ImageLockMode.ReadWrite, bitmap1.PixelFormat);
-            IntPtr Bptr1 = Bbmp1.Scan0;
-            for (int r = 0; r < bitmap1.Height; r++)//行扫描
+            var bitmap = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+            Rectangle rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
+            System.Drawing.Imaging.BitmapData bmpData = bitmap.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadWrite, bitmap.PixelFormat);
+            IntPtr ptr = bmpData.Scan0;
+            for (int r = 0; r < bitmap.Height; r++)//行扫描
             {
-                Marshal.Copy(data, r * bitmap1.Width * 3, Bptr1, bitmap1.Width * 3);
-                Bptr1 = new IntPtr(Bptr1.ToInt64() + Bbmp1.Stride);
+                Marshal.Copy(data, r * bitmap.Width * 3, ptr, bitmap.Width * 3);
+                ptr = new IntPtr(ptr.ToInt64() + bmpData.Stride);
             }
-            bitmap1.UnlockBits(Bbmp1);
-            return bitmap1;
+            bitmap.UnlockBits(bmpData);
+            return bitmap;
         }
 
         /// <param name="model_path">模型权重文件路径</param>
