@@ -238,21 +238,21 @@ namespace ElfControl
             if (_engine == IntPtr.Zero) return Array.Empty<DetectData>();
             return await Task.Run(() =>
             {
-                var imageBui = GetBGRValues(bitmap);
+                var imageBuffer = GetBGRValues(bitmap);
                 try
                 {
                     // Serializes native detection across all YOLO instances. The pixel copy runs
                     // before the lock is taken.
                     lock (typeof(YOLO))
                     {
-                        var val = yolo_detect_image(_engine, imageBui, bitmap.Height, bitmap.Width, _classNames.Length, prob, out var result);
+                        var count = yolo_detect_image(_engine, imageBuffer, bitmap.Height, bitmap.Width, _classNames.Length, prob, out var result);
                         // Zero or a negative count means failure or no hits, and both give an
                         // empty array.
-                        if (val > 0 && result != IntPtr.Zero)
+                        if (count > 0 && result != IntPtr.Zero)
                         {
                             // ConvertResult has already freed the native buffer before names are
                             // mapped, so a bad label index cannot leave it allocated.
-                            var results = ConvertResult(result, val).Select(x => new DetectData()
+                            var results = ConvertResult(result, count).Select(x => new DetectData()
                             {
                                 prob = x.prob,
                                 label = _classNames[x.label],
@@ -282,10 +282,10 @@ namespace ElfControl
         {
             try
             {
-                var val = pyramidMatching(GetBGRValues(src), src.Height, src.Width, GetBGRValues(temp), temp.Height, temp.Width, thresh, rotate, out var result);
-                if (val > 0)
+                var count = pyramidMatching(GetBGRValues(src), src.Height, src.Width, GetBGRValues(temp), temp.Height, temp.Width, thresh, rotate, out var result);
+                if (count > 0)
                 {
-                    var results = ConvertResult(result, val).Select(x => new DetectData()
+                    var results = ConvertResult(result, count).Select(x => new DetectData()
                     {
                         prob = x.prob,
                         height = x.height,
@@ -313,13 +313,13 @@ namespace ElfControl
             try
             {
                 int size = Marshal.SizeOf(typeof(DetectResult));
-                DetectResult[] arrays = new DetectResult[count];
+                DetectResult[] results = new DetectResult[count];
                 for (int i = 0; i < count; i++)
                 {
-                    arrays[i] = Marshal.PtrToStructure<DetectResult>(ptrResult);
+                    results[i] = Marshal.PtrToStructure<DetectResult>(ptrResult);
                     ptrResult += size;
                 }
-                return arrays;
+                return results;
             }
             finally
             {
