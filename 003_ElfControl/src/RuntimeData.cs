@@ -49,11 +49,11 @@ namespace ElfControl
         /// <summary>
         /// HTTP请求地址
         /// </summary>
-        public static string ApiHttp => "http://" + (Ip == "127.0.0.1" ? $"{Extensions.Extensions.GetUserConfig(1).LocalIp}:{ApiPort}" : $"{Ip}:{ApiPort}");
+        public static string ApiHttp => "http://" + (Ip == "127.0.0.1" ? $"{Extensions.Extensions.GetUserConfig().LocalIp}:{ApiPort}" : $"{Ip}:{ApiPort}");
         /// <summary>
         /// 获取内网服务IP
         /// </summary>
-        public static string ApiIp => Ip == "127.0.0.1" ? Extensions.Extensions.GetUserConfig(1).LocalIp?? "" : Ip;
+        public static string ApiIp => Ip == "127.0.0.1" ? Extensions.Extensions.GetUserConfig().LocalIp?? "" : Ip;
         /// <summary>
         /// 系统时间
         /// </summary>
