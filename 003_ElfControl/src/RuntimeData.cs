@@ -276,8 +276,7 @@ namespace ElfControl
                 {
                     SingleInstance<GroupProvider>.Instance.Add(item);
                 }
-                var groupInfos = SingleInstance<GroupProvider>.Instance.FindAll(x => x.Account == account).OrderBy(x => x.Sort).ToList();
-                return groupInfos;
+                return SingleInstance<GroupProvider>.Instance.FindAll(x => x.Account == account).OrderBy(x => x.Sort).ToList();
             }
         }
 
