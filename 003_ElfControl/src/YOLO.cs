@@ -150,17 +150,17 @@ namespace ElfControl
         {
             // Data must be packed at width*3 bytes per row with no padding. For example, 101 wide
             // needs 303 bytes per row and 303*height in all.
-            var bitmap1 = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-            Rectangle Brect = new Rectangle(0, 0, bitmap1.Width, bitmap1.Height);
-            System.Drawing.Imaging.BitmapData Bbmp1 = bitmap1.LockBits(Brect, System.Drawing.Imaging.ImageLockMode.ReadWrite, bitmap1.PixelFormat);
-            IntPtr Bptr1 = Bbmp1.Scan0;
-            for (int r = 0; r < bitmap1.Height; r++)//行扫描
+            var bitmap = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+            Rectangle rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
+            System.Drawing.Imaging.BitmapData bmpData = bitmap.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadWrite, bitmap.PixelFormat);
+            IntPtr ptr = bmpData.Scan0;
+            for (int r = 0; r < bitmap.Height; r++)//行扫描
             {
-                Marshal.Copy(data, r * bitmap1.Width * 3, Bptr1, bitmap1.Width * 3);
-                Bptr1 = new IntPtr(Bptr1.ToInt64() + Bbmp1.Stride);
+                Marshal.Copy(data, r * bitmap.Width * 3, ptr, bitmap.Width * 3);
+                ptr = new IntPtr(ptr.ToInt64() + bmpData.Stride);
             }
-            bitmap1.UnlockBits(Bbmp1);
-            return bitmap1;
+            bitmap.UnlockBits(bmpData);
+            return bitmap;
         }
 
         /// <param name="model_path">模型权重文件路径</param>
@@ -238,21 +238,21 @@ namespace ElfControl
             if (_engine == IntPtr.Zero) return Array.Empty<DetectData>();
             return await Task.Run(() =>
             {
-                var imageBui = GetBGRValues(bitmap);
+                var imageBuffer = GetBGRValues(bitmap);
                 try
                 {
                     // Serializes native detection across all YOLO instances. The pixel copy runs
                     // before the lock is taken.
                     lock (typeof(YOLO))
                     {
-                        var val = yolo_detect_image(_engine, imageBui, bitmap.Height, bitmap.Width, _classNames.Length, prob, out var result);
+                        var count = yolo_detect_image(_engine, imageBuffer, bitmap.Height, bitmap.Width, _classNames.Length, prob, out var result);
                         // Zero or a negative count means failure or no hits, and both give an
                         // empty array.
-                        if (val > 0 && result != IntPtr.Zero)
+                        if (count > 0 && result != IntPtr.Zero)
                         {
                             // ConvertResult has already freed the native buffer before names are
                             // mapped, so a bad label index cannot leave it allocated.
-                            var results = ConvertResult(result, val).Select(x => new DetectData()
+                            var results = ConvertResult(result, count).Select(x => new DetectData()
                             {
                                 prob = x.prob,
                                 label = _classNames[x.label],
@@ -282,10 +282,10 @@ namespace ElfControl
         {
             try
             {
-                var val = pyramidMatching(GetBGRValues(src), src.Height, src.Width, GetBGRValues(temp), temp.Height, temp.Width, thresh, rotate, out var result);
-                if (val > 0)
+                var count = pyramidMatching(GetBGRValues(src), src.Height, src.Width, GetBGRValues(temp), temp.Height, temp.Width, thresh, rotate, out var result);
+                if (count > 0)
                 {
-                    var results = ConvertResult(result, val).Select(x => new DetectData()
+                    var results = ConvertResult(result, count).Select(x => new DetectData()
                     {
                         prob = x.prob,
                         height = x.height,
@@ -313,13 +313,13 @@ namespace ElfControl
             try
             {
                 int size = Marshal.SizeOf(typeof(DetectResult));
-                DetectResult[] arrays = new DetectResult[count];
+                DetectResult[] results = new DetectResult[count];
                 for (int i = 0; i < count; i++)
                 {
-                    arrays[i] = Marshal.PtrToStructure<DetectResult>(ptrResult);
+                    results[i] = Marshal.PtrToStructure<DetectResult>(ptrResult);
                     ptrResult += size;
                 }
-                return arrays;
+                return results;
             }
             finally
             {

@@ -85,11 +85,11 @@ namespace ElfControl.Entitys
                     return false;
                 }
 
-                string[] all = File.ReadAllLines(ClassPath, Encoding.UTF8);
+                string[] lines = File.ReadAllLines(ClassPath, Encoding.UTF8);
                 // Blank lines are dropped, so a class file reading "cat", "", "dog" gives two
                 // names; a file with only blank lines stops here.
-                string[] s = all.Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
-                if (s.Length == 0)
+                string[] classNames = lines.Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
+                if (classNames.Length == 0)
                 {
                     LoadError = "类别名数据空";
                     return false;
@@ -103,7 +103,7 @@ namespace ElfControl.Entitys
                 {
                     // A false result or an exception sets LoadError and clears IsLoaded, since the
                     // old engine is gone; the exception details are not kept.
-                    if (Detector.Init(ModelPath, s.ToArray(), YOLOVersion, true))
+                    if (Detector.Init(ModelPath, classNames, YOLOVersion, true))
                     {
                         IsLoaded = true;
                     }
@@ -124,32 +124,32 @@ namespace ElfControl.Entitys
             }
         }
 
-        readonly Stopwatch _stopwatch1 = new Stopwatch();
+        readonly Stopwatch _detectStopwatch = new Stopwatch();
         public async Task<YOLO.DetectData[]> DetectAsync(Bitmap bitmap, double prob = 0.2)
         {
             // Returns null while no model is loaded. prob goes unchanged to Detector.Detect, with
             // a default of 0.2, and DetectMilliseconds keeps the time of the latest call.
             if (!IsLoaded || Detector == null) return null;
-            _stopwatch1.Restart();
+            _detectStopwatch.Restart();
             var data = await Detector.Detect(bitmap, prob);
-            _stopwatch1.Stop();
-            DetectMilliseconds = _stopwatch1.ElapsedMilliseconds;
+            _detectStopwatch.Stop();
+            DetectMilliseconds = _detectStopwatch.ElapsedMilliseconds;
             return data;
         }
 
-        readonly Stopwatch _stopwatch2 = new Stopwatch();
+        readonly Stopwatch _ocrStopwatch = new Stopwatch();
         /// <summary>
-        /// Both OCR methods share _stopwatch2 and DetectMilliseconds with the YOLO path, and they
+        /// Both OCR methods share _ocrStopwatch, and DetectMilliseconds with the YOLO path; they
         /// return null while IsLoaded is false.
         /// </summary>
         public string DetectOCR(string imagefile)
         {
             if (IsLoaded)
             {
-                _stopwatch2.Restart();
+                _ocrStopwatch.Restart();
                 var txt = OCR.DetectText(imagefile);
-                _stopwatch2.Stop();
-                DetectMilliseconds = _stopwatch2.ElapsedMilliseconds;
+                _ocrStopwatch.Stop();
+                DetectMilliseconds = _ocrStopwatch.ElapsedMilliseconds;
                 return txt;
             }
             return null;
@@ -159,10 +159,10 @@ namespace ElfControl.Entitys
         {
             if (IsLoaded)
             {
-                _stopwatch2.Restart();
+                _ocrStopwatch.Restart();
                 var txt = OCR.DetectTextBase64(base64);
-                _stopwatch2.Stop();
-                DetectMilliseconds = _stopwatch2.ElapsedMilliseconds;
+                _ocrStopwatch.Stop();
+                DetectMilliseconds = _ocrStopwatch.ElapsedMilliseconds;
                 return txt;
             }
             return null;
@@ -176,11 +176,7 @@ namespace ElfControl.Entitys
         {
             if (IsLoaded)
             {
-                return Task.Run(() =>
-                {
-                    string txt = OCR.DetectTextBase64(base64);
-                    return txt;
-                });
+                return Task.Run(() => OCR.DetectTextBase64(base64));
             }
             return null;
         }
