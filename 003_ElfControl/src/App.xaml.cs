@@ -167,7 +167,7 @@ namespace ElfControl
             // Called from every exception handler, so it must not depend on state that the failing
             // code may have left half-built.
             Extensions.Extensions.SaveAppConfig(1);
-            Extensions.Extensions.SaveUserConfig(1);
+            Extensions.Extensions.SaveUserConfig();
         }
 
         private void CheckAdministrator()
