@@ -145,12 +145,12 @@ public class ElfImage : Image, IDisposable
     {
         if (Arg.ElfInfo.SoftType == SoftType.EasyClick)
         {
-            Arg.Control.IphoneWeight = width;
+            Arg.Control.IphoneWidth = width;
             Arg.Control.IphoneHeight = height;
         }
         else
         {
-            Arg.Control.IphoneWeight = (int)(width / Arg.Control.Scale);
+            Arg.Control.IphoneWidth = (int)(width / Arg.Control.Scale);
             Arg.Control.IphoneHeight = (int)(height / Arg.Control.Scale);
         }
     }

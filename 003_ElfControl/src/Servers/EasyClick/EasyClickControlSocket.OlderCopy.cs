@@ -51,7 +51,7 @@ namespace ElfControl.Servers.EasyClick
         /// <summary>
         /// Device size in pixels that the view coordinates are scaled onto.
         /// </summary>
-        public int IphoneWeight { get; set; } = 750;
+        public int IphoneWidth { get; set; } = 750;
 
         public int IphoneHeight { get; set; } = 1334;
 
@@ -325,7 +325,7 @@ namespace ElfControl.Servers.EasyClick
                     {
                         case ScreenDirection.HomeDown:
                             nowX = (int) (IphoneHeight * wB);
-                            nowY = (int) (IphoneWeight * hB);
+                            nowY = (int) (IphoneWidth * hB);
                             tX = nowX;
                             tY = nowY;
                             if (type == InputType.down)
@@ -339,7 +339,7 @@ namespace ElfControl.Servers.EasyClick
                         // IphoneHeight, and view width maps to device Y. The published tap point
                         // is rotated back into the portrait frame.
                         case ScreenDirection.HomeRight:
-                            nowX = IphoneHeight - (int) (IphoneWeight * hB);
+                            nowX = IphoneHeight - (int) (IphoneWidth * hB);
 
                             nowY = (int) (IphoneHeight * wB);
 
@@ -352,19 +352,19 @@ namespace ElfControl.Servers.EasyClick
 
                             break;
 
-                        // Mirror of HomeRight: device Y counts back from IphoneWeight, and the tap
+                        // Mirror of HomeRight: device Y counts back from IphoneWidth, and the tap
                         // point is rotated back the other way.
                         case ScreenDirection.HomeLeft:
-                            nowX = (int) (IphoneWeight * hB);
+                            nowX = (int) (IphoneWidth * hB);
 
-                            nowY = IphoneWeight - (int) (IphoneHeight * wB);
+                            nowY = IphoneWidth - (int) (IphoneHeight * wB);
 
-                            tX = IphoneWeight - nowY;
+                            tX = IphoneWidth - nowY;
                             tY = nowX;
 
                             if (type == InputType.down)
                             {
-                                this.GetEvent<TapCoordsEvent>().Publish(new TapCoordsItem(_ip, IphoneWeight - nowY, nowX));
+                                this.GetEvent<TapCoordsEvent>().Publish(new TapCoordsItem(_ip, IphoneWidth - nowY, nowX));
                             }
 
                             break;

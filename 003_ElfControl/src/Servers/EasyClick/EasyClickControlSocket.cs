@@ -31,7 +31,7 @@ namespace ElfControl.Servers.EasyClick
         /// <summary>
         /// 分辨率宽度
         /// </summary>
-        public int IphoneWeight { get; set; } = 750;
+        public int IphoneWidth { get; set; } = 750;
 
         /// <summary>
         /// 分辨率高度
@@ -762,7 +762,7 @@ namespace ElfControl.Servers.EasyClick
                 {
                     case ScreenDirection.HomeDown:
                         nowX = (int)(IphoneHeight * wB);
-                        nowY = (int)(IphoneWeight * hB);
+                        nowY = (int)(IphoneWidth * hB);
                         tX = nowX;
                         tY = nowY;
                         // 触点圆点：客户端直接预填坐标，不等回发
@@ -770,7 +770,7 @@ namespace ElfControl.Servers.EasyClick
                             this.GetEvent<TapCoordsEvent>().Publish(new TapCoordsItem(this._ip, tX, tY));
                         break;
                     case ScreenDirection.HomeRight:
-                        nowX = IphoneHeight - (int)(IphoneWeight * hB);
+                        nowX = IphoneHeight - (int)(IphoneWidth * hB);
                         nowY = (int)(IphoneHeight * wB);
                         tX = nowY;
                         tY = IphoneHeight - nowX;
@@ -778,9 +778,9 @@ namespace ElfControl.Servers.EasyClick
                             this.GetEvent<TapCoordsEvent>().Publish(new TapCoordsItem(this._ip, tX, tY));
                         break;
                     case ScreenDirection.HomeLeft:
-                        nowX = (int)(IphoneWeight * hB);
-                        nowY = IphoneWeight - (int)(IphoneHeight * wB);
-                        tX = IphoneWeight - nowY;
+                        nowX = (int)(IphoneWidth * hB);
+                        nowY = IphoneWidth - (int)(IphoneHeight * wB);
+                        tX = IphoneWidth - nowY;
                         tY = nowX;
                         if (type == InputType.down)
                             this.GetEvent<TapCoordsEvent>().Publish(new TapCoordsItem(this._ip, tX, tY));

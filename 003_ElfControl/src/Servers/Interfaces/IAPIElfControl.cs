@@ -24,7 +24,7 @@ namespace ElfControl.Servers.Interfaces
 
         double Quality { get; set; }
         System.DateTime RefreshStateTime { get; }
-        int IphoneWeight { get; set; }
+        int IphoneWidth { get; set; }
         int IphoneHeight { get; set; }
 
         bool IsRecording { get; set; }

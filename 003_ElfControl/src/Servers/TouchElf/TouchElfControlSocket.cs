@@ -128,9 +128,9 @@ namespace ElfControl.Servers.TouchElf
 
         /// <summary>
         /// Used as device-side extents when MouseOption maps view coordinates: IphoneHeight scales
-        /// the view's x ratio and IphoneWeight its y ratio.
+        /// the view's x ratio and IphoneWidth its y ratio.
         /// </summary>
-        public int IphoneWeight { get; set; } = 750;//手机分辨率宽
+        public int IphoneWidth { get; set; } = 750;//手机分辨率宽
         public int IphoneHeight { get; set; } = 1334;//手机分辨率高
         /// <summary>
         /// Number of consecutive failures after which the device is reported as Timeout and an
@@ -402,7 +402,7 @@ namespace ElfControl.Servers.TouchElf
                     var hB = y / Height;
                     int newX, newY, tX, tY;
                     // newX/newY are what the direct endpoints get and differ per direction. tX/tY
-                    // come out as (IphoneHeight*wB, IphoneWeight*hB) in every direction. Example
+                    // come out as (IphoneHeight*wB, IphoneWidth*hB) in every direction. Example
                     // with wB=0.25, hB=0.5 and 750x1334: HomeRight gives newX=1334-375=959,
                     // newY=333, then tX=333, tY=1334-959=375. HomeLeft gives newX=375,
                     // newY=750-333=417, then tX=333, tY=375.
@@ -410,7 +410,7 @@ namespace ElfControl.Servers.TouchElf
                     {
                         case ScreenDirection.HomeDown:
                             newX = (int)(IphoneHeight * wB);
-                            newY = (int)(IphoneWeight * hB);
+                            newY = (int)(IphoneWidth * hB);
                             tX = newX;
                             tY = newY;
                             if (type == InputType.down)
@@ -422,7 +422,7 @@ namespace ElfControl.Servers.TouchElf
 
                             break;
                         case ScreenDirection.HomeRight:
-                            newX = IphoneHeight - (int)(IphoneWeight * hB);
+                            newX = IphoneHeight - (int)(IphoneWidth * hB);
                             newY = (int)(IphoneHeight * wB);
                             tX = newY;
                             tY = IphoneHeight - newX;
@@ -433,13 +433,13 @@ namespace ElfControl.Servers.TouchElf
 
                             break;
                         case ScreenDirection.HomeLeft:
-                            newX = (int)(IphoneWeight * hB);
-                            newY = IphoneWeight - (int)(IphoneHeight * wB);
-                            tX = IphoneWeight - newY;
+                            newX = (int)(IphoneWidth * hB);
+                            newY = IphoneWidth - (int)(IphoneHeight * wB);
+                            tX = IphoneWidth - newY;
                             tY = newX;
                             if (type == InputType.down)
                             {
-                                this.GetEvent<TapCoordsEvent>().Publish(new TapCoordsItem(_ip, IphoneWeight - newY, newX));
+                                this.GetEvent<TapCoordsEvent>().Publish(new TapCoordsItem(_ip, IphoneWidth - newY, newX));
                             }
 
                             break;

@@ -43,7 +43,7 @@ namespace ElfControl.Servers.TouchSprite
         /// <summary>
         /// 设备宽度
         /// </summary>
-        public int IphoneWeight { get; set; } = 750;
+        public int IphoneWidth { get; set; } = 750;
 
         /// <summary>
         /// 设备高度
@@ -324,7 +324,7 @@ namespace ElfControl.Servers.TouchSprite
                         // (int)(750 * 0.5) = 375. The tap coordinates are published as they are.
                         case ScreenDirection.HomeDown:
                             nowX = (int) (IphoneHeight * wB);
-                            nowY = (int) (IphoneWeight * hB);
+                            nowY = (int) (IphoneWidth * hB);
                             if (type == InputType.down)
                             {
                                 this.GetEvent<TapCoordsEvent>().Publish(new TapCoordsItem(_ip, nowX, nowY));
@@ -335,7 +335,7 @@ namespace ElfControl.Servers.TouchSprite
                         // (int)(1334 * 0.25) = 333. The tap event gets (333, 1334 - 959) = (333,
                         // 375), which removes the rotation again.
                         case ScreenDirection.HomeRight:
-                            nowX = IphoneHeight - (int) (IphoneWeight * hB);
+                            nowX = IphoneHeight - (int) (IphoneWidth * hB);
                             nowY = (int) (IphoneHeight * wB);
                             if (type == InputType.down)
                             {
@@ -347,11 +347,11 @@ namespace ElfControl.Servers.TouchSprite
                         // (int)(1334 * 0.25) = 417. The tap event gets (750 - 417, 375) = (333,
                         // 375), the same point the HomeRight case reports.
                         case ScreenDirection.HomeLeft:
-                            nowX = (int) (IphoneWeight * hB);
-                            nowY = IphoneWeight - (int) (IphoneHeight * wB);
+                            nowX = (int) (IphoneWidth * hB);
+                            nowY = IphoneWidth - (int) (IphoneHeight * wB);
                             if (type == InputType.down)
                             {
-                                this.GetEvent<TapCoordsEvent>().Publish(new TapCoordsItem(_ip, IphoneWeight - nowY, nowX));
+                                this.GetEvent<TapCoordsEvent>().Publish(new TapCoordsItem(_ip, IphoneWidth - nowY, nowX));
                             }
 
                             break;

@@ -281,9 +281,9 @@ namespace ElfControl.Servers.TouchSprite
             double hB = y / Height;
             int nowX;
             int nowY;
-            // Each case maps the fractions onto a 750 by 1334 device grid (IphoneWeight by
+            // Each case maps the fractions onto a 750 by 1334 device grid (IphoneWidth by
             // IphoneHeight) for that orientation. The TapCoordsEvent value always comes out as
-            // (IphoneHeight·wB, IphoneWeight·hB). Example: wB = 0.25, hB = 0.5 gives (333, 375) in
+            // (IphoneHeight·wB, IphoneWidth·hB). Example: wB = 0.25, hB = 0.5 gives (333, 375) in
             // every case, while the coordinates sent to the device differ per orientation.
             switch (direction)
             {
@@ -291,7 +291,7 @@ namespace ElfControl.Servers.TouchSprite
                 // 375.
                 case ScreenDirection.HomeDown:
                     nowX = (int) (IphoneHeight * wB);
-                    nowY = (int) (IphoneWeight * hB);
+                    nowY = (int) (IphoneWidth * hB);
                     if (type == InputType.down)
                     {
                         this.GetEvent<TapCoordsEvent>().Publish(new TapCoordsItem(_ip, nowX, nowY));
@@ -300,7 +300,7 @@ namespace ElfControl.Servers.TouchSprite
                 case ScreenDirection.HomeRight:
                     // Example: wB = 0.25, hB = 0.5 gives nowX = 1334 − 375 = 959 and nowY = 333;
                     // the published tap (333, 1334 − 959 = 375) undoes the rotation.
-                    nowX = IphoneHeight - (int) (IphoneWeight * hB);
+                    nowX = IphoneHeight - (int) (IphoneWidth * hB);
                     nowY = (int) (IphoneHeight * wB);
                     if (type == InputType.down)
                     {
@@ -310,11 +310,11 @@ namespace ElfControl.Servers.TouchSprite
                 case ScreenDirection.HomeLeft:
                     // Example: wB = 0.25, hB = 0.5 gives nowX = 375 and nowY = 750 − 333 = 417;
                     // the published tap (750 − 417 = 333, 375) undoes the rotation.
-                    nowX = (int) (IphoneWeight * hB);
-                    nowY = IphoneWeight - (int) (IphoneHeight * wB);
+                    nowX = (int) (IphoneWidth * hB);
+                    nowY = IphoneWidth - (int) (IphoneHeight * wB);
                     if (type == InputType.down)
                     {
-                        this.GetEvent<TapCoordsEvent>().Publish(new TapCoordsItem(_ip, IphoneWeight - nowY, nowX));
+                        this.GetEvent<TapCoordsEvent>().Publish(new TapCoordsItem(_ip, IphoneWidth - nowY, nowX));
                     }
                     break;
                 // Any other direction value throws before anything is sent.
@@ -367,7 +367,7 @@ namespace ElfControl.Servers.TouchSprite
 
         
         public double Scale { get; set; } = 1;
-        public int IphoneWeight { get; set; } = 750;
+        public int IphoneWidth { get; set; } = 750;
         public int IphoneHeight { get; set; } = 1334;
         /// <summary>
         /// Turns the recording into a replayable list with a sleep between neighbouring actions
