@@ -205,7 +205,7 @@ namespace ElfControl
                         Thread.Sleep(2000);
                         foreach (var item in AIYOLOs.ToList())
                         {
-                            item.LoadedModel(false);
+                            item.LoadModel(false);
                         }
                     });
                 }

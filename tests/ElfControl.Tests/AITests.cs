@@ -23,7 +23,7 @@ namespace ElfControl.Tests
             File.WriteAllText(classes, "cat\ndog");
             var ai = new AIYOLO { Name = "pets", ModelPath = model, ClassPath = classes, IsLoaded = true };
 
-            Assert.False(ai.LoadedModel(true));
+            Assert.False(ai.LoadModel(true));
             Assert.False(ai.IsLoaded);
         }
 

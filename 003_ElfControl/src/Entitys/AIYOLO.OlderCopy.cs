@@ -109,7 +109,7 @@ namespace ElfControl.Entitys
         /// </summary>
         /// <param name="force">强制刷新</param>
         /// <returns></returns>
-        public bool LoadedModel(bool force = false)
+        public bool LoadModel(bool force = false)
         {
             if (Type == AIType.OCR) //OCR模型
             {

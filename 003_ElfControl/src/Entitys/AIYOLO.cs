@@ -1,6 +1,6 @@
 /*
  * Holds one AI model entry that is either the text-recognition engine (Type OCR) or a YOLO object
- * detector loaded from ModelPath and ClassPath. LoadedModel must succeed before any detect method
+ * detector loaded from ModelPath and ClassPath. LoadModel must succeed before any detect method
  * returns data; until then they return null. IsLoaded, LoadError and Detector are not stored in
  * LiteDB, so every session starts unloaded, and DetectAsync, DetectOCR and DetectOCR64 record
  * their duration in DetectMilliseconds.
@@ -23,7 +23,7 @@ namespace ElfControl.Entitys
     {
         public AIYOLO()
         {
-            // New entries start at YOLO version 5, which LoadedModel passes to Detector.Init.
+            // New entries start at YOLO version 5, which LoadModel passes to Detector.Init.
             YOLOVersion = 5;
         }
         public int Index { get { return GetProperty(() => Index); } set { SetProperty(() => Index, value); } }
@@ -41,7 +41,7 @@ namespace ElfControl.Entitys
         [BsonIgnore]
         public YOLO Detector { get; private set; }
 
-        public bool LoadedModel(bool force = false)
+        public bool LoadModel(bool force = false)
         {
             // The OCR entry loads the shared OCR engine once and ignores force, ModelPath and
             // ClassPath; an exception from OCR.Init goes into LoadError and the method returns

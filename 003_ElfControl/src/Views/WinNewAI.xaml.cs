@@ -89,13 +89,13 @@ public partial class WinNewAI : ZWindow
             // Editing saves the change and reloads the model. A new model is also added to
             // RuntimeData.AIYOLOs before loading.
             SingleInstance<AIYOLOProvider>.Instance.Update(_ai);
-            _ai.LoadedModel(true);
+            _ai.LoadModel(true);
         }
         else
         {
             SingleInstance<AIYOLOProvider>.Instance.Add(_ai);
             RuntimeData.AIYOLOs.Add(_ai);
-            _ai.LoadedModel(true);
+            _ai.LoadModel(true);
         }
 
         DialogResult = true;
